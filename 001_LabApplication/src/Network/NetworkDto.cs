@@ -1,0 +1,11 @@
+namespace Lab.Application.Network;
+
+/// <summary>
+/// Fingerprint and ShortCode may be null, so consumers must handle both being absent.
+/// </summary>
+public sealed record NetworkDto(
+    bool Https,
+    int HttpsPort,
+    string? Fingerprint,
+    string? ShortCode,
+    ComputerDto[] Computers);

@@ -1,0 +1,13 @@
+using System.Security.Cryptography;
+using System.Text.Json;
+using Lab.Application;
+using Lab.Application.Auth;
+using Lab.Application.Backup;
+using Lab.Application.System;
+using Lab.Domain;
+using Microsoft.EntityFrameworkCore;
+
+namespace Lab.Infrastructure.Backup;
+
+/// <param name="SealedPrivateKey">The private key, sealed.</param>
+public sealed record BackupKey(byte[] PublicKey, byte[] SealedPrivateKey, string KeyId);

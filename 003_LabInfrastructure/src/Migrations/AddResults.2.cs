@@ -1,0 +1,9 @@
+#nullable disable
+
+namespace Lab.Infrastructure.Migrations
+{
+    /// <inheritdoc />
+    public partial class AddResults : Microsoft.EntityFrameworkCore.Migrations.Migration
+    {
+    }
+}

@@ -1,0 +1,41 @@
+using Lab.Api.Health;
+using Lab.Api.Limits;
+using Lab.Application.Patients;
+using Lab.Application.Tests;
+using Lab.Application.Orders;
+using Lab.Application.Pdf;
+using Lab.Application.Services;
+using Lab.Application.Shared;
+using Lab.Domain.Enums;
+using Lab.Domain.Files;
+using Lab.Domain.Patients;
+using Lab.Infrastructure.Patients;
+using Lab.Infrastructure.Persistence;
+using Lab.Infrastructure.Printing;
+using Lab.Infrastructure.Reference;
+using Microsoft.AspNetCore.Http.HttpResults;
+using Microsoft.AspNetCore.RateLimiting;
+using Microsoft.EntityFrameworkCore;
+using Npgsql;
+
+namespace Lab.Api;
+
+public static partial class Endpoints
+{
+    private static IResult Pdf(HttpContext http, byte[] pdf)
+    {
+        // Browsers must not cache generated reports.
+        http.Response.Headers.CacheControl = "no-store";
+        return Results.File(pdf, "application/pdf");
+    }
+
+    private static IResult Saved(PatientSaveResult result)
+    {
+        var saved = result.Saved;
+        // A null Saved means the record may duplicate existing patients, so the candidates are
+        // returned with 409 Conflict instead of a saved patient.
+        return saved is null
+            ? Results.Json(new PossibleDuplicateDto("possible_duplicate", result.Candidates), statusCode: 409)
+            : Results.Ok(saved);
+    }
+}
