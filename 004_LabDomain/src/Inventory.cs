@@ -51,6 +51,14 @@ public static class Quantity
     public static string Format(decimal value) => value.ToString("#,0.###", System.Globalization.CultureInfo.InvariantCulture);
 }
 
+/// <summary>A purchase order is open until fully received (completed) or cancelled.</summary>
+public static class PurchaseStatus
+{
+    public const string Open = "open";
+    public const string Completed = "completed";
+    public const string Cancelled = "cancelled";
+}
+
 public sealed class PurchaseOrder : Entity
 {
     public string OrderNo { get; set; } = "";

@@ -25,8 +25,8 @@ public static class ResultValues
         if (birth is null || part.ResultType == ResultType.Text)
             return (null, null);
         return (
-            ReferenceRules.Match(part.Rules, ReferenceRange.Normal, sex, birth.Value, on),
-            ReferenceRules.Match(part.Rules, ReferenceRange.Critical, sex, birth.Value, on));
+            ReferenceRules.Match(part.Rules, RuleKind.Normal, sex, birth.Value, on),
+            ReferenceRules.Match(part.Rules, RuleKind.Critical, sex, birth.Value, on));
     }
 
     /// <summary>Reads a decimal the way it was typed. Arabic-Indic digits and the Arabic

@@ -5,6 +5,7 @@ namespace Lab.Application.Finance;
 /// <summary>
 /// Gross is decimal, so summing line prices keeps exact cents.
 /// </summary>
+#if false // repeats of InvoiceQueryDtos.cs and FinanceOpcionBDtos.cs, the shapes the server and the desktop use
 public sealed record InvoiceLineDto(
     Guid LineId,
     Guid OrderTestId,
@@ -43,6 +44,8 @@ public sealed record RefundDto(
     string? Reason,
     string ActorUsername,
     DateTimeOffset OccurredAt);
+
+#endif
 
 /// <summary>
 /// Record equality compares the four arrays by reference, so two separately built invoices with

@@ -1,4 +1,3 @@
-using Lab.Domain.Finance;
 
 namespace Lab.Application.Finance;
 

@@ -1,7 +1,4 @@
-using Lab.Application.Abstractions;
 using Lab.Domain;
-using Lab.Domain.Accounting;
-using Lab.Domain.Financial;
 
 namespace Lab.Application.Finance;
 

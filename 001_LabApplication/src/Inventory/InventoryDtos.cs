@@ -1,7 +1,9 @@
 namespace Lab.Application.Inventory;
 
 /// <summary>حصة من خطة الصرف: من تشغيلة/دفعة بكمية معيّنة.</summary>
+#if false // repeats Inventory.cs's IssueLotDto, the form the service uses
 public sealed record IssueLotDto(long LotId, string LotNo, string? ExpDate, decimal Quantity);
+#endif
 /// <summary>خطة صرف بـ FEFO — مقترح قابل للتعديل: تشغيلات مرتّبة بالأقرب انتهاءً + ما يلبّيه المخزون + العجز.</summary>
 public sealed record FefoPlanDto(IssueLotDto[] Lots, decimal Usable, decimal Short);
 /// <summary>تسوية مخزون يدوية بمعرفة قائد الفريق — قبول ناتج عد، إتلاف مكسور/منسكب، إرجاع تالف.</summary>

@@ -9,3 +9,6 @@ public sealed record NetworkDto(
     string? Fingerprint,
     string? ShortCode,
     ComputerDto[] Computers);
+
+/// <summary>A computer seen in the last sessions: how many people signed in there, and when last.</summary>
+public sealed record ComputerDto(string Name, int People, DateTimeOffset LastSeen);

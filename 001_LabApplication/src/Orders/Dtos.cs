@@ -1,6 +1,3 @@
-using Lab.Domain.Common;
-using Lab.Domain.Orders;
-using Lab.Domain.Pricing;
 
 namespace Lab.Application.Orders;
 

@@ -1,4 +1,3 @@
-using Lab.Domain.Entities;
 
 namespace Lab.Application.Results;
 

@@ -22,3 +22,11 @@ public sealed record UserDto(Guid Id, string Username, string? DisplayName,
   string[] Roles, Guid[] Departments);
 
 public sealed record CreateUserRequest(string Username, string? DisplayName, string[] Roles, Guid[] Departments);
+
+public sealed record TemporaryPasswordDto(Guid Id, string Username, string TemporaryPassword);
+
+public sealed record UpdateUserAccessRequest(string? DisplayName, string[] Roles, Guid[] Departments);
+
+/// <summary>One audit event; Actor is the username of whoever did it, null for the system.</summary>
+public sealed record AuditDto(long Id, DateTimeOffset OccurredAt, string? Actor, string Action,
+  string Entity, string? EntityId, string? Reason, string? Changes);

@@ -7,13 +7,13 @@ public sealed record CollectRequest(
     [property: Required] Guid IdempotencyKey,
     [property: Required] Guid OrderId,
     [property: Required, MinLength(1)] Guid[] OrderItemIds,
-    [property: Required, MaximumLength(60)] string SpecimenType,
-    [property: MaximumLength(200)] string? Notes);
+    [property: Required, MaxLength(60)] string SpecimenType,
+    [property: MaxLength(200)] string? Notes);
 
 /// <summary>A receiver's verdict on a tube.</summary>
 public sealed record ReceiveRequest(
     [property: Required, RegularExpression("^(ok|partial)$")] string Condition,
-    [property: MaximumLength(200)] string? Note,
+    [property: MaxLength(200)] string? Note,
     uint Version);
 
 /// <summary>A tube turned away, with the reason.</summary>

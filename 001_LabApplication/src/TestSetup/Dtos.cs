@@ -4,9 +4,9 @@ namespace Lab.Application.TestSetup;
 
 /// <summary>Renames a department.</summary>
 public sealed record RenameDepartmentRequest(
-    [property: Required, MaximumLength(100)] string NameEn,
-    [property: Required, MaximumLength(100)] string NameKu,
-    [property: Required, MaximumLength(100)] string NameAr);
+    [property: Required, MaxLength(100)] string NameEn,
+    [property: Required, MaxLength(100)] string NameKu,
+    [property: Required, MaxLength(100)] string NameAr);
 
 /// <summary>
 /// Converts wire DTOs into domain entities.

@@ -40,18 +40,16 @@ public sealed record ComponentDto(
     RuleDto[] Rules);
 
 /// <summary>
-/// One rule holds the limits for one sex, material and age band; ages are whole days, and each
-/// limit may be null.
+/// One normal or critical rule for one sex and age band (ReferenceRule); Low and High bound a
+/// number, Text is a choice part's answer, and each may be null.
 /// </summary>
 public sealed record RuleDto(
-    string Sex,              // "M" | "F" | "A"
-    string? Material,
-    int? AgeMinDays,
-    int? AgeMaxDays,
+    string Kind,
+    string Sex,
+    int AgeFrom,
+    string AgeFromUnit,
+    int? AgeTo,
+    string? AgeToUnit,
     decimal? Low,
     decimal? High,
-    decimal? CriticalLow,
-    decimal? CriticalHigh,
-    string? TextLow,
-    string? TextHigh,
-    bool IsDefault);
+    string? Text);

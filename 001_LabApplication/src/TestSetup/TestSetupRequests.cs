@@ -13,7 +13,7 @@ public sealed record SaveDraftRequest(
 public sealed record ApproveRequest(uint Version);
 
 /// <summary>Wire representation of a pre-commit validation problem returned when an approval is rejected.</summary>
-public sealed record SetupProblemDto(string Code, string? Component, int? Rule);
+public sealed record SetupProblemDto(string Code, string? Component, int? Rule = null);
 
 /// <summary>Wire input for creating a test department. Names are the trilingual
 /// display labels stored with the department header.</summary>
