@@ -313,7 +313,7 @@ public sealed class CashierViewModel : PageModel
             foreach (var dto in queue) Rows.Add(new InvoiceRow(dto));
             loaded = true;
             OnPropertyChanged(nameof(NothingFound));
-        }, error: null);
+        }, doneKey: null);
     }
 
     /// <summary>A search with a single match opens that bill at once.</summary>
@@ -399,7 +399,7 @@ public sealed class CashierViewModel : PageModel
     {
         InvoiceDto? loadedBill = null;
         // loadedBill is set only when RunAsync reports success, which the ! below relies on.
-        if (!await RunAsync(async () => loadedBill = await api.InvoiceAsync(id), error: null)) return;
+        if (!await RunAsync(async () => loadedBill = await api.InvoiceAsync(id), doneKey: null)) return;
         // Cash is reloaded before ShowBill so its Refresh sees the current session for
         // CanTakePayment.
         await ReloadCashAsync();
@@ -609,7 +609,7 @@ public sealed class CashierViewModel : PageModel
     private async Task ShowReceiptAsync(Guid paymentId)
     {
         ReceiptDto? loadedReceipt = null;
-        if (!await RunAsync(async () => loadedReceipt = await api.ReceiptAsync(paymentId), error: null)) return;
+        if (!await RunAsync(async () => loadedReceipt = await api.ReceiptAsync(paymentId), doneKey: null)) return;
         ShowReceiptData(loadedReceipt!);
     }
 
@@ -662,7 +662,7 @@ public sealed class CashierViewModel : PageModel
         // Captured so the recorded payment is the one actually printed, even if receipt changes
         // during the await.
         var shown = receipt;
-        if (!await RunAsync(async () => count = await api.ReceiptPrintedAsync(shown.PaymentId), error: null))
+        if (!await RunAsync(async () => count = await api.ReceiptPrintedAsync(shown.PaymentId), doneKey: null))
             return;
 
         // The count comes from the server's reply, not from a local increment.

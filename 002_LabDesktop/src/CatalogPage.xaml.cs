@@ -24,3 +24,9 @@ public sealed class PatientRow(Lab.Application.Patients.PatientDto dto) : Observ
         OnPropertyChanged(nameof(SexText));
     }
 }
+
+/// <summary>The catalogue page; its DataContext is the CatalogViewModel.</summary>
+public partial class CatalogPage : System.Windows.Controls.Page
+{
+    public CatalogPage() => InitializeComponent();
+}

@@ -24,7 +24,7 @@ public interface IReportDevice
     Task<bool> PrintAsync(byte[] pdf, string title);
 
     /// <summary>Saves a digitally-signed PDF to disk — the copy behind a digitize action.</summary>
-    string SaveAs(byte[] pdf, string fileName);
+    string? SaveAs(byte[] pdf, string fileName);
 }
 
 /// <summary>Renders the specimen's sticker. The app does not touch a printer.</summary>

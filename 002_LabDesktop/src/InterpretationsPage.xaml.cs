@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Lab.Desktop.Localization;
 using Lab.Desktop.Services;
-using Lab.Desktop.Theme;
 
 namespace Lab.Desktop;
 
@@ -67,7 +66,7 @@ public sealed class InterpretationsViewModel : PageModel
     {
         await RunAsync(async () =>
         {
-            var entries = await api.InterpretationsAsync(includeInactive: true);
+            var entries = await api.InterpretationsAsync(all: true);
             var tests = await api.TestSetupListAsync();
             // Tests is rebuilt with every choice unticked, so the refill below is what restores
             // the selected entry's ticks.

@@ -168,7 +168,7 @@ public sealed class InventoryViewModel : PageModel
 		var issueId = IssueItemId;
 		var draftId = DraftItemId;
 
-		items = await api.InventoryItemsAsync(includeInactive: false);
+		items = await api.InventoryItemsAsync(activeOnly: false);
 		ItemChoices.Clear();
 		foreach (var i in items.Where(i => i.IsActive))
 			ItemChoices.Add(new(i.Id, $"{i.Code} — {i.Name} ({i.Unit})"));
@@ -291,7 +291,7 @@ public sealed class InventoryViewModel : PageModel
 		// previous selection stays on screen.
 		if (!await RunAsync(async () =>
 		{
-			lots = await api.LotsAsync(row.Dto.Id, includeEmpty: false);
+			lots = await api.LotsAsync(row.Dto.Id, all: false);
 			lastMovements = await api.StockMovementsAsync(row.Dto.Id, to.AddDays(-90), to);
 		}))
 			return;
@@ -324,7 +324,7 @@ public sealed class InventoryViewModel : PageModel
 		// rejecting a lot and cancelling a purchase.
 		if (reason.Length < 3) { Say("reason_required", true); return; }
 		// Zero is accepted only for a count. Waste and expired need a non-zero quantity.
-		if (!QuantityText.TryParse(LotQuantity, out var quantity, allowZero: kind == "count"))
+		if (!QuantityText.TryParse(LotQuantity, out var quantity, zero: kind == "count"))
 		{ Say("quantity_invalid", true); return; }
 
 		// الإتلاف والانتهاء تخفيضان؛ الجرد يضبط إلى العدّ، فالتأكيد يميّزهما
@@ -423,6 +423,8 @@ public sealed class InventoryViewModel : PageModel
 	bool itemActive = true;
 
 	Guid? itemId;
+	/// <summary>An existing item is open in the editor (not a new one).</summary>
+	public bool EditingItem => itemId is not null;
 	uint itemVersion;
 
 	void FillItem(InventoryItemDto? i)
@@ -446,7 +448,7 @@ public sealed class InventoryViewModel : PageModel
 	{
 		if (ItemCode.Trim().Length == 0 || ItemName.Trim().Length == 0 || ItemUnit.Trim().Length == 0)
 		{ Say("item_fields_required", true); return; }
-		if (!QuantityText.TryParse(ItemMin, out var min, allowZero: true))
+		if (!QuantityText.TryParse(ItemMin, out var min, zero: true))
 		{ Say("quantity_invalid", true); return; }
 		// الصفر في النموذج المختار يعني مخزناً مشتركاً، والخادم يقبل null لا الصفر
 		var department = ItemDepartmentId is { } d && d != Guid.Empty ? (Guid?)d : null;
@@ -825,7 +827,7 @@ public sealed class InventoryViewModel : PageModel
 		if (!await RunAsync(async () => after = await api.ReceiveGoodsAsync(id, new(
 			invoice.Length == 0 ? null : invoice,
 			lines.ToArray(),
-			ExpectedVersion: current.Version))))
+			Version: current.Version))))
 			return;
 		await LoadPurchasesAsync();
 		// The order is redrawn from the server's reply, so its receipts and remaining lines
@@ -903,6 +905,8 @@ public sealed class InventoryViewModel : PageModel
 	bool supplierActive = true;
 
 	Guid? supplierId;
+	/// <summary>An existing supplier is open in the editor (not a new one).</summary>
+	public bool EditingSupplier => supplierId is not null;
 	uint supplierVersion;
 
 	async Task LoadSuppliersAsync()

@@ -1,3 +1,4 @@
+using System.IO;
 using Lab.Application;
 using Lab.Application.Network;
 using Lab.Application.Backup;
@@ -227,7 +228,7 @@ Archive = new ArchiveViewModel(api);
             // EndSessionAsync, such as "IdleLocked" or "SessionEnded", stays on the sign-in
             // screen.
             if (authErrorKey is "DisconnectedHint" or "DatabaseDown" or "Err_certificate_unknown" or "Err_certificate_changed") ShowAuthError(null);
-            Stage = setup.NeedsAdministrator ? Stage.Welcome : Stage.SignIn;
+            Stage = setup.NeedsAdministrator ? Stage.Setup : Stage.Login;
         }
         catch (ApiException ex)
         {

@@ -1,10 +1,6 @@
 using System.Windows;
 
 using Lab.Application.Orders;
-using Lab.Application.Protocols;
-using Lab.Application.Tests;
-using Lab.Domain.Tests;
-using Lab.Desktop.Pricing;
 using Lab.Domain;
 
 using WpfMessageBox = System.Windows.MessageBox;

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Lab.Desktop.Localization;
 using Lab.Desktop.Services;
-using Lab.Desktop.Theme;
 using Lab.Application.Patients;
 
 namespace Lab.Desktop;
@@ -141,4 +140,10 @@ public sealed class SupplierRow(Lab.Application.Inventory.SupplierDto dto) : Obs
     /// </summary>
     public string Detail => string.Join(" · ", new[] { Dto.Phone, Dto.Address, Dto.Note }.Where(x => !string.IsNullOrEmpty(x)));
     public void Retitle() => OnPropertyChanged(nameof(Title));
+}
+
+/// <summary>The patients page; its DataContext is the PatientsViewModel.</summary>
+public partial class PatientsPage : System.Windows.Controls.Page
+{
+    public PatientsPage() => InitializeComponent();
 }

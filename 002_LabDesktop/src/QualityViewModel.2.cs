@@ -463,6 +463,8 @@ public sealed class QualityViewModel : PageModel
     public ObservableCollection<NamedChoice> MaintenanceKinds { get; } = new();
 
     private Guid? instrumentId;
+    /// <summary>An existing instrument is open in the editor (not a new one).</summary>
+    public bool EditingInstrument => instrumentId is not null;
     private uint instrumentVersion;
     private string instrumentCode = "", instrumentName = "", instrumentModel = "", instrumentSerial = "", instrumentKind = "simulator";
     private Guid? instrumentDepartmentId;

@@ -16,7 +16,7 @@ public static class Theme
     /// </summary>
     public static void Apply(string theme)
     {
-        var app = Application.Current;
+        var app = System.Windows.Application.Current;
         // Without a running Application there are no resources to swap.
         if (app is null) return;
 

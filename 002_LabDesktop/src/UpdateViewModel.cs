@@ -1,3 +1,4 @@
+using System.IO;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Reflection;
@@ -199,7 +200,7 @@ public sealed class UpdateViewModel : PageModel
                 // A file whose fingerprint does not match is removed before the error, so it can
                 // never be started.
                 File.Delete(file);
-                throw new ApiException("update_damaged");
+                throw new ApiException("update_damaged", 0);
             }
         }))
             return;

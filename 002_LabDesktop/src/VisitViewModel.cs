@@ -1,4 +1,4 @@
-using Lab.Application.Admin;
+using System.IO;
 using Lab.Application.Finance;
 using Lab.Application.Laboratory;
 using Lab.Application.Orders;
@@ -167,9 +167,9 @@ public sealed class VisitViewModel : PageModel
         if (result is not { } r)
             return;
         // The visit is reset before the message is shown, because StartAsync clears the message.
-        if (r.StartAfter)
+        if (r.Changed)
             await StartAsync();
-        SayText(r.Said, r.Green);
+        SayText(r.Message, r.IsError);
     }
 
     // ------------------------------------------------------------------ life
@@ -278,13 +278,13 @@ public sealed class VisitViewModel : PageModel
         var phoneValue = Phone.Trim();
         return (new(
             FullName: FullName.Trim(),
-            DateOfBirth: null,
-            Age: age,
+            BirthDate: null,
+            AgeValue: age,
             AgeUnit: AgeUnit,
             Sex: Sex,
             Phone: phoneValue.Length == 0 ? null : phoneValue,
-            ExternalId: null,
-            Mrn: null,
+            Address: null,
+            Notes: null,
             ConfirmedNotDuplicate: confirmedNotDuplicate), null);
     }
 

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
@@ -5,7 +6,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Lab.Application;
 using Lab.Application.Archive;
-using Lab.Application.Audit;
 using Lab.Application.Backup;
 using Lab.Application.Dashboard;
 using Lab.Application.Finance;
@@ -314,7 +314,7 @@ public sealed partial class LabApiClient
 
     // ---- Audit trail (Slice 15 task 7)
     public Task<List<AuditDto>> AuditAsync(int take = 200) =>
-        SendAsync<List<AuditDto>>(HttpMethod.Get, $"api/audit?take={take}");
+        SendAsync<List<AuditDto>>(HttpMethod.Get, $"api/audit?limit={take}");
 
     // ---- Patients (Slice 29 task 2)
     /// Empty `query` lists per the server's rule (newest first, capped).

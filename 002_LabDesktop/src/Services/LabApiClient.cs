@@ -1,3 +1,5 @@
+using System.Net.Http;
+using System.Text.Json;
 using Lab.Application.Patients;
 
 namespace Lab.Desktop.Services;
@@ -28,3 +30,40 @@ public sealed class ApiException : Exception
 }
 
 public sealed record PatientSaveOutcome(PatientDto Saved, PatientDto[] Candidates);
+
+public sealed partial class LabApiClient
+{
+    /// One request with the client's rules: the body goes as JSON (content as it is), and a write
+    /// that may wait is kept in the outbox when the server cannot be reached (Slice 61.2).
+    private async Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, object? body = null,
+        bool raiseSessionEnded = true, TimeSpan? wait = null, bool keepOffline = true)
+    {
+        byte[]? bytes = null;
+        string? type = null;
+        if (body is HttpContent content)
+        {
+            bytes = await content.ReadAsByteArrayAsync();
+            type = content.Headers.ContentType?.ToString();
+        }
+        else if (body is not null)
+        {
+            bytes = JsonSerializer.SerializeToUtf8Bytes(body, JsonSerializerOptions.Web);
+            type = "application/json; charset=utf-8";
+        }
+        // A write that may wait carries its key from the first attempt, so a replay of one that
+        // did land is not done twice.
+        var write = method != HttpMethod.Get && MayWait(path);
+        var key = write ? Guid.NewGuid().ToString("N") : null;
+        try { return await SendRawAsync(method, path, bytes, type, key, raiseSessionEnded, wait); }
+        catch (ApiException e) when (e.Code == ApiException.Offline && write && keepOffline
+            && Outbox is { } outbox && Owner is { } owner && token is not null)
+        {
+            outbox.Add(new OutboxItem
+            {
+                Server = server, Owner = owner, Method = method.Method, Path = path,
+                Body = bytes, ContentType = type, Key = key!, SavedAt = DateTimeOffset.UtcNow,
+            });
+            throw new ApiException("kept_offline", 0);
+        }
+    }
+}
