@@ -22,6 +22,15 @@ public enum SetupMode
     Uninstall
 }
 
+/// <summary>What the user chose: the mode, a lab computer's server address, and a backup kit to restore with its password.</summary>
+public sealed record SetupChoice(SetupMode Mode, string? ServerAddress = null, string? BackupFile = null, string? BackupPassword = null);
+
+/// <summary>A step that failed; Key names its text in SetupText.</summary>
+public sealed class SetupException(string key) : Exception(key)
+{
+    public string Key { get; } = key;
+}
+
 public static class SetupNames
 {
     public const string PostgresService = "ShowDayLab-PostgreSQL";

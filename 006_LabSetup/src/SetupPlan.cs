@@ -249,7 +249,7 @@ public static class SetupPlan
 
     /// <summary>What the head computer's address box will accept. A bare host means the usual port;
     /// anything with a path, query or user part is no good.</summary>
-    public static string ServerAddress(string text)
+    public static string? ServerAddress(string text)
     {
         var address = (text ?? "").Trim();
         if (address.Length == 0)

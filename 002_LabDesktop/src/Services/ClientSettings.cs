@@ -47,7 +47,7 @@ public sealed class ClientSettings
     /// used, and only while the user has no settings file of their own.
     /// </summary>
     public static string MachineDefaultsFile => Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "TalroRo",
+        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ElraVanLab",
         "client-defaults.json");
 
     public static ClientSettings Load(string? file = null, string? machineDefaults = null)
