@@ -26,7 +26,7 @@ public sealed class PatientRow(Lab.Application.Patients.PatientDto dto) : Observ
 }
 
 /// <summary>The catalogue page; its DataContext is the CatalogViewModel.</summary>
-public partial class CatalogPage : System.Windows.Controls.Page
+public partial class CatalogPage : System.Windows.Controls.UserControl
 {
     public CatalogPage() => InitializeComponent();
 }

@@ -143,7 +143,7 @@ public sealed class SupplierRow(Lab.Application.Inventory.SupplierDto dto) : Obs
 }
 
 /// <summary>The patients page; its DataContext is the PatientsViewModel.</summary>
-public partial class PatientsPage : System.Windows.Controls.Page
+public partial class PatientsPage : System.Windows.Controls.UserControl
 {
     public PatientsPage() => InitializeComponent();
 }
