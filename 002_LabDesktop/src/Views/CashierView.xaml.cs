@@ -1,0 +1,7 @@
+namespace Lab.Desktop;
+
+/// <summary>The cashier page; its DataContext is the CashierViewModel (CashierPage.xaml.cs).</summary>
+public partial class CashierView : System.Windows.Controls.UserControl
+{
+    public CashierView() => InitializeComponent();
+}
