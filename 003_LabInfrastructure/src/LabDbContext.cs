@@ -6,6 +6,70 @@ namespace Lab.Infrastructure;
 
 public sealed partial class LabDbContext : DbContext
 {
+    private readonly Lab.Application.IClock cby;
+
+    public LabDbContext(DbContextOptions<LabDbContext> options, Lab.Application.IClock clock) : base(options) => cby = clock;
+
+    public DbSet<Department> Departments => Set<Department>();
+    public DbSet<User> Users => Set<User>();
+    public DbSet<Role> Roles => Set<Role>();
+    public DbSet<RolePermission> RolePermissions => Set<RolePermission>();
+    public DbSet<UserDepartment> UserDepartments => Set<UserDepartment>();
+    public DbSet<Session> Sessions => Set<Session>();
+    public DbSet<AuditEvent> AuditEvents => Set<AuditEvent>();
+    public DbSet<IdempotentRequest> IdempotentRequests => Set<IdempotentRequest>();
+    public DbSet<LicenseRecord> LicenseRecords => Set<LicenseRecord>();
+    public DbSet<LaboratorySettings> LaboratorySettings => Set<LaboratorySettings>();
+    public DbSet<LaboratoryImage> LaboratoryImages => Set<LaboratoryImage>();
+    public DbSet<Patient> Patients => Set<Patient>();
+    public DbSet<ReferringDoctor> ReferringDoctors => Set<ReferringDoctor>();
+    public DbSet<TestDefinition> Tests => Set<TestDefinition>();
+    public DbSet<TestPanel> Panels => Set<TestPanel>();
+    public DbSet<TestPanelItem> CatalogTestPanelItems => Set<TestPanelItem>();
+    public DbSet<TestVersion> TestVersions => Set<TestVersion>();
+    public DbSet<TestComponent> TestComponents => Set<TestComponent>();
+    public DbSet<Order> Orders => Set<Order>();
+    public DbSet<OrderItem> OrderItems => Set<OrderItem>();
+    public DbSet<Specimen> Specimens => Set<Specimen>();
+    public DbSet<SpecimenItem> SpecimenItems => Set<SpecimenItem>();
+    public DbSet<SpecimenEvent> SpecimenEvents => Set<SpecimenEvent>();
+    public DbSet<LabResult> Results => Set<LabResult>();
+    public DbSet<ResultVersion> ResultVersions => Set<ResultVersion>();
+    public DbSet<ResultValue> ResultValues => Set<ResultValue>();
+    public DbSet<CriticalCall> CriticalCalls => Set<CriticalCall>();
+    public DbSet<Interpretation> Interpretations => Set<Interpretation>();
+    public DbSet<ReportTemplate> ReportTemplates => Set<ReportTemplate>();
+    public DbSet<ReportVersion> ReportVersions => Set<ReportVersion>();
+    public DbSet<ReportFile> ReportFiles => Set<ReportFile>();
+    public DbSet<ReportOutput> ReportOutputs => Set<ReportOutput>();
+    public DbSet<Invoice> Invoices => Set<Invoice>();
+    public DbSet<InvoiceLine> InvoiceLines => Set<InvoiceLine>();
+    public DbSet<DiscountRequest> DiscountRequests => Set<DiscountRequest>();
+    public DbSet<Payment> Payments => Set<Payment>();
+    public DbSet<Refund> Refunds => Set<Refund>();
+    public DbSet<CashSession> CashSessions => Set<CashSession>();
+    public DbSet<CashMovement> CashMovements => Set<CashMovement>();
+    public DbSet<ExpenseCategory> ExpenseCategories => Set<ExpenseCategory>();
+    public DbSet<Expense> Expenses => Set<Expense>();
+    public DbSet<JournalEntry> JournalEntries => Set<JournalEntry>();
+    public DbSet<JournalLine> JournalLines => Set<JournalLine>();
+    public DbSet<Account> Accounts => Set<Account>();
+    public DbSet<FinancePeriodLock> FinancePeriodLocks => Set<FinancePeriodLock>();
+    public DbSet<ReceiptPrint> ReceiptPrints => Set<ReceiptPrint>();
+    public DbSet<InventoryItem> InventoryItems => Set<InventoryItem>();
+    public DbSet<InventoryLot> InventoryLots => Set<InventoryLot>();
+    public DbSet<Supplier> Suppliers => Set<Supplier>();
+    public DbSet<SupplierPayment> SupplierPayments => Set<SupplierPayment>();
+    public DbSet<PurchaseOrder> PurchaseOrders => Set<PurchaseOrder>();
+    public DbSet<GoodsReceipt> GoodsReceipts => Set<GoodsReceipt>();
+    public DbSet<StockMovement> StockMovements => Set<StockMovement>();
+    public DbSet<StockIssue> StockIssues => Set<StockIssue>();
+    public DbSet<Instrument> Instruments => Set<Instrument>();
+    public DbSet<MaintenanceEvent> MaintenanceEvents => Set<MaintenanceEvent>();
+    public DbSet<QcControl> QcControls => Set<QcControl>();
+    public DbSet<QcRun> QcRuns => Set<QcRun>();
+    public DbSet<InstrumentMessage> InstrumentMessages => Set<InstrumentMessage>();
+
     /// <summary>
     /// This method maps each domain type to a table and its keys, indexes and checks. Nearly every
     /// link to users and records uses Restrict, so referenced rows cannot be deleted through their
@@ -719,9 +783,18 @@ public sealed partial class LabDbContext : DbContext
             e.HasData(Permissions.All.Select(p => new Permission { Code = p.Key, Area = p.Value }));
         });
 
-        b.Entity<RolePermission>(e => e.ToTable("role_permissions"));
-        b.Entity<UserRole>(e => e.ToTable("user_roles"));
-        b.Entity<UserDepartment>(e => e.ToTable("user_departments"));
+        b.Entity<RolePermission>(e =>
+        {
+            e.ToTable("role_permissions");
+            e.HasKey(x => new { x.PermissionCode, x.RoleId });
+            // Each seeded role gets its grants from the same list.
+            e.HasData(Permissions.Roles.SelectMany(r => r.Permissions.Select(p => new RolePermission
+            {
+                RoleId = Permissions.RoleId(r.Code), PermissionCode = p
+            })));
+        });
+        b.Entity<UserRole>(e => { e.ToTable("user_roles"); e.HasKey(x => new { x.UserId, x.RoleId }); });
+        b.Entity<UserDepartment>(e => { e.ToTable("user_departments"); e.HasKey(x => new { x.UserId, x.DepartmentId }); });
 
         b.Entity<Session>(e =>
         {

@@ -247,3 +247,8 @@ public static class FinanceNumber
         kind + day.ToString("yyMMdd", System.Globalization.CultureInfo.InvariantCulture)
             + "-" + count.ToString("0000", System.Globalization.CultureInfo.InvariantCulture);
 }
+/// A department code as the books show it: trimmed and upper-case; no code reads as empty.
+public static class DepartmentCodes
+{
+    public static string Normalize(string? code) => (code ?? "").Trim().ToUpperInvariant();
+}

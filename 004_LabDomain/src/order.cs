@@ -10,6 +10,14 @@ public static class OrderPriority
     public static readonly IReadOnlySet<string> All = new HashSet<string> { Routine, Urgent };
 }
 
+/// <summary>Order states a tube is refused for; a live order is "active".</summary>
+public static class OrderStatus
+{
+    public const string Cancelled = "cancelled";
+    public const string Completed = "completed";
+    public const string NeedsAttention = "needs_attention";
+}
+
 public sealed class Order : Entity, IArchivable
 {
     /// <summary>ژمارەی دیار: yyMMdd-0001.</summary>

@@ -12,7 +12,7 @@ public sealed record CollectRequest(
 
 /// <summary>A receiver's verdict on a tube.</summary>
 public sealed record ReceiveRequest(
-    [property: Required, RegularExpression("^(ok|partial)$")] string Condition,
+    [property: Required, RegularExpression("^(acceptable|hemolyzed|lipemic|icteric|clotted|insufficient_volume|other)$")] string Condition,
     [property: MaxLength(200)] string? Note,
     uint Version);
 

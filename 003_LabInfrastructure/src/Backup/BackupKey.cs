@@ -1,9 +1,7 @@
 using System.Security.Cryptography;
 using System.Text.Json;
 using Lab.Application;
-using Lab.Application.Auth;
 using Lab.Application.Backup;
-using Lab.Application.System;
 using Lab.Domain;
 using Microsoft.EntityFrameworkCore;
 

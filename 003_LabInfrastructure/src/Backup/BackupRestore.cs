@@ -78,7 +78,7 @@ public static class BackupRestore
         // whole of it is never held in memory at once, and a damaged one stops it.
         BackupManifest manifest;
         using (var process = PgTools.Start(restore, target, ["--dbname=" + database, "--no-owner", "--no-privileges",
-                   "--exit-on-error", "--single-transaction"], redirectInput: true))
+                   "--exit-on-error", "--single-transaction"], input: true, output: false))
         {
             // Stderr is drained from the start so pg_restore cannot stall on a full error pipe
             // while its input is written.

@@ -118,7 +118,7 @@ public static class Billing
     /// which has one empty side — would corrupt every report it ever enters, so it is
     /// refused here rather than trusted to the caller.
     /// </summary>
-    public static void Post(LabDbContext db, DateTimeOffset now, Guid? actor, string kind, string? reference, IReadOnlyCollection<JournalLine> lines)
+    public static void Post(LabDbContext db, DateTimeOffset now, Guid? actor, string kind, string? reference, params IReadOnlyCollection<JournalLine> lines)
     {
         var balanced = lines.Sum(l => l.Debit) == lines.Sum(l => l.Credit);
         // Every line needs exactly one positive side and no negative side. A zero-amount line is

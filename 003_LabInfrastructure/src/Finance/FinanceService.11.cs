@@ -1,5 +1,4 @@
 using Lab.Application.Finance;
-using Lab.Application.Persistence;
 using Lab.Domain;
 using Microsoft.EntityFrameworkCore;
 
@@ -9,12 +8,12 @@ public sealed partial class FinanceService
 {
     public async Task<CashSessionDto> GetAsync(CashSession s, CancellationToken ct)
     {
-        var moves = await cet.CashMovements.AsNoTracking()
+        var moves = await db.CashMovements.AsNoTracking()
             .Where(m => m.CashSessionId == s.Id)
             .GroupBy(m => m.Kind)
             .Select(g => new { Kind = g.Key, Sum = g.Sum(m => m.Amount), Count = g.Count() })
             .ToListAsync(ct);
-        var user = await cet.Users.AsNoTracking()
+        var user = await db.Users.AsNoTracking()
             .Where(u => u.Id == s.CashierId)
             .Select(u => u.DisplayName)
             .SingleAsync(ct);

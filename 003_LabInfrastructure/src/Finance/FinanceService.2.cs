@@ -72,7 +72,7 @@ public sealed partial class FinanceService
         // One save, so the closed session, the journal entry and the audit row are committed
         // together or not at all.
         await db.SaveChangesAsync(ct);
-        return await ToDtoAsync(session, ct);
+        return await GetAsync(session, ct);
     }
 
     /// <summary>Cash sessions opened in the chosen range, newest first, at most 500.</summary>
@@ -89,7 +89,7 @@ public sealed partial class FinanceService
         foreach (var s in rows)
         {
             // The awaits stay sequential because one DbContext cannot run queries in parallel.
-            result.Add(await ToDtoAsync(s, ct));
+            result.Add(await GetAsync(s, ct));
         }
         return result;
     }

@@ -11,19 +11,19 @@ public sealed partial class FinanceService
         IEnumerable<Guid> ids, CancellationToken ct)
     {
         var list = ids.Distinct().ToArray();
-        return await cet.Invoices.AsNoTracking().Where(x => list.Contains(x.Id))
+        return await db.Invoices.AsNoTracking().Where(x => list.Contains(x.Id))
             .ToDictionaryAsync(x => x.Id, x => (x.InvoiceNo, x.Gross), ct);
     }
 
     private async Task<Dictionary<Guid, string>> NamesAsync(IEnumerable<Guid> ids, CancellationToken ct)
     {
         var list = ids.Where(id => id != Guid.Empty).Distinct().ToArray();
-        return await cet.Users.AsNoTracking().Where(u => list.Contains(u.Id))
+        return await db.Users.AsNoTracking().Where(u => list.Contains(u.Id))
             .ToDictionaryAsync(u => u.Id, u => u.DisplayName, ct);
     }
 
     private Task<Dictionary<Guid, string>> DepartmentCodesAsync(CancellationToken ct) =>
-        cet.Departments.AsNoTracking().ToDictionaryAsync(d => d.Id, d => d.Code, ct);
+        db.Departments.AsNoTracking().ToDictionaryAsync(d => d.Id, d => d.Code, ct);
 
     /// <summary>
     /// An unresolved requester shows as an empty string; an unresolved decider or payer shows as
@@ -40,7 +40,7 @@ public sealed partial class FinanceService
 
     private (DateOnly From, DateOnly To) Days(DateOnly? from, DateOnly? to)
     {
-        var today = LabCalendar.Day(ceu.UtcNow);
+        var today = LabCalendar.Day(clock.UtcNow);
         // A missing bound takes the other bound's value, giving a single-day range; with neither
         // bound, the range is today.
         var f = from ?? to ?? today; var t = to ?? from ?? today;

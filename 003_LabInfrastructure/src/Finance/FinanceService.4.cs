@@ -8,7 +8,15 @@ namespace Lab.Infrastructure.Finance;
 public sealed partial class FinanceService
 {
     /// <summary>استرداد نقدی سرور فقط وقتی می‌گوید موجودی کافی است؛ مراجع خیال موجودی نیست</summary>
-    public Task<(Refund Refund, string InvoiceNo)> PayRefundAsync(
+    public async Task<RefundDto> PayRefundAsync(Guid refundId, Guid actor, uint version, CancellationToken ct)
+    {
+        await license.EnsureCanRecordAsync(ct);
+        var (refund, invoiceNo) = await PayRefundCoreAsync(refundId, actor, version, ct);
+        var names = await NamesAsync([refund.RequestedBy, refund.DecidedBy ?? Guid.Empty, actor], ct);
+        return ToDto(refund, invoiceNo, names);
+    }
+
+    private Task<(Refund Refund, string InvoiceNo)> PayRefundCoreAsync(
         Guid refundId, Guid actor, uint version, CancellationToken ct)
         => db.Database.CreateExecutionStrategy().ExecuteAsync(async () =>
         {

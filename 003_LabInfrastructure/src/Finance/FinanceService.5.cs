@@ -32,4 +32,14 @@ public sealed partial class FinanceService
     public async Task<List<ExpenseCategoryDto>> List(CancellationToken ct)
         => await db.ExpenseCategories.AsNoTracking().OrderBy(c => c.Name)
             .Select(c => new ExpenseCategoryDto(c.Id, c.Name, c.IsActive, c.Version)).ToListAsync(ct);
+
+    /// <summary>Expenses of the chosen lab days, newest first.</summary>
+    public async Task<List<ExpenseDto>> ExpensesAsync(DateOnly? from, DateOnly? to, CancellationToken ct)
+    {
+        var (first, last) = Days(from, to);
+        var rows = await db.Expenses.AsNoTracking().Where(e => e.Day >= first && e.Day <= last).OrderByDescending(e => e.CreatedAt).ToListAsync(ct);
+        var categories = await db.ExpenseCategories.AsNoTracking().ToDictionaryAsync(c => c.Id, c => c.Name, ct);
+        var names = await NamesAsync(rows.Select(e => e.RecordedBy), ct);
+        return rows.Select(e => new ExpenseDto(e.Id, e.ExpenseNo, e.Day, categories.GetValueOrDefault(e.CategoryId, ""), e.Amount, e.Source, e.Note, names.GetValueOrDefault(e.RecordedBy, ""), e.CreatedAt)).ToList();
+    }
 }

@@ -10,14 +10,14 @@ public sealed partial class FinanceService
     public async Task<List<OutstandingDto>> OutstandingAsync(CancellationToken ct = default)
     {
         // Runs first so invoices billed from old orders appear in this list.
-        await BillOldOrdersAsync(ct);
+        await CatchUpArgReleasedAsync(ct);
         // Negative balances are listed too: gross 100, discount 10, paid 120, refunded 0 gives
         // -30. The inner join drops invoices with no matching patient.
-        var items = await _db.Invoices
+        var items = await db.Invoices
             .AsNoTracking()
             .Where(i => i.Gross - i.Discount - i.Paid + i.Refunded != 0)
             .Join(
-                _db.Patients,
+                db.Patients,
                 i => i.PatientId,
                 p => p.Id,
                 (i, p) => new { i, p }
@@ -37,25 +37,27 @@ public sealed partial class FinanceService
         return items;
     }
 
+#if false // a repeat of DecideRefundAsync's approval with no caller; its ApproveRefundCoreAsync was never written
     /// <summary>Approves a refund request inside the execution strategy, then maps it with the names of requester, decider and actor.</summary>
     public async Task<RefundDto> ApproveRefundAsync(Guid refundId, uint version, Guid actor, CancellationToken ct)
     {
-        await _recordGuard.EnsureCanRecordAsync(ct);
+        await license.EnsureCanRecordAsync(ct);
         // A retrying strategy may run the delegate again, so the whole approval sits inside it and
         // the name lookup stays outside.
-        var (refund, reason) = await _db.Database.CreateExecutionStrategy()
+        var (refund, reason) = await db.Database.CreateExecutionStrategy()
             .ExecuteAsync(() => ApproveRefundCoreAsync(refundId, version, actor, ct));
         var names = await NamesAsync([refund.RequestedBy, refund.DecidedBy ?? Guid.Empty, actor], ct);
         return ToDto(refund, reason, names);
     }
+#endif
 
     public async Task<List<PeriodLockDto>> PeriodLockListAsync(CancellationToken ct)
     {
         // Inner join: a lock whose LockedBy matches no user is left out. Newest month comes first,
         // with no limit.
-        var items = await _db.FinancePeriodLocks.AsNoTracking()
+        var items = await db.FinancePeriodLocks.AsNoTracking()
             .Join(
-                _db.Users,
+                db.Users,
                 l => l.LockedBy,
                 u => u.Id,
                 (l, u) => new { l, u }

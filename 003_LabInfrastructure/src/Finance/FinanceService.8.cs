@@ -9,13 +9,13 @@ public sealed partial class FinanceService
     public async Task<List<InvoiceRowDto>> InvoicesAsync(string? query, bool owing, int? take, CancellationToken ct)
     {
         // Runs first so that invoices for newly billed older orders are listed.
-        await BillOldOrdersAsync(ct);
+        await CatchUpArgReleasedAsync(ct);
         // Defaults to 100; 0 becomes 1 and 500 becomes 300.
         var t = Math.Clamp(take ?? 100, 1, 300);
-        var invoices = _db.Invoices
+        var invoices = db.Invoices
             .AsNoTracking()
-            .Join(_db.Orders, i => i.OrderId, o => o.Id, (i, o) => new { i, o })
-            .Join(_db.Patients, x => x.i.PatientId, p => p.Id, (x, p) => new { x.i, Status = x.o.Status, PatientNo = p.PatientNo, FullName = p.FullName, NameKey = p.NameKey });
+            .Join(db.Orders, i => i.OrderId, o => o.Id, (i, o) => new { i, o })
+            .Join(db.Patients, x => x.i.PatientId, p => p.Id, (x, p) => new { x.i, Status = x.o.Status, PatientNo = p.PatientNo, FullName = p.FullName, NameKey = p.NameKey });
 
         var q = query?.Trim() ?? "";
         if (q.Length > 0)

@@ -1,5 +1,4 @@
 using Lab.Application;
-using Lab.Application.Abstract;
 using Lab.Application.Finance;
 using Lab.Domain;
 using Microsoft.EntityFrameworkCore;
@@ -14,8 +13,8 @@ public sealed partial class FinanceService
 
 		// 1. **One query**: every journal line in the window as a flat row
 		//    the figures below can read.
-		var rows = await (from l in cet.JournalLines.AsNoTracking()
-		join e in cet.JournalEntries on l.EntryId equals e.Id
+		var rows = await (from l in db.JournalLines.AsNoTracking()
+		join e in db.JournalEntries on l.EntryId equals e.Id
 		where e.Day >= first && e.Day <= last
 		select new
 		{
@@ -82,7 +81,7 @@ public sealed partial class FinanceService
 		// missing from the codes map takes Normalize(null).
 		var departments = (from x in rows
 					where x.AccountCode == revenueCode
-					group x by x.DepartmentId).Select(g => new DepartmentRevenueDto(g.Key, g.Key is Guid id ? (codes.GetValueOrDefault(id) ?? Lab.Domain.DepartmentCodes.Normalize(null)) : string.Empty, g.Sum(x => x.Credit - x.Debit)))
+					group x by x.DepartmentId).Select(g => new DepartmentRevenueDto(g.Key is Guid id ? (codes.GetValueOrDefault(id) ?? Lab.Domain.DepartmentCodes.Normalize(null)) : string.Empty, g.Sum(x => x.Credit - x.Debit)))
 			.OrderByDescending((DepartmentRevenueDto d) => d.Revenue)
 			.ToArray();
 
@@ -91,7 +90,7 @@ public sealed partial class FinanceService
 		var (start, end) = (Lab.Domain.LabCalendar.Start(first), Lab.Domain.LabCalendar.Start(last.AddDays(1)));
 		// The window is half-open, ending at the start of the day after the last, so lines created
 		// on the last day still count. Lines without a price are left out.
-		var t = await cet.InvoiceLines.AsNoTracking().Where((InvoiceLine l) => l.Status == "active" && l.Price != null && l.CreatedAt >= start && l.CreatedAt < end).GroupBy(l => new { l.TestCode, l.TestName }).Select(g => new
+		var t = await db.InvoiceLines.AsNoTracking().Where((InvoiceLine l) => l.Status == "active" && l.Price != null && l.CreatedAt >= start && l.CreatedAt < end).GroupBy(l => new { l.TestCode, l.TestName }).Select(g => new
 			{
 				TestCode = g.Key.TestCode,
 				TestName = g.Key.TestName,
@@ -105,8 +104,8 @@ public sealed partial class FinanceService
 
 		// 5. The trial balance to date: every line the books hold up to the
 		//    end of the window, summed per account.
-		var balances = await (from l in cet.JournalLines.AsNoTracking()
-		join e in cet.JournalEntries on l.EntryId equals e.Id
+		var balances = await (from l in db.JournalLines.AsNoTracking()
+		join e in db.JournalEntries on l.EntryId equals e.Id
 		where e.Day <= last
 		group l by l.AccountCode).Select(g => new
 			{
@@ -119,18 +118,18 @@ public sealed partial class FinanceService
 		// 6. The chart paired with those sums, in code order — the sheet reads
 		//    the chart, not the ledger's rows, so an account with nothing on it
 		//    still gets its zero line.
-		var accounts = await cet.Accounts.AsNoTracking().OrderBy((Account a) => a.Code).ToListAsync(ct);
+		var accounts = await db.Accounts.AsNoTracking().OrderBy((Account a) => a.Code).ToListAsync(ct);
 		var accountBalances = accounts.Select(a =>
 		{
 			// A code with lines but no chart entry is absent from the sheet and from the balance
 			// check.
 			var b = balances.FirstOrDefault(x => x.Code == a.Code);
-			return new AccountBalanceDto(a.Code, a.Name, b?.Debit ?? 0m, b?.Credit ?? 0m);
+			return new AccountBalanceDto(a.Code, a.Category, a.NameEn, a.NameKu, a.NameAr, b?.Debit ?? 0m, b?.Credit ?? 0m);
 		}).ToArray();
 
 		// 7. What is owed: the open balance of each invoice, left out where
 		//    it is settled.
-		var totals = await (from i in cet.Invoices.AsNoTracking()
+		var totals = await (from i in db.Invoices.AsNoTracking()
 		select i.Gross - i.Discount - i.Paid + i.Refunded).Where(b => b != 0m).ToListAsync(ct);
 
 		// VAT on 5900 is summed as debit minus credit, so it is negated for the summary and

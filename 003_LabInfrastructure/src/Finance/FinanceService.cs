@@ -242,7 +242,7 @@ public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicen
 
     // ---------------- the cash drawer: sessions per agent per window, keyed to the finance window + the diem (Q-3) ----------------
     public async Task<CashStateDto> CurrentCashAsync(Guid actor, CancellationToken ct) =>
-        new((await OpenSessionAsync(actor, ct)) is { } s ? await ToDtoAsync(s, ct) : null);
+        new((await OpenSessionAsync(actor, ct)) is { } s ? await GetAsync(s, ct) : null);
 
     public async Task<CashSessionDto> OpenCashAsync(Guid actor, OpenCashRequest r, CancellationToken ct)
     {
@@ -257,6 +257,6 @@ public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicen
         Audit.Add(db, now, actor, "cash.opened", "CashSession", session.Id.ToString(), null, new { opening = r.OpeningBalance });
         try { await db.SaveChangesAsync(ct); }
         catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: "23505", ConstraintName: "IX_cash_sessions_one_open" }) { throw new AuthException("cash_already_open", 409); }
-        return await ToDtoAsync(session, ct);
+        return await GetAsync(session, ct);
     }
 }

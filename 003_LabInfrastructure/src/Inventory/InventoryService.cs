@@ -350,8 +350,6 @@ public sealed class InventoryService(LabDbContext db, IClock clock, ILicenseProv
                 var lot = new InventoryLot
                 {
                     ItemId = line.ItemId,
-                    PurchaseOrderId = p.Id,
-                    SupplierId = p.SupplierId,
                     LotNo = lotNo,
                     ExpiryDate = expiry,
                     ReceivedQuantity = quantity,
@@ -366,6 +364,7 @@ public sealed class InventoryService(LabDbContext db, IClock clock, ILicenseProv
                 receipt.Total += cost;
                 receipt.Lines.Add(new GoodsReceiptLine
                 {
+                    PurchaseOrderLineId = line.Id,
                     ItemId = line.ItemId,
                     LotId = lot.Id,
                     Quantity = quantity,
@@ -923,18 +922,20 @@ public sealed class InventoryService(LabDbContext db, IClock clock, ILicenseProv
         var lotIds = receipts.SelectMany(g => g.Lines).Select(l => l.LotId).ToArray();
         var lots = await db.InventoryLots.AsNoTracking().Where(l => lotIds.Contains(l.Id))
             .ToDictionaryAsync(l => l.Id, ct);
-        // The order's creator is added so their name is loaded too. Users not found show as empty.
-        var names = await NamesAsync(receipts.Select(g => g.ReceivedBy).Append(p.CreatedBy), ct);
+        // The order's creator and canceller are added so their names are loaded too. Users not found show as empty.
+        var names = await NamesAsync(receipts.Select(g => g.ReceivedBy).Append(p.CreatedBy).Append(p.CancelledBy ?? p.CreatedBy), ct);
 
         return new PurchaseOrderDto(p.Id, p.OrderNo, p.SupplierId, supplier, p.Status, p.Note,
-            names.GetValueOrDefault(p.CreatedBy, ""), p.CreatedAt, p.CancelReason, p.CancelledAt,
+            names.GetValueOrDefault(p.CreatedBy, ""), p.CreatedAt,
+            p.CancelledBy is { } by ? names.GetValueOrDefault(by) : null, p.CancelledAt, p.CancelReason,
             p.Lines.Select(l => (l, items[l.ItemId])).OrderBy(x => x.Item2.Code)
                 .Select(x => new PurchaseOrderLineDto(x.l.Id, x.l.ItemId, x.Item2.Code, x.Item2.Name, x.Item2.Unit,
                     x.Item2.TracksExpiry, x.l.Quantity, x.l.Received)).ToArray(),
             receipts.Select(g => new GoodsReceiptDto(g.Id, g.ReceiptNo, p.OrderNo, supplier, g.SupplierInvoiceNo,
                 g.Total, names.GetValueOrDefault(g.ReceivedBy, ""), g.CreatedAt,
                 g.Lines.Select(l => new GoodsReceiptLineDto(items[l.ItemId].Code, items[l.ItemId].Name,
-                    lots[l.LotId].LotNo, lots[l.LotId].ExpiryDate, l.Quantity, l.Cost)).ToArray())).ToArray());
+                    lots[l.LotId].LotNo, lots[l.LotId].ExpiryDate, l.Quantity, l.Cost)).ToArray())).ToArray(),
+            p.Version);
     }
 
     private async Task<StockIssueDto> IssueDtoAsync(Guid id, CancellationToken ct)

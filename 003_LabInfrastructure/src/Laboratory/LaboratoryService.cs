@@ -94,7 +94,7 @@ public sealed partial class LaboratoryService
         settings.DefaultLanguage = request.DefaultLanguage;
 
         Audit.Add(db, clock.UtcNow, actor, creating ? "laboratory.configured" : "laboratory.updated",
-            target: "Laboratory", details: new
+            entity: "Laboratory", entityId: null, changes: new
             {
                 before,
                 after = new
@@ -141,8 +141,8 @@ public sealed partial class LaboratoryService
         // The audit keeps only the first 16 hex characters of the SHA-256, 8 of its 32 bytes,
         // never the image itself.
         Audit.Add(db, clock.UtcNow, actor, "laboratory.image_set",
-            target: "LaboratoryImage", targetId: kind,
-            details: new { type, bytes = data.Length, sha256 = Convert.ToHexString(SHA256.HashData(data))[..16] });
+            entity: "LaboratoryImage", entityId: kind,
+            changes: new { type, bytes = data.Length, sha256 = Convert.ToHexString(SHA256.HashData(data))[..16] });
         await db.SaveChangesAsync(ct);
     }
 
@@ -160,7 +160,7 @@ public sealed partial class LaboratoryService
         }
         db.LaboratoryImages.Remove(row);
         Audit.Add(db, clock.UtcNow, actor, "laboratory.image_removed",
-            target: "LaboratoryImage", targetId: kind);
+            entity: "LaboratoryImage", entityId: kind);
         await db.SaveChangesAsync(ct);
     }
 
@@ -183,7 +183,7 @@ public sealed partial class LaboratoryService
             settings.LiveSince = live ? DateTimeOffset.UtcNow : null;
             Audit.Add(db, clock.UtcNow, actor.Id,
                 live ? "laboratory.live_started" : "laboratory.live_cancelled",
-                target: "Laboratory");
+                entity: "Laboratory", entityId: null);
             await db.SaveChangesAsync(ct);
         }
         return await GetAsync(ct);
@@ -206,7 +206,7 @@ public sealed partial class LaboratoryService
             settings.SimpleMode = on;
             Audit.Add(db, clock.UtcNow, actor.Id,
                 on ? "laboratory.simple_mode_on" : "laboratory.simple_mode_off",
-                target: "Laboratory");
+                entity: "Laboratory", entityId: null);
             await db.SaveChangesAsync(ct);
         }
         return await GetAsync(ct);

@@ -10,5 +10,11 @@ namespace Lab.Infrastructure.Migrations
     /// <inheritdoc />
     public partial class AddArchive : Migration
     {
+        /// <summary>
+        /// AddArchive is the latest migration, so its target model is the model snapshot. Its
+        /// UpdateData calls read their column types from it.
+        /// </summary>
+        protected override void BuildTargetModel(Microsoft.EntityFrameworkCore.ModelBuilder modelBuilder)
+            => LabDbContextModelSnapshot.Build(modelBuilder);
     }
 }

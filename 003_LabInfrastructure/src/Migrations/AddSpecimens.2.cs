@@ -1,5 +1,6 @@
 #pragma warning disable CA1814
 
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
@@ -7,6 +8,8 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Lab.Infrastructure.Migrations
 {
     /// <inheritdoc />
+    [DbContext(typeof(LabDbContext))]
+    [Migration("20261207100512_AddSpecimens")]
     public partial class AddSpecimens : Migration
     {
     }

@@ -75,7 +75,7 @@ public sealed partial class CatalogService
         test.Price = r.Price;
         test.IsActive = r.IsActive;
 
-        Audit.Add(_db, _clock.UtcNow, actor, before is null ? "catalog.test_created" : "catalog.test_updated", entity: "Test", entityId: code, after: new
+        Audit.Add(_db, _clock.UtcNow, actor, before is null ? "catalog.test_created" : "catalog.test_updated", entity: "Test", entityId: code, changes: new
         {
             before,
             after = new { code, name, price = r.Price, active = r.IsActive }
@@ -110,7 +110,7 @@ public sealed partial class CatalogService
             // unchanged items keep their rows.
             _db.CatalogTestPanelItems.RemoveRange(panel.Items.Where(i => !testIds.Contains(i.TestId)));
             foreach (var test in testIds.Where(t => panel.Items.All(i => i.TestId != t)))
-                panel.Items.Add(new TestPanelItem { TestId = test });
+                panel.Items.Add(_db.CatalogTestPanelItems.Add(new TestPanelItem { TestId = test }).Entity);
         }
         else
         {
@@ -128,7 +128,7 @@ public sealed partial class CatalogService
         if (panel.SortOrder == 0) panel.SortOrder = (await _db.Panels.MaxAsync(p => (int?)p.SortOrder, ct) ?? 0) + 10;
 
         Audit.Add(_db, _clock.UtcNow, actor, existing is null ? "catalog.panel_created" : "catalog.panel_updated", entity: "Panel", entityId: code,
-            after: new { panel.Code, panel.Name, panel.IsActive, testIds.Length });
+            changes: new { panel.Code, panel.Name, panel.IsActive, testIds.Length });
         await _db.SaveChangesAsync(ct);
 
         return new PanelDto(panel.Id, panel.Code, panel.Name, panel.IsActive,

@@ -285,6 +285,80 @@ public sealed partial class OrderService
         return await ToDtoAsync(order, ct);
     }
 
+    /// <summary>
+    /// Cancels the whole order and its tests. Refused while any specimen record of the order is active.
+    /// </summary>
+    public async Task<OrderDto> CancelAsync(Guid actor, Guid id, CancelRequest r, CancellationToken ct)
+    {
+        var reason = Reason(r.Reason);
+
+        var order = await LoadActiveAsync(id, r.Version, ct);
+
+        var itemIds = order.Items.Select(i => i.Id).ToList();
+        if (await db.SpecimenItems.AnyAsync(s => itemIds.Contains(s.OrderItemId) && s.Active, ct))
+        {
+            throw new AuthException("order_has_specimen", 409);
+        }
+
+        var now = clock.UtcNow;
+        order.Status = "cancelled";
+        order.CancelReason = reason;
+        order.CancelledBy = actor;
+        order.CancelledAt = now;
+        foreach (var item in order.Items.Where(i => i.Status == "ordered"))
+        {
+            item.Status = "cancelled";
+            item.CancelReason = reason;
+            item.CancelledBy = actor;
+            item.CancelledAt = now;
+        }
+
+        await Billing.SyncAsync(db, now, actor, order, order.Items, ct);
+        Audit.Add(db, now, actor, "order.cancelled", "Order", order.OrderNo, reason);
+        await db.SaveChangesAsync(ct);
+
+        return await ToDtoAsync(order, ct);
+    }
+
+    /// <summary>
+    /// The order lines for a selection: panels expanded, each test once, every test existing, active and
+    /// in an active department.
+    /// </summary>
+    private async Task<List<Line>> ResolveAsync(Guid[] testIds, Guid[] panelIds, CancellationToken ct)
+    {
+        testIds ??= [];
+        panelIds ??= [];
+        var panels = await db.Panels.AsNoTracking().Include(p => p.Items)
+            .Where(p => panelIds.Contains(p.Id) && p.ArchivedAt == null).ToListAsync(ct);
+        if (panels.Count != panelIds.Distinct().Count())
+        {
+            throw new AuthException("panel_not_found", 404);
+        }
+
+        var wanted = testIds.Select(t => (Id: t, Panel: (TestPanel?)null))
+            .Concat(panels.SelectMany(p => p.Items.Select(i => (Id: i.TestId, Panel: (TestPanel?)p))))
+            .DistinctBy(w => w.Id).ToList();
+        var ids = wanted.Select(w => w.Id).ToList();
+        var tests = await db.Tests.AsNoTracking().Where(t => ids.Contains(t.Id)).ToDictionaryAsync(t => t.Id, ct);
+        var activeDepartments = await db.Departments.AsNoTracking().Where(d => d.IsActive).Select(d => d.Id).ToListAsync(ct);
+
+        var lines = new List<Line>();
+        foreach (var w in wanted)
+        {
+            var test = tests.GetValueOrDefault(w.Id) ?? throw new AuthException("test_not_found", 404);
+            if (!test.IsActive || test.ArchivedAt != null)
+            {
+                throw new AuthException("test_inactive", 400);
+            }
+            if (!activeDepartments.Contains(test.DepartmentId))
+            {
+                throw new AuthException("order_department_inactive", 400);
+            }
+            lines.Add(new Line(test, w.Panel));
+        }
+        return lines;
+    }
+
     /// <summary>The existing order with this key, if it is the same request; 409 if it is a different one.</summary>
     private async Task<OrderDto?> ExistingAsync(Guid key, string hash, CancellationToken ct)
     {

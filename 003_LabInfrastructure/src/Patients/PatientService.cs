@@ -208,10 +208,39 @@ public sealed partial class PatientService
         return [.. changed];
     }
 
+    private static Input Validate(SavePatientRequest r, DateOnly today)
+    {
+        var name = Text(r.FullName, 200);
+        var nameKey = PersonKey.Name(name);
+        if (name is null || nameKey.Length == 0) throw new AuthException(PatientErrors.NameRequired, 400);
+        if (r.BirthDate is null && r.AgeValue is null) throw new AuthException(PatientErrors.BirthOrAge, 400);
+        if (r.BirthDate is not null && r.AgeValue is not null) throw new AuthException(PatientErrors.BirthAndAge, 400);
+        if (r.BirthDate is { } b && (b > today || b < today.AddYears(-AgeUnit.Max[AgeUnit.Years])))
+            throw new AuthException(PatientErrors.BirthDateInvalid, 400);
+        var unit = r.AgeValue is null ? null : r.AgeUnit;
+        if (r.AgeValue is { } v && (unit is null || !AgeUnit.Max.TryGetValue(unit, out var max) || v < 0 || v > max))
+            throw new AuthException(PatientErrors.AgeInvalid, 400);
+        if (!Sex.All.Contains(r.Sex ?? "")) throw new AuthException(PatientErrors.SexInvalid, 400);
+        var phone = Text(r.Phone, 60);
+        if (phone is not null && !PhonePattern().IsMatch(phone)) throw new AuthException("phone_invalid", 400);
+        return new Input(name, nameKey, r.BirthDate, r.AgeValue, unit, r.Sex, phone, PersonKey.Phone(phone),
+            Text(r.Address, 400), Text(r.Notes, 1000));
+    }
+
+    private static void Apply(Patient p, Input i, DateOnly today)
+    {
+        // An unchanged recorded age keeps the day it was recorded, so the patient does not grow younger.
+        var sameAge = p.AgeValue == i.AgeValue && p.AgeUnit == i.AgeUnit && p.AgeRecordedOn is not null;
+        p.AgeRecordedOn = i.AgeValue is null ? null : sameAge ? p.AgeRecordedOn : today;
+        p.FullName = i.FullName; p.NameKey = i.NameKey; p.BirthDate = i.BirthDate;
+        p.AgeValue = i.AgeValue; p.AgeUnit = i.AgeUnit; p.Sex = i.Sex ?? Sex.Unknown;
+        p.Phone = i.Phone; p.PhoneKey = i.PhoneKey; p.Address = i.Address; p.Notes = i.Notes;
+    }
+
     public static PatientDto ToDto(Patient p, DateOnly today)
     {
         var age = p.AgeOn(today);
-        return new(p.Id, p.PatientNo, p.FullName, p.BirthDate, p.AgeValue, p.AgeUnit, p.AgeRecordedOn, age?.Years, age?.Display,
+        return new(p.Id, p.PatientNo, p.FullName, p.BirthDate, p.AgeValue, p.AgeUnit, p.AgeRecordedOn, age?.Value, age?.Unit,
             p.Sex, p.Phone, p.Address, p.Notes, p.CreatedAt, p.Version);
     }
 

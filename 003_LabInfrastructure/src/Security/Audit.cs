@@ -15,7 +15,7 @@ public static class Audit
       Guid? actor,
       string action,
       string entity,
-      string entityId,
+      string? entityId,
       string? reason = null,
       object? changes = null) =>
       db.AuditEvents.Add(new AuditEvent

@@ -45,7 +45,7 @@ public sealed class AuthService(LabDbContext db, IClock clock, SecurityOptions o
             if (await db.Users.AnyAsync(ct)) throw new AuthException("setup_already_done", 409);
             user.RegisterLogin(clock.UtcNow);
             db.Users.Add(user);
-            Lab.Infrastructure.Audit.Add(db, clock.UtcNow, (Guid?)user.Id, "setup.administrator",
+            Audit.Add(db, clock.UtcNow, (Guid?)user.Id, "setup.administrator",
                 "User", user.Id.ToString(), null, null);
             await db.SaveChangesAsync(ct);
             await tx.CommitAsync(ct);
@@ -64,7 +64,7 @@ public sealed class AuthService(LabDbContext db, IClock clock, SecurityOptions o
         {
             // temps constant : sinon l'identifiant existe/n'existe pas se voit au chrono
             PasswordHasher.Verify(request.Password ?? "", PasswordHasher.Decoy, out _);
-            Lab.Infrastructure.Audit.Add(db, now, null, "login.failed", "User", null, "unknown username");
+            Audit.Add(db, now, null, "login.failed", "User", null, "unknown username");
             await db.SaveChangesAsync(ct);
             throw new AuthException("invalid_login", 401);
         }
@@ -73,7 +73,7 @@ public sealed class AuthService(LabDbContext db, IClock clock, SecurityOptions o
         // verification nor raises the failed-attempt count.
         if (user.IsLocked(now))
         {
-            Lab.Infrastructure.Audit.Add(db, now, user.Id, "login.refused", "User", user.Id.ToString(), "account locked");
+            Audit.Add(db, now, user.Id, "login.refused", "User", user.Id.ToString(), "account locked");
             await db.SaveChangesAsync(ct);
             throw new AuthException("account_locked", 423);
         }
@@ -88,12 +88,12 @@ public sealed class AuthService(LabDbContext db, IClock clock, SecurityOptions o
                 user.RegisterFailedLogin(now);
                 // The label is chosen after RegisterFailedLogin, so the attempt that triggers the
                 // lock is audited as login.locked.
-                Lab.Infrastructure.Audit.Add(db, now, user.Id, user.IsLocked(now) ? "login.locked" : "login.failed",
+                Audit.Add(db, now, user.Id, user.IsLocked(now) ? "login.locked" : "login.failed",
                     "User", user.Id.ToString(), "wrong password");
             }
             else
             {
-                Lab.Infrastructure.Audit.Add(db, now, user.Id, "login.refused",
+                Audit.Add(db, now, user.Id, "login.refused",
                     "User", user.Id.ToString(), "account inactive");
             }
             await db.SaveChangesAsync(ct);
@@ -103,7 +103,7 @@ public sealed class AuthService(LabDbContext db, IClock clock, SecurityOptions o
         user.RegisterLogin(now);
         // The plaintext just verified is rehashed when the stored hash was flagged for upgrade.
         if (rehashed) user.UpgradeHash(PasswordHasher.Hash(request.Password!));
-        Lab.Infrastructure.Audit.Add(db, now, user.Id, "login", "User", user.Id.ToString());
+        Audit.Add(db, now, user.Id, "login", "User", user.Id.ToString());
         await db.SaveChangesAsync(ct);
         return await StartSessionAsync(user, request.ClientName, ct);
     }
@@ -189,7 +189,7 @@ public sealed class AuthService(LabDbContext db, IClock clock, SecurityOptions o
         // Repeated logout is a no-op and writes no second audit entry.
         if (session is null || session.RevokedAt is not null) return;
         session.RevokedAt = clock.UtcNow;
-        Lab.Infrastructure.Audit.Add(db, clock.UtcNow, user.Id, "logout", "User", user.Id.ToString());
+        Audit.Add(db, clock.UtcNow, user.Id, "logout", "User", user.Id.ToString());
         await db.SaveChangesAsync(ct);
     }
 
@@ -210,7 +210,7 @@ public sealed class AuthService(LabDbContext db, IClock clock, SecurityOptions o
         await db.Sessions
             .Where(s => s.UserId == user.Id && s.Id != current.SessionId && s.RevokedAt == null)
             .ExecuteUpdateAsync(s => s.SetProperty(x => x.RevokedAt, now), ct);
-        Lab.Infrastructure.Audit.Add(db, now, user.Id, "password.changed", "User", user.Id.ToString());
+        Audit.Add(db, now, user.Id, "password.changed", "User", user.Id.ToString());
         await db.SaveChangesAsync(ct);
     }
 }

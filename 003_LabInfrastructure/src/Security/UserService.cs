@@ -156,10 +156,10 @@ public sealed class UserService(LabDbContext db, IClock clock)
         return new TemporaryPasswordDto(user.Id, user.Username, temporary);
     }
 
-    public async Task SetActiveAsync(CurrentUser actor, Guid id, bool active, CancellationToken ct)
+    public async Task SetActiveAsync(CurrentUser actor, Guid id, bool isActive, CancellationToken ct)
     {
         // Checked before loading, so self-deactivation is refused even for an unknown id.
-        if (id == actor.Id && !active)
+        if (id == actor.Id && !isActive)
         {
             throw new AuthException("cannot_change_own_access", 400);
         }
@@ -171,7 +171,7 @@ public sealed class UserService(LabDbContext db, IClock clock)
         var now = clock.UtcNow;
         // Reactivation cannot remove the last owner or administrator, so those guards apply only
         // when deactivating.
-        if (active)
+        if (isActive)
         {
             user.Reactivate();
         }
@@ -188,7 +188,7 @@ public sealed class UserService(LabDbContext db, IClock clock)
             user.Deactivate();
             await RevokeSessionsAsync(id, now, ct);
         }
-        Audit.Add(db, now, actor.Id, active ? "user.reactivated" : "user.deactivated", "User", id.ToString());
+        Audit.Add(db, now, actor.Id, isActive ? "user.reactivated" : "user.deactivated", "User", id.ToString());
         await db.SaveChangesAsync(ct);
     }
 

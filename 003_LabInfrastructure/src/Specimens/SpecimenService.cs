@@ -593,15 +593,26 @@ public sealed class SpecimenService(LabDbContext db, IClock clock, ILicenseProvi
 
         string? Name(Guid? id) => id != null && names.TryGetValue(id.Value, out var n) ? n : null;
 
+        var order = await db.Orders.AsNoTracking().Where(o => o.Id == s.OrderId)
+            .Select(o => new { o.OrderNo, o.Priority, o.PatientId }).SingleAsync(ct);
+        var patient = await db.Patients.AsNoTracking().SingleAsync(p => p.Id == order.PatientId, ct);
+        var age = patient.AgeOn(LabCalendar.Day(clock.UtcNow));
+        string? recollectOfNo = s.RecollectOfId is { } of
+            ? await db.Specimens.AsNoTracking().Where(x => x.Id == of).Select(x => x.SpecimenNo).SingleOrDefaultAsync(ct)
+            : null;
+        string? recollectedAsNo = await db.Specimens.AsNoTracking().Where(x => x.RecollectOfId == s.Id)
+            .Select(x => x.SpecimenNo).FirstOrDefaultAsync(ct);
+
         return new SpecimenDto(
-            s.Id, s.SpecimenNo, s.Status, s.OrderId, s.SpecimenType, s.CollectedAt,
-            Name(s.CollectedBy), s.Notes, s.ReceivedAt, Name(s.ReceivedBy), s.Condition, s.ConditionNote,
-            s.RejectedAt, Name(s.RejectedBy), s.RejectReason, s.RecollectOfId, s.Version,
+            s.Id, s.SpecimenNo, s.SpecimenType, s.Status, s.Notes, s.OrderId, order.OrderNo, order.Priority,
+            order.PatientId, patient.PatientNo, patient.FullName, patient.Sex, age?.Value, age?.Unit, s.CollectedAt,
+            Name(s.CollectedBy), s.ReceivedAt, Name(s.ReceivedBy), s.Condition, s.ConditionNote,
+            s.RejectedAt, Name(s.RejectedBy), s.RejectReason, recollectOfNo, recollectedAsNo,
             tests.OrderBy(t => t.CreatedAt).ThenBy(t => t.TestCode)
                 .Select(t => new SpecimenTestDto(t.Id, t.TestCode, t.TestName,
                     departments.GetValueOrDefault(t.DepartmentId, "")))
                 .ToArray(),
-            events.Select(e => new SpecimenEventDto(e.Action, e.At, Name(e.By), e.Detail)).ToArray());
+            events.Select(e => new SpecimenEventDto(e.Action, e.At, Name(e.By), e.Detail)).ToArray(), s.Version);
     }
 
     /// <summary>

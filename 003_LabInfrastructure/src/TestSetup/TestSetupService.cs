@@ -266,7 +266,7 @@ public sealed class TestSetupService(LabDbContext db, IClock clock)
         var order = (await db.Departments
             .MaxAsync(d => (int?)d.SortOrder, ct) ?? 0) + 10;
         var department = new Department(Guid.NewGuid(), code,
-            en, ku, ar, order, isCpl: false, isActive: true);
+            en, ku, ar, order, requiresSpecialistApproval: false, isActive: true);
         db.Departments.Add(department);
         Audit.Add(db, clock.UtcNow, actor, "department.created", "Department", code,
             null, new { en, ku, ar });
@@ -306,16 +306,16 @@ public sealed class TestSetupService(LabDbContext db, IClock clock)
     {
         var department = await db.Departments.SingleOrDefaultAsync(d => d.Id == id, ct)
             ?? throw new AuthException("department_not_found", 404);
-        // Departments flagged IsCpl are never deleted, whatever refers to them.
-        if (department.IsCpl)
+        // Departments that need specialist approval are never deleted, whatever refers to them.
+        if (department.RequiresSpecialistApproval)
             throw new AuthException("department_in_use", 409);
         // Any reference from these six tables blocks the delete.
         var attached =
             await db.Tests.CountAsync(t => t.DepartmentId == id, ct) +
             await db.UserDepartments.CountAsync(d => d.DepartmentId == id, ct) +
-            await db.Sections.CountAsync(s => s.DepartmentId == id, ct) +
-            await db.Patients.CountAsync(p => p.DepartmentId == id, ct) +
-            await db.Samples.CountAsync(s => s.DepartmentId == id, ct) +
+            await db.Instruments.CountAsync(s => s.DepartmentId == id, ct) +
+            await db.OrderItems.CountAsync(p => p.DepartmentId == id, ct) +
+            await db.QcControls.CountAsync(s => s.DepartmentId == id, ct) +
             await db.Results.CountAsync(r => r.DepartmentId == id, ct);
         if (attached > 0) throw new AuthException("department_in_use", 409);
         db.Departments.Remove(department);

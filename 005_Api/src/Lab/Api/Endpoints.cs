@@ -752,7 +752,7 @@ public static partial class Endpoints
 
         // Reading invoices is gated on the invoices flag.
         finance.MapGet("/invoices", (string? q, bool? owing, int? take, FinanceService service, CancellationToken ct) =>
-                service.SearchAsync(q, owing == true, take, ct))
+                service.InvoicesAsync(q, owing == true, take, ct))
             .RequirePermission("invoices.write");
 
         finance.MapGet("/invoices/{id:guid}", (Guid id, FinanceService service, CancellationToken ct) =>
@@ -818,12 +818,12 @@ public static partial class Endpoints
                 Results.Ok(await service.DecideRefundAsync(http.CurrentUser().Id, id, request, ct)))
             .RequirePermission("refunds.approve");
 
-        // amount is a uint with no route segment, so it binds from the query string. A negative or
+        // version is a uint with no route segment, so it binds from the query string. A negative or
         // non-numeric value fails binding with 400 before the service runs, while 0 reaches
         // PayRefundAsync.
-        finance.MapPost("/refunds/{id:guid}/pay", async (Guid id, uint amount, HttpContext http,
+        finance.MapPost("/refunds/{id:guid}/pay", async (Guid id, uint version, HttpContext http,
                 FinanceService service, CancellationToken ct) =>
-                Results.Ok(await service.PayRefundAsync(http.CurrentUser().Id, id, amount, ct)))
+                Results.Ok(await service.PayRefundAsync(id, http.CurrentUser().Id, version, ct)))
             .RequirePermission("refunds.write");
 
         // ----- Cash session -------------------------------------------------
@@ -854,7 +854,7 @@ public static partial class Endpoints
         // ----- Expenditure --------------------------------------------------
 
         finance.MapGet("/expense-categories", (FinanceService service, CancellationToken ct) =>
-                service.CategoriesAsync(ct))
+                service.List(ct))
             .RequirePermission("expenses.write");
 
         finance.MapPost("/expense-categories", async (SaveExpenseCategoryRequest request, HttpContext http,
@@ -875,14 +875,14 @@ public static partial class Endpoints
 
         finance.MapPost("/expenses", async (RecordExpenseRequest request, HttpContext http,
                 FinanceService service, CancellationToken ct) =>
-                Results.Ok(await service.RecordExpenseAsync(http.CurrentUser().Id, request, ct)))
+                Results.Ok(await service.RecordExpenseAsync(request, http.CurrentUser().Id, ct)))
             .RequirePermission("expenses.write");
 
         // ----- Finance reports ----------------------------------------------
         // One permission covers the lot.
 
         finance.MapGet("/reports/summary", (DateOnly? from, DateOnly? to, FinanceService service, CancellationToken ct) =>
-                service.SummaryAsync(from, to, ct))
+                service.GetAsync(from, to, ct))
             .RequirePermission("finance.reports");
 
         finance.MapGet("/reports/outstanding", (FinanceService service, CancellationToken ct) =>
@@ -897,7 +897,7 @@ public static partial class Endpoints
 
         // Either permission reads the list.
         finance.MapGet("/periods", (FinanceService service, CancellationToken ct) =>
-                service.PeriodsAsync(ct))
+                service.PeriodLockListAsync(ct))
             .RequireAnyPermission(new[] { "finance.reports", "periods.close" });
 
         // Locking needs periods.close; reading the period list also accepts finance.reports.
@@ -1196,13 +1196,14 @@ public static partial class Endpoints
 
             // With limit missing, take is 50; 0 or a negative gives 1, and 1000 gives 200. Sorted
             // newest first, so the cap drops the oldest entries.
-            var rows = await db.AuditEntries.AsNoTracking()
-                .OrderByDescending(a => a.At)
+            var rows = await db.AuditEvents.AsNoTracking()
+                .OrderByDescending(a => a.OccurredAt)
                 .Take(take)
+                .Select(a => new { a, Actor = db.Users.Where(u => u.Id == a.ActorUserId).Select(u => u.Username).FirstOrDefault() })
                 .ToListAsync(ct);
 
-            return rows.Select(a => new AuditDto(
-                a.Id, a.At.Value, a.UserId, a.Action, a.EntityType, a.EntityId, a.Detail)).ToList();
+            return rows.Select(x => new AuditDto(
+                x.a.Id, x.a.OccurredAt, x.Actor, x.a.Action, x.a.Entity, x.a.EntityId, x.a.Reason, x.a.Changes)).ToList();
         }).RequirePermission("audit.read");
     }
 }
