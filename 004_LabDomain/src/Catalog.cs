@@ -46,7 +46,8 @@ public sealed class TestPanel : Entity, IArchivable
 
 public sealed class TestPanelItem
 {
-    public Guid Id { get; set; } = Guid.NewGuid();
+    /// <summary>Left empty until saved, so an item added to a loaded panel is inserted.</summary>
+    public Guid Id { get; set; }
     public Guid PanelId { get; set; }
     public Guid TestId { get; set; }
     public string TestCode { get; set; } = "";

@@ -110,7 +110,7 @@ public sealed partial class CatalogService
             // unchanged items keep their rows.
             _db.CatalogTestPanelItems.RemoveRange(panel.Items.Where(i => !testIds.Contains(i.TestId)));
             foreach (var test in testIds.Where(t => panel.Items.All(i => i.TestId != t)))
-                panel.Items.Add(_db.CatalogTestPanelItems.Add(new TestPanelItem { TestId = test }).Entity);
+                panel.Items.Add(new TestPanelItem { TestId = test });
         }
         else
         {
