@@ -296,18 +296,19 @@ public class InventoryQualityJobsTests(ApiFixture api) : IClassFixture<ApiFixtur
     }
 
     [Fact]
-    public async Task Job62_todays_qc_status_is_missing_then_valid_then_failed()
+    public async Task Job62_todays_qc_status_is_missing_then_valid_then_failed_and_a_new_day_starts_missing()
     {
         using var admin = await api.AdminAsync();
         var test = await ApprovedAsync(admin, "CHEM-UA");
         var control = await Ok<QcControlDto>(ControlAsync(admin, test, "UA", "62"));
-        async Task<string> State() => Assert.Single(await Get<QcTestStateDto[]>(admin, "/api/quality/status"), s => s.TestId == test).State;
-        Assert.Equal("missing", await State());
+        async Task<QcTestStateDto> State(DateOnly day) => Assert.Single(await Get<QcTestStateDto[]>(admin, $"/api/quality/status?day={day:yyyy-MM-dd}"), s => s.TestId == test);
+        Assert.Equal("missing", (await State(Today)).State);
         await Ok<QcRunDto>(RunAsync(admin, control.Id, 100));
-        Assert.Equal("valid", await State());
+        Assert.Equal("valid", (await State(Today)).State);
         await Ok<QcRunDto>(RunAsync(admin, control.Id, 10));
-        Assert.Equal("failed", await State());
-        var tile = Assert.Single(Assert.Single(await Get<QcTestStateDto[]>(admin, "/api/quality/status"), s => s.TestId == test).Controls);
-        Assert.Equal((false, 10m, 2), (tile.LatestPass, tile.LatestValue, tile.RunsToday));
+        var today = await State(Today);
+        Assert.Equal(("failed", false, 10m, 2), (today.State, today.Controls[0].LatestPass, today.Controls[0].LatestValue, today.Controls[0].RunsToday));
+        // The release gate reads one day's runs, and so does the status of another day.
+        Assert.Equal(("missing", 0), (await State(Today.AddDays(1))) is var next ? (next.State, next.Controls[0].RunsToday) : default);
     }
 }

@@ -437,11 +437,10 @@ public sealed class QualityService
         if (controls.Count == 0) return new();
 
         var ids = controls.Select(c => c.Id).ToArray();
-        // The latest run is taken across all days, not just the one asked for. Only the count
-        // below is limited to that day, so for a past day the tile can show a run recorded after
-        // it.
+        // The latest run of the day asked for, as the release gate reads it, so a control with no
+        // run that day shows as missing.
         var latestByControl = await db.QcRuns.AsNoTracking()
-            .Where(r => ids.Contains(r.ControlId))
+            .Where(r => ids.Contains(r.ControlId) && r.Day == on)
             .GroupBy(r => r.ControlId)
             .Select(g => g.OrderByDescending(r => r.At).First())
             .ToDictionaryAsync(r => r.ControlId, ct);
