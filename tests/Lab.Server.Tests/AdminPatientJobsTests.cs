@@ -9,6 +9,8 @@ using Lab.Application.TestSetup;
 using Lab.Domain;
 using Xunit;
 
+using static Lab.Server.Tests.Http;
+
 namespace Lab.Server.Tests;
 
 /// <summary>Jobs 11-13, 15-16 and 19-22 run over HTTP from the first administrator on.</summary>
@@ -18,13 +20,6 @@ public class AdminPatientJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
 
     private static async Task<string> Code(HttpResponseMessage r) =>
         (await r.Content.ReadFromJsonAsync<Dictionary<string, object>>())!["code"].ToString()!;
-
-    private static async Task<T> Ok<T>(Task<HttpResponseMessage> call)
-    {
-        var r = await call;
-        Assert.True(r.IsSuccessStatusCode, $"{(int)r.StatusCode} {await r.Content.ReadAsStringAsync()}");
-        return (await r.Content.ReadFromJsonAsync<T>())!;
-    }
 
     private static async Task<HttpResponseMessage> PutLab(HttpClient admin, string name, string phone = "0750 123 4567", string language = "ku")
     {

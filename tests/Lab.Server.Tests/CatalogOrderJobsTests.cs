@@ -10,6 +10,8 @@ using Lab.Application.TestSetup;
 using Lab.Domain;
 using Xunit;
 
+using static Lab.Server.Tests.Http;
+
 namespace Lab.Server.Tests;
 
 /// <summary>Catalog, test setup, interpretation, order and specimen jobs 23-33 of jobs.md, through the hosted server.</summary>
@@ -17,20 +19,6 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
 {
     private static readonly Guid Chem = DepartmentCatalog.IdFor("CHEM");
     private static Guid T(string code) => StarterCatalog.TestId(code);
-
-    private static async Task<T> Ok<T>(Task<HttpResponseMessage> call)
-    {
-        var r = await call;
-        Assert.True(r.IsSuccessStatusCode, await r.Content.ReadAsStringAsync());
-        return (await r.Content.ReadFromJsonAsync<T>())!;
-    }
-
-    private static async Task Refused(HttpStatusCode status, string code, Task<HttpResponseMessage> call)
-    {
-        var r = await call;
-        var body = await r.Content.ReadAsStringAsync();
-        Assert.True(r.StatusCode == status && body.Contains($"\"code\":\"{code}\""), $"{(int)r.StatusCode} {body}");
-    }
 
     /// <summary>A new patient's order for these tests and panels.</summary>
     private static async Task<OrderDto> OrderAsync(HttpClient c, Guid[] tests, params Guid[] panels)

@@ -9,26 +9,14 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
+using static Lab.Server.Tests.Http;
+
 namespace Lab.Server.Tests;
 
 /// <summary>Finance jobs 43-50 of jobs.md, through the hosted server as the desktop calls it.</summary>
 public class FinanceJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
 {
     private static readonly DateOnly Today = LabCalendar.Day(DateTimeOffset.UtcNow);
-
-    private static async Task<T> Ok<T>(Task<HttpResponseMessage> call)
-    {
-        var r = await call;
-        Assert.True(r.IsSuccessStatusCode, await r.Content.ReadAsStringAsync());
-        return (await r.Content.ReadFromJsonAsync<T>())!;
-    }
-
-    private static async Task Refused(HttpStatusCode status, string code, Task<HttpResponseMessage> call)
-    {
-        var r = await call;
-        Assert.Equal(status, r.StatusCode);
-        Assert.Equal(code, (await r.Content.ReadFromJsonAsync<Dictionary<string, object>>())!["code"].ToString());
-    }
 
     /// <summary>A new patient's order for fasting glucose and its invoice, priced when a price is given.</summary>
     private static async Task<InvoiceDto> BillAsync(HttpClient admin, decimal? price)

@@ -10,6 +10,8 @@ using Lab.Application.TestSetup;
 using Lab.Domain;
 using Xunit;
 
+using static Lab.Server.Tests.Http;
+
 namespace Lab.Server.Tests;
 
 /// <summary>Inventory and quality jobs 51-62 of jobs.md, through the hosted server as the desktop calls it.</summary>
@@ -18,20 +20,6 @@ public class InventoryQualityJobsTests(ApiFixture api) : IClassFixture<ApiFixtur
     private static readonly DateOnly Today = LabCalendar.Day(DateTimeOffset.UtcNow);
     private static readonly Guid Chem = DepartmentCatalog.IdFor("CHEM");
     private static readonly Guid Hema = DepartmentCatalog.IdFor("HEMA");
-
-    private static async Task<T> Ok<T>(Task<HttpResponseMessage> call)
-    {
-        var r = await call;
-        Assert.True(r.IsSuccessStatusCode, await r.Content.ReadAsStringAsync());
-        return (await r.Content.ReadFromJsonAsync<T>())!;
-    }
-
-    private static async Task Refused(HttpStatusCode status, string code, Task<HttpResponseMessage> call)
-    {
-        var r = await call;
-        Assert.Equal(status, r.StatusCode);
-        Assert.Equal(code, (await r.Content.ReadFromJsonAsync<Dictionary<string, object>>())!["code"].ToString());
-    }
 
     private static Task<T> Get<T>(HttpClient c, string url) => Ok<T>(c.GetAsync(url));
 

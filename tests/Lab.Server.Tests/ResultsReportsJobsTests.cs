@@ -13,6 +13,8 @@ using Lab.Application.TestSetup;
 using Lab.Domain;
 using Xunit;
 
+using static Lab.Server.Tests.Http;
+
 namespace Lab.Server.Tests;
 
 /// <summary>Results and reports jobs 34-42 of jobs.md, through the hosted server as the desktop calls it.</summary>
@@ -20,20 +22,6 @@ public class ResultsReportsJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
 {
     private static readonly Guid Glu = StarterCatalog.TestId("CHEM-GLU-F");
     private static readonly Guid Chem = DepartmentCatalog.IdFor("CHEM");
-
-    private static async Task<T> Ok<T>(Task<HttpResponseMessage> call)
-    {
-        var r = await call;
-        Assert.True(r.IsSuccessStatusCode, await r.Content.ReadAsStringAsync());
-        return (await r.Content.ReadFromJsonAsync<T>())!;
-    }
-
-    private static async Task Refused(HttpStatusCode status, string code, Task<HttpResponseMessage> call)
-    {
-        var r = await call;
-        Assert.Equal(status, r.StatusCode);
-        Assert.Equal(code, (await r.Content.ReadFromJsonAsync<Dictionary<string, object>>())!["code"].ToString());
-    }
 
     /// <summary>A chemistry-bench user with these roles, signed in with their own password.</summary>
     private async Task<HttpClient> StaffAsync(HttpClient admin, string name, string role)
