@@ -19,8 +19,7 @@ public class ClinicalTests(DbFixture f) : IClassFixture<DbFixture>
 {
     private static readonly Guid Glucose = StarterCatalog.TestId("CHEM-GLU-F");
 
-    private ILicenseProvider License(LabDbContext db) => new OfflineLicenseProvider(db, f.Clock,
-        new LicenseOptions { File = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".key"), MachineId = "test" }, new LicensePublicKey([]));
+    private ILicenseProvider License(LabDbContext db) => f.License(db);
 
     private static string Unique() => Guid.NewGuid().ToString("N")[..8].ToUpperInvariant();
 

@@ -1,5 +1,6 @@
 using Lab.Application;
 using Lab.Infrastructure;
+using Lab.Infrastructure.Licensing;
 using Microsoft.EntityFrameworkCore;
 using Npgsql;
 using Xunit;
@@ -20,6 +21,10 @@ public sealed class DbFixture : IAsyncLifetime
 
     public LabDbContext Db() =>
         new(new DbContextOptionsBuilder<LabDbContext>().UseNpgsql(ConnectionString).Options, Clock);
+
+    /// <summary>The real licence check of an unlicensed laboratory (its trial), on this context.</summary>
+    public ILicenseProvider License(LabDbContext db) => new OfflineLicenseProvider(db, Clock,
+        new LicenseOptions { File = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".key"), MachineId = "test" }, new LicensePublicKey([]));
 
     public async Task InitializeAsync()
     {

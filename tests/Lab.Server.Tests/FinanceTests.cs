@@ -10,8 +10,7 @@ namespace Lab.Server.Tests;
 
 public class FinanceTests(DbFixture f) : IClassFixture<DbFixture>
 {
-    private FinanceService Service(LabDbContext db, Lab.Application.IClock? clock = null) => new(db, clock ?? f.Clock,
-        new OfflineLicenseProvider(db, f.Clock, new LicenseOptions { File = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".key"), MachineId = "test" }, new LicensePublicKey([])));
+    private FinanceService Service(LabDbContext db, Lab.Application.IClock? clock = null) => new(db, clock ?? f.Clock, f.License(db));
 
     // Two staff and a visit of one test at 5000, billed the way reception bills it.
     private async Task<(User A, User B, Invoice Invoice)> SeedAsync(LabDbContext db)
