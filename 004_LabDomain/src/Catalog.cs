@@ -120,10 +120,10 @@ public static class StarterCatalog
     public static readonly IReadOnlyList<Panel> Panels = [];
 }
 
-/// <summary>The price rule: none yet, or a non-negative amount in whole cents.</summary>
+/// <summary>The price rule: none yet, free, or a whole amount that payments can clear (Money.IsAmount).</summary>
 public static class Price
 {
-    public static bool IsValid(decimal? price) => price is null || price >= 0 && decimal.Round(price.Value, 2) == price;
+    public static bool IsValid(decimal? price) => price is null || Money.IsCount(price.Value);
 }
 
 /// <summary>What a worklist row waits for (ResultService.Work).</summary>

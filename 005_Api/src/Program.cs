@@ -131,6 +131,9 @@ public class Program
         });
 
         builder.Services.AddProblemDetails();
+        // Minimal APIs throw BadHttpRequestException for a body or parameter they can't read only
+        // when this is on (by default only in Development); HandleExceptionAsync answers it.
+        builder.Services.Configure<RouteHandlerOptions>(o => o.ThrowOnBadRequest = true);
 
         var app = builder.Build();
 

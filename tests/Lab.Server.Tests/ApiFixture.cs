@@ -28,6 +28,8 @@ public sealed class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
+        // As installed: outside Development, minimal APIs answer bad input only through the server's own handler.
+        builder.UseEnvironment("Production");
         builder.UseSetting("ConnectionStrings:Lab", ConnectionString);
         builder.UseSetting("Backup:Folder", BackupFolder);
         builder.UseSetting("Backup:PgBin", PgBin);

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Http.Json;
+using System.Text;
 using Lab.Application;
 using Lab.Application.Backup;
 using Lab.Application.Dashboard;
@@ -12,6 +13,8 @@ using Lab.Application.Security;
 using Lab.Domain;
 using Npgsql;
 using Xunit;
+
+using static Lab.Server.Tests.Http;
 
 namespace Lab.Server.Tests;
 
@@ -44,6 +47,24 @@ public class ApiTests(ApiFixture f) : IClassFixture<ApiFixture>
         Assert.Equal("ok", health!.Status);
         Assert.True(health.Database);
         Assert.NotEmpty(health.Version);
+
+        // With the database unreachable it answers degraded within seconds, well inside the desktop's 15 s wait.
+        using var down = f.WithWebHostBuilder(b => b.UseSetting("Database:MigrateOnStartup", "false")
+            .UseSetting("ConnectionStrings:Lab", new NpgsqlConnectionStringBuilder(f.ConnectionString) { Port = 1 }.ConnectionString));
+        var clock = Stopwatch.StartNew();
+        var degraded = await down.CreateClient().GetAsync("/api/health");
+        Assert.Equal(HttpStatusCode.ServiceUnavailable, degraded.StatusCode);
+        Assert.False((await degraded.Content.ReadFromJsonAsync<HealthDto>())!.Database);
+        Assert.InRange(clock.Elapsed.TotalSeconds, 0, 10);
+    }
+
+    [Fact]
+    public async Task Malformed_requests_answer_bad_request()
+    {
+        using var admin = await f.AdminAsync();
+        await Refused(HttpStatusCode.BadRequest, "bad_request", admin.PostAsync("/api/patients", new StringContent("not json", Encoding.UTF8, "application/json")));
+        await Refused(HttpStatusCode.BadRequest, "bad_request", admin.GetAsync("/api/audit?limit=abc"));
+        await Refused(HttpStatusCode.BadRequest, "bad_request", admin.PostAsync($"/api/finance/refunds/{Guid.NewGuid()}/pay", null));
     }
 
     [Fact]

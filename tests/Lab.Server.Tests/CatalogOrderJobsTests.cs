@@ -44,6 +44,7 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
         Assert.Equal(("Glucose fasting", 6000m), (listed.Name, listed.Price!.Value));
         Assert.Equal(edited.Version, listed.Version);
         await Refused(HttpStatusCode.BadRequest, "test_code_invalid", admin.PostAsJsonAsync("/api/catalog/tests", glu2 with { Code = "!" }));
+        await Refused(HttpStatusCode.BadRequest, "price_invalid", admin.PutAsJsonAsync($"/api/catalog/tests/{made.Id}", glu2 with { Price = 7500.50m, Version = edited.Version }));
         await Refused(HttpStatusCode.Conflict, "test_code_taken", admin.PostAsJsonAsync("/api/catalog/tests", glu2));
         await Refused(HttpStatusCode.BadRequest, "unknown_department", admin.PostAsJsonAsync("/api/catalog/tests", glu2 with { Code = "GLU3", DepartmentId = Guid.NewGuid() }));
     }

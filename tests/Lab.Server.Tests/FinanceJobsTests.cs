@@ -46,6 +46,8 @@ public class FinanceJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
         var invoice = await BillAsync(admin, null);
         Assert.True(invoice.HasUnpriced);
         Assert.Null(Assert.Single(invoice.Lines).Price);
+        // Fils could never be paid off: payments are whole amounts.
+        await Refused(HttpStatusCode.BadRequest, "price_invalid", PriceAsync(admin, invoice, 7500.50m));
         var priced = await Ok<InvoiceDto>(PriceAsync(admin, invoice, 5000));
         Assert.Equal((invoice.Gross + 5000, 5000m, false), (priced.Gross, priced.Balance, priced.HasUnpriced));
         await Refused(HttpStatusCode.Conflict, "invoice_line_priced", PriceAsync(admin, priced, 6000));

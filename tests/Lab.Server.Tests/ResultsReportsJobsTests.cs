@@ -186,9 +186,13 @@ public class ResultsReportsJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     public async Task Job39_the_order_is_found_and_its_draft_pdf_shows_patient_and_value()
     {
         using var admin = await api.AdminAsync();
-        var (_, order, _) = await ReleasedAsync(admin, "39", "123");
+        // An order with no tube yet: the next tube's number, read as an order number, names this one.
+        var waiting = await Ok<PatientDto>(admin.PostAsJsonAsync("/api/patients", new SavePatientRequest("Waiting", null, 30, "y", Sex.Male, null, null, null, true)));
+        await Ok<OrderDto>(admin.PostAsJsonAsync("/api/orders", new CreateOrderRequest(Guid.NewGuid(), waiting.Id, null, OrderPriority.Routine, null, [Glu], [])));
+        var (_, order, released) = await ReleasedAsync(admin, "39", "123");
         var row = Assert.Single((await admin.GetFromJsonAsync<ReportOrderRowDto[]>($"/api/reports/orders?q={order.OrderNo}"))!);
         Assert.Equal((1, 1), (row.ReleasedTests, row.TotalTests));
+        Assert.Equal(order.Id, Assert.Single((await admin.GetFromJsonAsync<ReportOrderRowDto[]>($"/api/reports/orders?q={released.SpecimenNo}"))!).OrderId);
         var detail = (await admin.GetFromJsonAsync<ReportOrderDto>($"/api/reports/orders/{order.Id}"))!;
         Assert.Contains(detail.Scopes, s => s.DepartmentId == null && s.CanIssue);
         var draft = await admin.PostAsJsonAsync($"/api/reports/orders/{order.Id}/draft", new ReportScopeRequest(null));

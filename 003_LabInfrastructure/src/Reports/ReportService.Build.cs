@@ -113,7 +113,10 @@ public sealed partial class ReportService
         var n = Math.Clamp(take ?? 50, 1, 200);
         var orders = db.Orders.AsNoTracking().Where(o => o.Status == "active");
         var text = q?.Trim() ?? "";
-        if (text.Length > 0)
+        if (SpecimenNumber.Parse(text) is { } specimenNo)
+            // A tube number also reads as an order number (26121500002 as 261215-0002): it finds its own order only.
+            orders = orders.Where(o => db.Specimens.Any(s => s.OrderId == o.Id && s.SpecimenNo == specimenNo));
+        else if (text.Length > 0)
         {
             var orderNo = OrderNumber.Parse(text);
             var patientNo = PatientNumber.Parse(text);

@@ -55,13 +55,18 @@ public static partial class Endpoints
             try
             {
                 // CanConnectAsync only shows that a connection opens; it says nothing about
-                // whether the schema is up to date.
-                ok = await db.Database.CanConnectAsync(ct);
+                // whether the schema is up to date. It runs inside the retrying strategy, which
+                // with the database down would take about a minute: five seconds bound it, well
+                // inside the desktop's wait.
+                using var soon = CancellationTokenSource.CreateLinkedTokenSource(ct);
+                soon.CancelAfter(TimeSpan.FromSeconds(5));
+                ok = await db.Database.CanConnectAsync(soon.Token);
             }
             catch
             {
-                // Any failure, including cancellation of ct when the caller goes away, becomes
-                // "degraded" instead of an exception, so this handler never lets one out.
+                // Any failure, including cancellation when the five seconds pass or the caller
+                // goes away, becomes "degraded" instead of an exception, so this handler never
+                // lets one out.
                 ok = false;
             }
 
