@@ -121,7 +121,7 @@ public sealed class Installer(string sourceFolder, SetupPaths paths, Action<stri
         // An update keeps the ports the server has; a new server takes the first free ones.
         var https = settings is null ? SetupPlan.FreePort(5443, SetupPlan.PortInUse, databasePort) : SetupPlan.PortsOf(settings).https;
         var plain = settings is null ? SetupPlan.FreePort(5080, SetupPlan.PortInUse, databasePort, https) : SetupPlan.PortsOf(settings).plain;
-        File.WriteAllText(paths.ServerSettings, SetupPlan.ServerSettings(databasePort, password, paths.PostgresBin, https, plain));
+        File.WriteAllText(paths.ServerSettings, SetupPlan.ServerSettings(databasePort, password, paths.PostgresBin, paths.Backups, https, plain));
 
         // Before the server's first start, which would make an empty database in its place.
         if (choice.BackupFile is not null)

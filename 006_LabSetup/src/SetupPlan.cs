@@ -210,8 +210,8 @@ public static class SetupPlan
         return $"Host=localhost;Port={port};Database={SetupNames.Database};Username={SetupNames.DatabaseUser};Password={password}";
     }
 
-    /// <summary>The server's settings file: its database connection, network ports and backup tools.</summary>
-    public static string ServerSettings(int databasePort, string password, string pgBin, int httpsPort, int httpPort)
+    /// <summary>The server's settings file: its database connection, network ports, backup tools and the backup folder setup prepares.</summary>
+    public static string ServerSettings(int databasePort, string password, string pgBin, string backups, int httpsPort, int httpPort)
     {
         var root = new JsonObject
         {
@@ -222,7 +222,7 @@ public static class SetupPlan
                 ["HttpsPort"] = httpsPort,
                 ["LocalHttpPort"] = httpPort,
             },
-            ["Backup"] = new JsonObject { ["PgBin"] = pgBin },
+            ["Backup"] = new JsonObject { ["PgBin"] = pgBin, ["Folder"] = backups },
         };
 
         return root.ToJsonString(new JsonSerializerOptions { WriteIndented = true });

@@ -53,14 +53,14 @@ public class SetupPlanTests
     [Fact]
     public void ServerSettingsBindToTheServersOwnOptions()
     {
-        var json = SetupPlan.ServerSettings(5433, "ab12", @"C:\pgsql\bin", 5444, 5081);
+        var json = SetupPlan.ServerSettings(5433, "ab12", @"C:\pgsql\bin", @"C:\ProgramData\ElraVanLab\Backups", 5444, 5081);
         var configuration = new ConfigurationBuilder().AddJsonStream(new MemoryStream(Encoding.UTF8.GetBytes(json))).Build();
         var network = configuration.GetSection("Network").Get<NetworkOptions>()!;
         var backup = new BackupOptions();
         configuration.GetSection("Backup").Bind(backup);
 
         Assert.Equal((true, 5444, 5081), (network.Https, network.HttpsPort, network.LocalHttpPort));
-        Assert.Equal(@"C:\pgsql\bin", backup.PgBin);
+        Assert.Equal((@"C:\pgsql\bin", @"C:\ProgramData\ElraVanLab\Backups"), (backup.PgBin, backup.Folder));
         Assert.Equal("Host=localhost;Port=5433;Database=showday_lab;Username=showday_app;Password=ab12",
             configuration.GetConnectionString("Lab"));
         Assert.Equal((5444, 5081), SetupPlan.PortsOf(json));
