@@ -80,7 +80,7 @@ public class ResultsReportsJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
         return (item, order, await Ok<ResultItemDto>(reviewer.PostAsJsonAsync($"/api/results/items/{item}/release", new ReleaseRequest(saved.Version))));
     }
 
-    /// <summary>The text of a PDF, as poppler's pdftotext reads it.</summary>
+    /// <summary>The text of a PDF, as poppler's pdftotext reads it, with ligatures (ﬀ in a name) read as their letters.</summary>
     private static async Task<string> TextOf(HttpResponseMessage pdf)
     {
         Assert.True(pdf.IsSuccessStatusCode, await pdf.Content.ReadAsStringAsync());
@@ -92,7 +92,7 @@ public class ResultsReportsJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
         var text = await p.StandardOutput.ReadToEndAsync();
         await p.WaitForExitAsync();
         Assert.Equal(0, p.ExitCode);
-        return text;
+        return text.Normalize(System.Text.NormalizationForm.FormKC);
     }
 
     [Fact]
