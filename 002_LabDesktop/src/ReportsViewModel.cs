@@ -106,11 +106,14 @@ public sealed class ReportsViewModel : PageModel
     /// </summary>
     public bool NothingFound => loaded && Rows.Count == 0;
 
-    public async Task LoadAsync()
+    public async Task LoadAsync() => await SearchOrdersAsync();
+
+    /// <summary>Runs the search; false when it failed and Rows still hold the earlier results.</summary>
+    private async Task<bool> SearchOrdersAsync()
     {
         Mode = ListMode;
         ClearPreview();
-        await RunAsync(async () =>
+        return await RunAsync(async () =>
         {
             // At most 100 orders come back for one search.
             var found = await api.ReportOrdersAsync(SearchText, 100);
@@ -125,7 +128,7 @@ public sealed class ReportsViewModel : PageModel
     /// away, otherwise the list is shown to choose from.</summary>
     public async Task FindAsync()
     {
-        await LoadAsync();
+        if (!await SearchOrdersAsync()) return;
         // Only a non-blank search opens a single match directly. A blank search that lists one
         // order stays on the list.
         if (Rows.Count == 1 && SearchText.Trim().Length > 0)
