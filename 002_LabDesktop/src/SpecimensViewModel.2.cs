@@ -448,6 +448,8 @@ public sealed class SpecimensViewModel : PageModel
     /// details follow the chosen language.</summary>
     protected override void OnLanguageChanged()
     {
+        // Bound collections may only change on the dispatcher thread.
+        if (!ui.CheckAccess()) { ui.BeginInvoke(new Action(OnLanguageChanged)); return; }
         FillChoices();
         foreach (var p in Pending) p.Retitle();
         foreach (var r in Recent) r.Retitle();
