@@ -502,7 +502,7 @@ public static class ReportRenderer
             {
                 cells.Add((WrapContent(unit ?? "", size, false, ColumnWidth(2) - 2 * pad),
                     ColumnStart(2) + pad, ColumnWidth(2) - 2 * pad, Align.Start, Ink));
-                cells.Add((WrapContent(range!, size, false, ColumnWidth(3) - 2 * pad),
+                cells.Add((WrapContent(range ?? "", size, false, ColumnWidth(3) - 2 * pad),
                     ColumnStart(3) + pad, ColumnWidth(3) - 2 * pad, Align.Start, Ink));
             }
             if (flagged)
