@@ -118,6 +118,8 @@ internal sealed class TextLayout(ReportFonts fonts)
             var j = i; while (j < text.Length && dirs[j] == dirs[i]) j++;
             var shaped = ShapeRun(text, i, j - i, dirs[i] == Dir.R, size, bold);
 
+            // Stretches are flipped here so that the paragraph reversal below keeps their visual order.
+            if (rtl) shaped.Reverse();
             runs.AddRange(shaped);
             i = j;
         }
