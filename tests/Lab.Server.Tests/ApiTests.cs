@@ -102,6 +102,15 @@ public class ApiTests(ApiFixture f) : IClassFixture<ApiFixture>
     }
 
     [Fact]
+    public async Task A_user_is_made_and_changed_with_no_department_list_sent()
+    {
+        using var admin = await f.AdminAsync();
+        var made = await Ok<TemporaryPasswordDto>(admin.PostAsJsonAsync("/api/users", new { username = "tech6", roles = new[] { "technician" } }));
+        var changed = await Ok<UserDto>(admin.PutAsJsonAsync($"/api/users/{made.Id}/access", new { displayName = "Tech Six", roles = new[] { "technician" } }));
+        Assert.Equal(("Tech Six", 0), (changed.DisplayName, changed.Departments.Length));
+    }
+
+    [Fact]
     public async Task Audit_lists_newest_first_with_the_actor()
     {
         using var admin = await f.AdminAsync();

@@ -65,9 +65,9 @@ public sealed class UserService(LabDbContext db, IClock clock)
             throw new AuthException(ex.Message, 400);
         }
         user.Roles.AddRange(roles.Select(r => new UserRole { UserId = user.Id, RoleId = r }));
-        user.Departments.AddRange(request.Departments.Distinct().Select(d => new UserDepartment { UserId = user.Id, DepartmentId = d }));
+        user.Departments.AddRange((request.Departments ?? []).Distinct().Select(d => new UserDepartment { UserId = user.Id, DepartmentId = d }));
         db.Users.Add(user);
-        Audit.Add(db, clock.UtcNow, actor.Id, "user.created", "User", user.Id.ToString(), null, new { username, roles = request.Roles.Order().ToArray(), departments = request.Departments.Order().ToArray() });
+        Audit.Add(db, clock.UtcNow, actor.Id, "user.created", "User", user.Id.ToString(), null, new { username, roles = (request.Roles ?? []).Order().ToArray(), departments = (request.Departments ?? []).Order().ToArray() });
         await db.SaveChangesAsync(ct);
         return new TemporaryPasswordDto(user.Id, user.Username, temporary);
     }
@@ -113,7 +113,7 @@ public sealed class UserService(LabDbContext db, IClock clock)
         // A blank or whitespace name leaves the current name unchanged.
         user.DisplayName = string.IsNullOrWhiteSpace(request.DisplayName) ? user.DisplayName : request.DisplayName.Trim();
 
-        var departments = request.Departments.Distinct().ToList();
+        var departments = (request.Departments ?? []).Distinct().ToList();
         user.Roles.RemoveAll(r => !roles.Contains(r.RoleId));
         user.Roles.AddRange(roles.Where(r => user.Roles.All(x => x.RoleId != r)).Select(r => new UserRole { UserId = user.Id, RoleId = r }));
         foreach (var d in user.Departments.Where(d => !departments.Contains(d.DepartmentId)).ToList())
@@ -133,7 +133,7 @@ public sealed class UserService(LabDbContext db, IClock clock)
         Audit.Add(db, clock.UtcNow, actor.Id, "user.access_changed", "User", user.Id.ToString(), null, new
         {
             before = new { roles = oldRoles, departments = oldDepartments, DisplayName = oldName },
-            after = new { roles = request.Roles.Order().ToArray(), departments = request.Departments.Distinct().Order().ToArray(), user.DisplayName }
+            after = new { roles = (request.Roles ?? []).Order().ToArray(), departments = (request.Departments ?? []).Distinct().Order().ToArray(), user.DisplayName }
         });
         await db.SaveChangesAsync(ct);
         // Reloaded so the result reflects the saved roles, departments and name.
