@@ -184,6 +184,7 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
         Assert.Equal(("collected", "CHEM-MG", order.OrderNo), (tube.Status, tube.Tests.Single().TestCode, tube.OrderNo));
         var after = (await collector.GetFromJsonAsync<CollectionDto>($"/api/specimens/collection/{order.Id}"))!;
         Assert.Equal(("Whole blood (EDTA)", tube.Id), (after.Pending.Single().SpecimenType, after.Specimens.Single().Id));
+        await Refused(HttpStatusCode.BadRequest, "specimen_no_tests", CollectAsync(collector, order, "Serum", serum));
         await Ok<SpecimenDto>(collector.PostAsync($"/api/specimens/{tube.Id}/printed", null));
         var printed = await Ok<SpecimenDto>(collector.PostAsync($"/api/specimens/{tube.Id}/printed", null));
         Assert.Equal(2, printed.History.Count(e => e.Action == "label_printed"));
@@ -244,6 +245,10 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
             Assert.Equal("acceptable", tube.Condition);
             var again = await Ok<CollectionDto>(admin.PostAsync($"/api/specimens/take-all/{order.Id}", null));
             Assert.Equal(taken.Specimens.Select(s => s.Id).Order(), again.Specimens.Select(s => s.Id).Order());
+            await Ok<SpecimenDto>(admin.PostAsJsonAsync($"/api/specimens/{tube.Id}/reject", new RejectRequest("hemolysed", tube.Version)));
+            var retaken = await Ok<CollectionDto>(admin.PostAsync($"/api/specimens/take-all/{order.Id}", null));
+            Assert.Empty(retaken.Pending);
+            Assert.Equal(3, retaken.Specimens.Length);
         }
         finally
         {

@@ -309,8 +309,12 @@ public sealed class SpecimenService(LabDbContext db, IClock clock, ILicenseProvi
             // One request per group, keyed on the order and its tests: an order-wide key would
             // fold several tubes into one specimen. The key is deterministic on purpose: press
             // the button twice and the same specimens come back.
+            // The count of rejected specimens on the order is part of the key, so tests freed by
+            // a rejection get a new tube instead of the rejected one back.
+            var rejected = await db.Specimens.AsNoTracking()
+                .CountAsync(s => s.OrderId == orderId && s.Status == "rejected", ct);
             var key = new Guid(SHA256.HashData(Encoding.UTF8.GetBytes(
-                    $"simple:{orderId}:{string.Join(",", ids)}"))[..16]);
+                    $"simple:{orderId}:{string.Join(",", ids)}:{rejected}"))[..16]);
             // Groups come from CollectionAsync, so tests already on a live specimen are not
             // offered again. The fingerprint CollectAsync builds here is the same on every press
             // (same order, sorted ids, type, empty notes), so a repeated key matches instead of
@@ -471,6 +475,9 @@ public sealed class SpecimenService(LabDbContext db, IClock clock, ILicenseProvi
             if (orderItems.Length != itemIds.Length || orderItems.Any(i => i.OrderId != order.Id))
                 throw new AuthException("specimen_no_tests", 400);
             if (orderItems.Any(i => i.Status != "ordered"))
+                throw new AuthException("specimen_no_tests", 400);
+            // A test already on a live specimen takes no second tube.
+            if (await db.SpecimenItems.AnyAsync(x => itemIds.Contains(x.OrderItemId) && x.Active, ct))
                 throw new AuthException("specimen_no_tests", 400);
 
             DateTimeOffset now = clock.UtcNow;
