@@ -65,7 +65,7 @@ public sealed class ServerCertificate
         // now, and must have more than 30 days left. One with 30 days or fewer is passed over, so
         // a new one is made.
         X509Certificate2? existing = store.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, Subject, false)
-            .Where(c => c.HasPrivateKey && c.NotAfter > now.UtcDateTime.AddDays(30) && c.NotBefore <= now.UtcDateTime.AddMinutes(5))
+            .Where(c => c.HasPrivateKey && c.NotAfter.ToUniversalTime() > now.UtcDateTime.AddDays(30) && c.NotBefore.ToUniversalTime() <= now.UtcDateTime.AddMinutes(5))
             .OrderByDescending(c => c.NotAfter)
             .FirstOrDefault();
         if (existing is not null)
