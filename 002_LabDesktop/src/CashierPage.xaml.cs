@@ -296,15 +296,15 @@ public sealed class CashierViewModel : PageModel
     /// </summary>
     public bool NothingFound => loaded && Rows.Count == 0;
 
-    public async Task LoadAsync()
+    public async Task<bool> LoadAsync()
     {
         Mode = "list";
         ClearBill();
         await ReloadCashAsync();
         if (laboratory is null)
             try { laboratory = await api.LaboratoryAsync(); } catch (ApiException) { }
-        if (!CanBill) return;
-        await RunAsync(async () =>
+        if (!CanBill) return false;
+        return await RunAsync(async () =>
         {
             // Typed search text overrides OwingOnly, so a search also finds settled bills. At most
             // 100 rows are returned.
@@ -319,7 +319,7 @@ public sealed class CashierViewModel : PageModel
     /// <summary>A search with a single match opens that bill at once.</summary>
     public async Task FindAsync()
     {
-        await LoadAsync();
+        if (!await LoadAsync()) return;
         // Only a typed search opens the bill. A single owing bill with an empty search stays in
         // the list.
         if (Rows.Count == 1 && SearchText.Trim().Length > 0)
