@@ -692,6 +692,8 @@ public sealed class CashierViewModel : PageModel
 
     protected override void OnLanguageChanged()
     {
+        // Bound collections may only change on the dispatcher thread.
+        if (!home.CheckAccess()) { home.InvokeAsync(OnLanguageChanged); return; }
         // Labels are computed when rows are built, so each row and the session figures must be
         // rebuilt in the new language.
         foreach (var r in Rows) r.Retitle();
