@@ -37,7 +37,7 @@ public sealed partial class FinanceService
         ExpenseCategory category = await db.ExpenseCategories.AsNoTracking().SingleOrDefaultAsync(c => c.Id == r.CategoryId, ct) ?? throw new Lab.Infrastructure.Security.AuthException("category_not_found", 404);
         if (!category.IsActive) throw new Lab.Infrastructure.Security.AuthException("category_inactive", 400);
         Expense expense = await RecordExpenseAsync(r, actor, category, note, ct);
-#if false // a second numbering and transaction for the same expense; the core in FinanceService.4 posts its journal and cash movement
+#if false // a second numbering and transaction for the same expense; the core in FinanceService.CashOut posts its journal and cash movement
         // The execution strategy wraps the whole transaction, so a retry reruns the count, insert
         // and audit together rather than resuming partway.
         Expense expense = await this.db.Database.CreateExecutionStrategy().ExecuteAsync(async () =>
