@@ -5,7 +5,7 @@ namespace Lab.Application.Finance;
 /// <summary>
 /// Gross is decimal, so summing line prices keeps exact cents.
 /// </summary>
-#if false // repeats of InvoiceQueryDtos.cs and FinanceOpcionBDtos.cs, the shapes the server and the desktop use
+#if false // repeats of InvoiceQueryDtos.cs and PaymentRefundDtos.cs, the shapes the server and the desktop use
 public sealed record InvoiceLineDto(
     Guid LineId,
     Guid OrderTestId,
