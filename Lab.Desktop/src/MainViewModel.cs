@@ -1177,20 +1177,20 @@ public async Task LoadDashboardAsync()
     }
 
     public string ServerCode { get => serverCode; private set => Set(ref serverCode, value); }
-    public string ServerAddressText { get => serverAddress; private set => Set(ref serverAddress, value); }
+    public string ServerPortText { get => serverPort; private set => Set(ref serverPort, value); }
     private string serverCode = "";
-    private string serverAddress = "";
+    private string serverPort = "";
 
     private void ShowNetwork()
     {
         // Cleared first so that a hidden card holds no rows from a previous user.
         Computers.Clear();
         ShowNetworkCard = networkInfo is not null;
-        if (networkInfo is null) { ServerCode = ServerAddressText = ""; return; }
+        if (networkInfo is null) { ServerCode = ServerPortText = ""; return; }
 
         // Without a short code, the no-HTTPS text is shown in its place.
         ServerCode = networkInfo.ShortCode ?? Loc.Instance["NetworkNoHttps"];
-        ServerAddressText = networkInfo.Https
+        ServerPortText = networkInfo.Https
             ? string.Format(Loc.Instance["NetworkPort"], networkInfo.HttpsPort)
             : Loc.Instance["NetworkNoHttps"];
         foreach (var c in networkInfo.Computers)

@@ -21,7 +21,7 @@ public sealed record OrderItemRow(OrderItemDto Dto, bool OrderActive)
     /// <summary>
     /// A null PanelName becomes an empty string, so this column is never null.
     /// </summary>
-    public string Package => Dto.PanelName ?? "";
+    public string PanelName => Dto.PanelName ?? "";
     public string PriceText => Money.Text(Dto.Price);
     /// <summary>
     /// Exact, case-sensitive match on "cancelled"; any other status, even differently cased, counts

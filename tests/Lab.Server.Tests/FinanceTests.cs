@@ -97,7 +97,7 @@ public class FinanceTests(DbFixture f) : IClassFixture<DbFixture>
         var category = await service.SaveCategoryAsync(a.Id, null, new("Supplies " + a.Id), default);
         var expense = await service.RecordExpenseAsync(new(category.Id, 1000, ExpenseSource.Cash, null), a.Id, default);
         Assert.Contains(await service.ExpensesAsync(null, null, default), e => e.Id == expense.Id);
-        var summary = await service.GetAsync(null, null, default);
+        var summary = await service.SummaryAsync(null, null, default);
         Assert.True(summary.Balanced);
         Assert.Equal(1000, summary.TrialBalance.Single(x => x.Code == AccountCodes.Expenses).Debit);
     }

@@ -88,7 +88,7 @@ public sealed class CertificatePins
         }
     }
 
-    public void Clear()
+    public void ClearProblem()
     {
         // Only the problem is reset. The pin and Seen stay as they are.
         lock (gate) problem = CertificateProblem.None;

@@ -157,7 +157,7 @@ public sealed partial class LabApiClient
         // Security §2b: only https is authentic, whatever a previous session
         // had pinned. Slice 56 task 3 made TLS the server's language; an
         // answer in it cannot be a pin left over from a server that denied one.
-        if (!Https) Pins.Clear();
+        if (!Https) Pins.ClearProblem();
         try
         {
             using var wait = CancellationTokenSource.CreateLinkedTokenSource(ct);
@@ -837,7 +837,7 @@ public sealed partial class LabApiClient
         using var request = new HttpRequestMessage(HttpMethod.Get, "api/update/setup");
         if (token is not null) request.Headers.Authorization = new("Bearer", token);
         // The pin is cleared before the send, as SendRawAsync does.
-        if (!Https) Pins.Clear(); // security §2b: plain http is never pinned
+        if (!Https) Pins.ClearProblem(); // security §2b: plain http is never pinned
         HttpResponseMessage response;
         // ResponseHeadersRead returns once the headers arrive, so the body streams through the
         // buffer below instead of being held whole. Only ct bounds this download; the 15 s Wait
@@ -914,7 +914,7 @@ public sealed partial class LabApiClient
             // MediaTypeHeaderValue.Parse throws FormatException on a malformed stored type.
             if (contentType is not null) request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
         }
-        if (!Https) Pins.Clear(); // security §2b
+        if (!Https) Pins.ClearProblem(); // security §2b
         // This deadline belongs to this request alone: 15 s unless a wait is given, with no caller
         // token. Running past it surfaces as TaskCanceledException, which the catch below turns
         // into "offline".

@@ -64,7 +64,7 @@ public sealed partial class DashboardService(
         if (reports)
         {
             // The summary covers today only, from and to the same day.
-            var summary = await finance.GetAsync(day, day, ct);
+            var summary = await finance.SummaryAsync(day, day, ct);
             cashIn = summary.CashIn;
             refundsOut = summary.RefundsOut;
         }

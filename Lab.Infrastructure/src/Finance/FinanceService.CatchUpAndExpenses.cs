@@ -8,7 +8,7 @@ namespace Lab.Infrastructure.Finance;
 public sealed partial class FinanceService
 {
     /// <summary>Bills up to 200 of the oldest orders that have no invoice yet.</summary>
-    public async Task CatchUpArgReleasedAsync(CancellationToken ct)
+    public async Task BillUninvoicedOrdersAsync(CancellationToken ct)
     {
         var refs = await db.Orders.Include(o => o.Items)
             .Where(o => !db.Invoices.Any(i => i.OrderId == o.Id))
@@ -29,7 +29,7 @@ public sealed partial class FinanceService
         finally { db.ChangeTracker.Clear(); }
     }
 
-    public async Task<List<ExpenseCategoryDto>> List(CancellationToken ct)
+    public async Task<List<ExpenseCategoryDto>> ExpenseCategoriesAsync(CancellationToken ct)
         => await db.ExpenseCategories.AsNoTracking().OrderBy(c => c.Name)
             .Select(c => new ExpenseCategoryDto(c.Id, c.Name, c.IsActive, c.Version)).ToListAsync(ct);
 

@@ -9,7 +9,7 @@ public sealed partial class FinanceService
     public async Task<List<InvoiceRowDto>> InvoicesAsync(string? query, bool owing, int? take, CancellationToken ct)
     {
         // Runs first so that invoices for newly billed older orders are listed.
-        await CatchUpArgReleasedAsync(ct);
+        await BillUninvoicedOrdersAsync(ct);
         // Defaults to 100; 0 becomes 1 and 500 becomes 300.
         var t = Math.Clamp(take ?? 100, 1, 300);
         var invoices = db.Invoices

@@ -10,7 +10,7 @@ public sealed partial class FinanceService
     public async Task<List<OutstandingDto>> OutstandingAsync(CancellationToken ct = default)
     {
         // Runs first so invoices billed from old orders appear in this list.
-        await CatchUpArgReleasedAsync(ct);
+        await BillUninvoicedOrdersAsync(ct);
         // Negative balances are listed too: gross 100, discount 10, paid 120, refunded 0 gives
         // -30. The inner join drops invoices with no matching patient.
         var items = await db.Invoices

@@ -7,7 +7,7 @@ namespace Lab.Infrastructure.Finance;
 
 public sealed partial class FinanceService
 {
-	public async Task<FinanceSummaryDto> GetAsync(DateOnly? from, DateOnly? to, CancellationToken ct)
+	public async Task<FinanceSummaryDto> SummaryAsync(DateOnly? from, DateOnly? to, CancellationToken ct)
 	{
 		var (first, last) = Days(from, to);
 

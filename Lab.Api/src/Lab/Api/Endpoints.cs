@@ -859,7 +859,7 @@ public static partial class Endpoints
         // ----- Expenditure --------------------------------------------------
 
         finance.MapGet("/expense-categories", (FinanceService service, CancellationToken ct) =>
-                service.List(ct))
+                service.ExpenseCategoriesAsync(ct))
             .RequirePermission("expenses.write");
 
         finance.MapPost("/expense-categories", async (SaveExpenseCategoryRequest request, HttpContext http,
@@ -887,7 +887,7 @@ public static partial class Endpoints
         // One permission covers the lot.
 
         finance.MapGet("/reports/summary", (DateOnly? from, DateOnly? to, FinanceService service, CancellationToken ct) =>
-                service.GetAsync(from, to, ct))
+                service.SummaryAsync(from, to, ct))
             .RequirePermission("finance.reports");
 
         finance.MapGet("/reports/outstanding", (FinanceService service, CancellationToken ct) =>
