@@ -13,7 +13,7 @@ using static Lab.Server.Tests.Http;
 
 namespace Lab.Server.Tests;
 
-/// <summary>Jobs 11-13, 15-16 and 19-22 run over HTTP from the first administrator on.</summary>
+/// <summary>Laboratory, department, archive, patient and doctor jobs run over HTTP from the first administrator on.</summary>
 public class AdminPatientJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
 {
     private static readonly byte[] Png = [0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 13, 0x49, 0x48, 0x44, 0x52];

@@ -14,7 +14,7 @@ using static Lab.Server.Tests.Http;
 
 namespace Lab.Server.Tests;
 
-/// <summary>Catalog, test setup, interpretation, order and specimen jobs 23-33 of jobs.md, through the hosted server.</summary>
+/// <summary>Catalog, test setup, interpretation, order and specimen jobs, through the hosted server.</summary>
 public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
 {
     private static readonly Guid Chem = DepartmentCatalog.IdFor("CHEM");
@@ -33,7 +33,7 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
         c.PostAsJsonAsync("/api/specimens", new CollectRequest(Guid.NewGuid(), o.Id, items, type, null));
 
     [Fact]
-    public async Task Job23_a_test_is_created_and_edited_in_the_catalog()
+    public async Task A_test_is_created_and_edited_in_the_catalog()
     {
         using var admin = await api.AdminAsync();
         var glu2 = new SaveTestRequest("glu2", "Glucose F", Chem, "Serum", 5000);
@@ -50,7 +50,7 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job24_a_panel_is_made_from_tests_and_edited()
+    public async Task A_panel_is_made_from_tests_and_edited()
     {
         using var admin = await api.AdminAsync();
         var lipid = new SavePanelRequest("lipid", "Lipid profile", [T("CHEM-CHOL"), T("CHEM-TG")]);
@@ -70,7 +70,7 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
         [new(code, "Urea", "", "numeric", "mg/dL", 0, null, [new("normal", "any", 0, "y", null, null, low, 45, null)])], version);
 
     [Fact]
-    public async Task Job25_a_draft_is_saved_discarded_and_started_again()
+    public async Task A_draft_is_saved_discarded_and_started_again()
     {
         using var admin = await api.AdminAsync();
         var urea = T("CHEM-UREA");
@@ -92,7 +92,7 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job26_approving_a_version_retires_the_one_before()
+    public async Task Approving_a_version_retires_the_one_before()
     {
         using var admin = await api.AdminAsync();
         var crea = T("CHEM-CREA");
@@ -111,7 +111,7 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job27_an_interpretation_is_saved_and_listed_for_readers_only()
+    public async Task An_interpretation_is_saved_and_listed_for_readers_only()
     {
         using var admin = await api.AdminAsync();
         using var cashier = await api.UserAsync("cash27", "cashier");
@@ -128,7 +128,7 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job28_an_order_is_made_from_tests_and_a_panel_once_per_key()
+    public async Task An_order_is_made_from_tests_and_a_panel_once_per_key()
     {
         using var admin = await api.AdminAsync();
         var panel = await Ok<PanelDto>(admin.PostAsJsonAsync("/api/catalog/panels", new SavePanelRequest("LFT", "Liver", [T("CHEM-ALT"), T("CHEM-AST")])));
@@ -147,7 +147,7 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job29_tests_are_added_and_cancelled_then_the_order()
+    public async Task Tests_are_added_and_cancelled_then_the_order()
     {
         using var admin = await api.AdminAsync();
         var order = await OrderAsync(admin, [T("CHEM-NA")]);
@@ -170,7 +170,7 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job30_a_tube_is_collected_for_the_pending_order_and_its_label_printed()
+    public async Task A_tube_is_collected_for_the_pending_order_and_its_label_printed()
     {
         using var admin = await api.AdminAsync();
         using var collector = await api.UserAsync("coll30", "collector");
@@ -196,7 +196,7 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job31_a_collected_tube_is_received_once()
+    public async Task A_collected_tube_is_received_once()
     {
         using var admin = await api.AdminAsync();
         var order = await OrderAsync(admin, [T("CHEM-ALP")]);
@@ -210,7 +210,7 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job32_a_rejected_tube_is_recollected_as_a_new_one()
+    public async Task A_rejected_tube_is_recollected_as_a_new_one()
     {
         using var admin = await api.AdminAsync();
         var order = await OrderAsync(admin, [T("CHEM-GGT")]);
@@ -227,7 +227,7 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job33_simple_mode_takes_all_tubes_of_a_visit_at_once()
+    public async Task Simple_mode_takes_all_tubes_of_a_visit_at_once()
     {
         using var admin = await api.AdminAsync();
         var order = await OrderAsync(admin, [T("CHEM-TBIL"), T("HEMA-HGB")]);

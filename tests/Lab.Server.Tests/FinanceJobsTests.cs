@@ -13,7 +13,7 @@ using static Lab.Server.Tests.Http;
 
 namespace Lab.Server.Tests;
 
-/// <summary>Finance jobs 43-50 of jobs.md, through the hosted server as the desktop calls it.</summary>
+/// <summary>Finance jobs, through the hosted server as the desktop calls it.</summary>
 public class FinanceJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
 {
     private static readonly DateOnly Today = LabCalendar.Day(DateTimeOffset.UtcNow);
@@ -40,7 +40,7 @@ public class FinanceJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
         c.PostAsJsonAsync($"/api/finance/invoices/{i.Id}/payments", new PayRequest(Guid.NewGuid(), amount, i.Version));
 
     [Fact]
-    public async Task Job43_an_order_makes_an_unpriced_invoice_that_is_found_and_priced()
+    public async Task An_order_makes_an_unpriced_invoice_that_is_found_and_priced()
     {
         using var admin = await api.AdminAsync();
         var invoice = await BillAsync(admin, null);
@@ -56,7 +56,7 @@ public class FinanceJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job44_a_discount_is_asked_and_a_second_person_approves_it()
+    public async Task A_discount_is_asked_and_a_second_person_approves_it()
     {
         using var admin = await api.AdminAsync();
         using var accountant = await api.UserAsync("acct44", "accountant");
@@ -72,7 +72,7 @@ public class FinanceJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job45_a_payment_from_an_open_drawer_gives_a_receipt_and_counts_prints()
+    public async Task A_payment_from_an_open_drawer_gives_a_receipt_and_counts_prints()
     {
         using var admin = await api.AdminAsync();
         using var cashier = await api.UserAsync("cash45", "cashier");
@@ -91,7 +91,7 @@ public class FinanceJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job46_a_refund_is_asked_approved_by_another_and_paid_out()
+    public async Task A_refund_is_asked_approved_by_another_and_paid_out()
     {
         using var admin = await api.AdminAsync();
         using var cashier = await api.UserAsync("cash46", "cashier");
@@ -115,7 +115,7 @@ public class FinanceJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job47_the_drawer_is_opened_closed_with_a_count_and_listed()
+    public async Task The_drawer_is_opened_closed_with_a_count_and_listed()
     {
         using var admin = await api.AdminAsync();
         using var cashier = await api.UserAsync("cash47", "cashier");
@@ -133,7 +133,7 @@ public class FinanceJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job48_an_expense_is_recorded_under_a_new_category()
+    public async Task An_expense_is_recorded_under_a_new_category()
     {
         using var admin = await api.AdminAsync();
         var category = await Ok<ExpenseCategoryDto>(admin.PostAsJsonAsync("/api/finance/expense-categories", new SaveExpenseCategoryRequest("Electricity")));
@@ -148,7 +148,7 @@ public class FinanceJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job49_the_reports_carry_a_charge_and_a_payment()
+    public async Task The_reports_carry_a_charge_and_a_payment()
     {
         using var admin = await api.AdminAsync();
         var day = $"from={Today:yyyy-MM-dd}&to={Today:yyyy-MM-dd}";
@@ -167,7 +167,7 @@ public class FinanceJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job50_a_finished_month_is_locked_and_refuses_postings()
+    public async Task A_finished_month_is_locked_and_refuses_postings()
     {
         using var admin = await api.AdminAsync();
         var invoice = await BillAsync(admin, null);

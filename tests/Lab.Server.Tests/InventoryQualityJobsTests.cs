@@ -14,7 +14,7 @@ using static Lab.Server.Tests.Http;
 
 namespace Lab.Server.Tests;
 
-/// <summary>Inventory and quality jobs 51-62 of jobs.md, through the hosted server as the desktop calls it.</summary>
+/// <summary>Inventory and quality jobs, through the hosted server as the desktop calls it.</summary>
 public class InventoryQualityJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
 {
     private static readonly DateOnly Today = LabCalendar.Day(DateTimeOffset.UtcNow);
@@ -46,7 +46,7 @@ public class InventoryQualityJobsTests(ApiFixture api) : IClassFixture<ApiFixtur
     }
 
     [Fact]
-    public async Task Job51_a_supplier_is_added_renamed_and_its_name_kept_unique()
+    public async Task A_supplier_is_added_renamed_and_its_name_kept_unique()
     {
         using var admin = await api.AdminAsync();
         var one = await SupplierAsync(admin, "  Supplier One ");
@@ -59,7 +59,7 @@ public class InventoryQualityJobsTests(ApiFixture api) : IClassFixture<ApiFixtur
     }
 
     [Fact]
-    public async Task Job52_an_item_below_its_minimum_and_a_lot_expiring_soon_raise_alerts()
+    public async Task An_item_below_its_minimum_and_a_lot_expiring_soon_raise_alerts()
     {
         using var admin = await api.AdminAsync();
         var tips = await Ok<InventoryItemDto>(admin.PostAsJsonAsync("/api/inventory/items", new SaveInventoryItemRequest("tips", "Pipette tips", "box", "consumable", null, 5)));
@@ -79,7 +79,7 @@ public class InventoryQualityJobsTests(ApiFixture api) : IClassFixture<ApiFixtur
     }
 
     [Fact]
-    public async Task Job53_a_lot_is_wasted_counted_and_rejected_and_its_movements_listed()
+    public async Task A_lot_is_wasted_counted_and_rejected_and_its_movements_listed()
     {
         using var admin = await api.AdminAsync();
         var (_, item) = await StockedAsync(admin, "L53", (10, "L1", Today.AddDays(90), 1000));
@@ -103,7 +103,7 @@ public class InventoryQualityJobsTests(ApiFixture api) : IClassFixture<ApiFixtur
     }
 
     [Fact]
-    public async Task Job54_a_purchase_is_received_in_parts_into_lots_and_another_cancelled()
+    public async Task A_purchase_is_received_in_parts_into_lots_and_another_cancelled()
     {
         using var admin = await api.AdminAsync();
         var supplier = await SupplierAsync(admin, "Supplier 54");
@@ -130,7 +130,7 @@ public class InventoryQualityJobsTests(ApiFixture api) : IClassFixture<ApiFixtur
     }
 
     [Fact]
-    public async Task Job55_stock_is_issued_to_a_department_earliest_expiry_first()
+    public async Task Stock_is_issued_to_a_department_earliest_expiry_first()
     {
         using var admin = await api.AdminAsync();
         var (_, item) = await StockedAsync(admin, "F55", (5, "LATE", Today.AddDays(200), 500), (4, "SOON", Today.AddDays(40), 200));
@@ -148,7 +148,7 @@ public class InventoryQualityJobsTests(ApiFixture api) : IClassFixture<ApiFixtur
     }
 
     [Fact]
-    public async Task Job56_a_supplier_is_paid_part_of_what_is_owed()
+    public async Task A_supplier_is_paid_part_of_what_is_owed()
     {
         using var admin = await api.AdminAsync();
         var (supplier, _) = await StockedAsync(admin, "S56", (10, "L1", Today.AddDays(90), 1500));
@@ -189,7 +189,7 @@ public class InventoryQualityJobsTests(ApiFixture api) : IClassFixture<ApiFixtur
         c.PostAsJsonAsync("/api/quality/runs", new AddQcRunRequest(control, value, ""));
 
     [Fact]
-    public async Task Job57_an_instrument_is_registered_with_a_unique_code_and_known_kind()
+    public async Task An_instrument_is_registered_with_a_unique_code_and_known_kind()
     {
         using var admin = await api.AdminAsync();
         var sim = await Ok<InstrumentDto>(InstrumentAsync(admin, "sim57", "simulator"));
@@ -204,7 +204,7 @@ public class InventoryQualityJobsTests(ApiFixture api) : IClassFixture<ApiFixtur
     }
 
     [Fact]
-    public async Task Job58_maintenance_is_logged_by_the_instruments_department_only()
+    public async Task Maintenance_is_logged_by_the_instruments_department_only()
     {
         using var admin = await api.AdminAsync();
         var sim = await Ok<InstrumentDto>(InstrumentAsync(admin, "sim58", "simulator"));
@@ -220,7 +220,7 @@ public class InventoryQualityJobsTests(ApiFixture api) : IClassFixture<ApiFixtur
     }
 
     [Fact]
-    public async Task Job59_a_simulator_message_is_matched_to_a_received_tube_and_a_bad_one_quarantined()
+    public async Task A_simulator_message_is_matched_to_a_received_tube_and_a_bad_one_quarantined()
     {
         using var admin = await api.AdminAsync();
         var sim = await Ok<InstrumentDto>(InstrumentAsync(admin, "sim59", "simulator"));
@@ -247,7 +247,7 @@ public class InventoryQualityJobsTests(ApiFixture api) : IClassFixture<ApiFixtur
     }
 
     [Fact]
-    public async Task Job60_a_qc_control_is_defined_for_a_numeric_part_and_switched_off()
+    public async Task A_qc_control_is_defined_for_a_numeric_part_and_switched_off()
     {
         using var admin = await api.AdminAsync();
         var test = await ApprovedAsync(admin, "CHEM-GLU-R");
@@ -265,7 +265,7 @@ public class InventoryQualityJobsTests(ApiFixture api) : IClassFixture<ApiFixtur
     }
 
     [Fact]
-    public async Task Job61_runs_pass_or_fail_on_the_range_and_a_failure_takes_one_corrective_action()
+    public async Task Runs_pass_or_fail_on_the_range_and_a_failure_takes_one_corrective_action()
     {
         using var admin = await api.AdminAsync();
         var test = await ApprovedAsync(admin, "CHEM-CREA");
@@ -284,7 +284,7 @@ public class InventoryQualityJobsTests(ApiFixture api) : IClassFixture<ApiFixtur
     }
 
     [Fact]
-    public async Task Job62_todays_qc_status_is_missing_then_valid_then_failed_and_a_new_day_starts_missing()
+    public async Task Todays_qc_status_is_missing_then_valid_then_failed_and_a_new_day_starts_missing()
     {
         using var admin = await api.AdminAsync();
         var test = await ApprovedAsync(admin, "CHEM-UA");

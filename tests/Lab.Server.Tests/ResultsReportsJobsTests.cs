@@ -17,7 +17,7 @@ using static Lab.Server.Tests.Http;
 
 namespace Lab.Server.Tests;
 
-/// <summary>Results and reports jobs 34-42 of jobs.md, through the hosted server as the desktop calls it.</summary>
+/// <summary>Results and reports jobs, through the hosted server as the desktop calls it.</summary>
 public class ResultsReportsJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
 {
     private static readonly Guid Glu = StarterCatalog.TestId("CHEM-GLU-F");
@@ -71,10 +71,10 @@ public class ResultsReportsJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
         c.PutAsJsonAsync($"/api/results/items/{item}", new SaveResultRequest([new("GLU-F", value)], version, words));
 
     /// <summary>A value entered by the technician and released by the reviewer.</summary>
-    private async Task<(Guid Item, OrderDto Order, ResultItemDto Released)> ReleasedAsync(HttpClient admin, string job, string value)
+    private async Task<(Guid Item, OrderDto Order, ResultItemDto Released)> ReleasedAsync(HttpClient admin, string suffix, string value)
     {
-        using var tech = await StaffAsync(admin, "tech" + job, "technician");
-        using var reviewer = await StaffAsync(admin, "rev" + job, "reviewer");
+        using var tech = await StaffAsync(admin, "tech" + suffix, "technician");
+        using var reviewer = await StaffAsync(admin, "rev" + suffix, "reviewer");
         var (item, order) = await ReceivedAsync(admin);
         var saved = await Ok<ResultItemDto>(SaveAsync(tech, item, value, 0));
         return (item, order, await Ok<ResultItemDto>(reviewer.PostAsJsonAsync($"/api/results/items/{item}/release", new ReleaseRequest(saved.Version))));
@@ -96,7 +96,7 @@ public class ResultsReportsJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job34_a_received_tube_is_listed_entered_flagged_and_carries_its_interpretation()
+    public async Task A_received_tube_is_listed_entered_flagged_and_carries_its_interpretation()
     {
         using var admin = await api.AdminAsync();
         using var tech = await StaffAsync(admin, "tech34", "technician");
@@ -113,7 +113,7 @@ public class ResultsReportsJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job35_a_reviewer_returns_anothers_entry_for_correction()
+    public async Task A_reviewer_returns_anothers_entry_for_correction()
     {
         using var admin = await api.AdminAsync();
         using var tech = await StaffAsync(admin, "tech35", "technician");
@@ -129,7 +129,7 @@ public class ResultsReportsJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job36_a_critical_value_call_is_recorded_against_the_current_revision()
+    public async Task A_critical_value_call_is_recorded_against_the_current_revision()
     {
         using var admin = await api.AdminAsync();
         using var tech = await StaffAsync(admin, "tech36", "technician");
@@ -149,7 +149,7 @@ public class ResultsReportsJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job37_a_second_person_releases_once_todays_qc_is_valid()
+    public async Task A_second_person_releases_once_todays_qc_is_valid()
     {
         using var admin = await api.AdminAsync();
         using var tech = await StaffAsync(admin, "tech37", "reviewer");
@@ -169,7 +169,7 @@ public class ResultsReportsJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job38_amending_opens_version_2_while_version_1_stays_released()
+    public async Task Amending_opens_version_2_while_version_1_stays_released()
     {
         using var admin = await api.AdminAsync();
         using var reviewer = await StaffAsync(admin, "amend38", "reviewer");
@@ -183,7 +183,7 @@ public class ResultsReportsJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job39_the_order_is_found_and_its_draft_pdf_shows_patient_and_value()
+    public async Task The_order_is_found_and_its_draft_pdf_shows_patient_and_value()
     {
         using var admin = await api.AdminAsync();
         // An order with no tube yet: the next tube's number, read as an order number, names this one.
@@ -203,7 +203,7 @@ public class ResultsReportsJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job40_issuing_makes_version_1_and_an_unchanged_reissue_keeps_it()
+    public async Task Issuing_makes_version_1_and_an_unchanged_reissue_keeps_it()
     {
         using var admin = await api.AdminAsync();
         var (_, order, _) = await ReleasedAsync(admin, "40", "88");
@@ -216,7 +216,7 @@ public class ResultsReportsJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job41_the_issued_pdf_opens_and_a_print_then_a_reprint_with_reason_are_counted()
+    public async Task The_issued_pdf_opens_and_a_print_then_a_reprint_with_reason_are_counted()
     {
         using var admin = await api.AdminAsync();
         var (_, order, _) = await ReleasedAsync(admin, "41", "101");
@@ -235,7 +235,7 @@ public class ResultsReportsJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task Job42_a_saved_template_is_listed_and_shapes_the_sample_pdf()
+    public async Task A_saved_template_is_listed_and_shapes_the_sample_pdf()
     {
         using var admin = await api.AdminAsync();
         SaveReportTemplateRequest Template(string paper, string title, int baseNo) =>
