@@ -8,7 +8,7 @@ using Lab.Desktop.Services;
 
 public partial class App : Application
 {
-    private bool failing;
+    private bool errorShown;
 
     protected override void OnStartup(StartupEventArgs e)
     {
@@ -27,11 +27,11 @@ public partial class App : Application
             args.Handled = true;
             // Errors raised while the message box is open or during shutdown are still logged, but
             // they do not show a second box.
-            if (failing)
+            if (errorShown)
             {
                 return;
             }
-            failing = true;
+            errorShown = true;
             _ = MessageBox.Show(args.Exception.Message, "ElraVan Lab Pro", MessageBoxButton.OK, MessageBoxImage.Error);
             Shutdown(1);
         };

@@ -43,7 +43,7 @@ public sealed class CashierViewModel : PageModel
     /// Captured at construction, so the view model must be built on the UI thread; RedrawReceipt
     /// marshals back to it.
     /// </summary>
-    private readonly Dispatcher home = Dispatcher.CurrentDispatcher;
+    private readonly Dispatcher ui = Dispatcher.CurrentDispatcher;
 
     /// <summary>
     /// Until SetAccess is called, every permission is denied.
@@ -225,9 +225,9 @@ public sealed class CashierViewModel : PageModel
             return;
         }
         // Uses the typographic minus sign, matching LastClosedText.
-        var sign = diff == 0m ? Loc.Instance["CashBalanced"] : (diff > 0m ? "+" : "−") + AmountText.Of(Math.Abs(diff));
+        var differenceText = diff == 0m ? Loc.Instance["CashBalanced"] : (diff > 0m ? "+" : "−") + AmountText.Of(Math.Abs(diff));
         if (!Confirm(string.Format(Loc.Instance["ConfirmCloseCash"],
-            AmountText.Of(counted), AmountText.Of(session.ExpectedNow), sign)))
+            AmountText.Of(counted), AmountText.Of(session.ExpectedNow), differenceText)))
             return;
         CashSessionDto? closed = null;
         if (!await RunAsync(async () => closed = await api.CloseCashAsync(
@@ -308,9 +308,9 @@ public sealed class CashierViewModel : PageModel
         {
             // Typed search text overrides OwingOnly, so a search also finds settled bills. At most
             // 100 rows are returned.
-            var queue = await api.InvoicesAsync(SearchText, OwingOnly && SearchText.Trim().Length == 0, 100);
+            var invoices = await api.InvoicesAsync(SearchText, OwingOnly && SearchText.Trim().Length == 0, 100);
             Rows.Clear();
-            foreach (var dto in queue) Rows.Add(new InvoiceRow(dto));
+            foreach (var dto in invoices) Rows.Add(new InvoiceRow(dto));
             loaded = true;
             OnPropertyChanged(nameof(NothingFound));
         }, doneKey: null);
@@ -623,9 +623,9 @@ public sealed class CashierViewModel : PageModel
     {
         // The Paper setter and language changes may arrive off the UI thread, but the image must
         // be created on the dispatcher captured at construction.
-        if (!home.CheckAccess())
+        if (!ui.CheckAccess())
         {
-            home.InvokeAsync(RedrawReceipt);
+            ui.InvokeAsync(RedrawReceipt);
             return;
         }
         // Rendered at 144 dpi. A null receipt clears the image.
@@ -693,7 +693,7 @@ public sealed class CashierViewModel : PageModel
     protected override void OnLanguageChanged()
     {
         // Bound collections may only change on the dispatcher thread.
-        if (!home.CheckAccess()) { home.InvokeAsync(OnLanguageChanged); return; }
+        if (!ui.CheckAccess()) { ui.InvokeAsync(OnLanguageChanged); return; }
         // Labels are computed when rows are built, so each row and the session figures must be
         // rebuilt in the new language.
         foreach (var r in Rows) r.Retitle();

@@ -123,18 +123,18 @@ public sealed class CatalogViewModel : PageModel
         var keep = _department;
         _depts.Clear();
         _depts.Add(new DepartmentChoice("", Lab.Desktop.Localization.Loc.Instance["AllDepartments"]));
-        var here = Lab.Desktop.Localization.Loc.Instance.Language;
-        var keepOwner = DepartmentId;
+        var language = Lab.Desktop.Localization.Loc.Instance.Language;
+        var keepDepartmentId = DepartmentId;
         AllDepartments.Clear();
-        foreach (var d in _deptList) AllDepartments.Add(new DepartmentOption(d.Id, d.Code + " — " + MainViewModel.LocalName(d, here) + (d.IsActive ? "" : " (" + Lab.Desktop.Localization.Loc.Instance["Inactive"] + ")")));
+        foreach (var d in _deptList) AllDepartments.Add(new DepartmentOption(d.Id, d.Code + " — " + MainViewModel.LocalName(d, language) + (d.IsActive ? "" : " (" + Lab.Desktop.Localization.Loc.Instance["Inactive"] + ")")));
         // Restored through the field and then announced, so nothing written back during the clear
         // sticks.
-        _departmentId = keepOwner;
+        _departmentId = keepDepartmentId;
         OnPropertyChanged(nameof(DepartmentId));
         // The filter offers only departments that own at least one test, after the leading ""
         // entry meaning all.
         foreach (var d in _deptList.Where(d => _catalog.Tests.Any(t => t.DepartmentId == d.Id)))
-            _depts.Add(new DepartmentChoice(d.Code, MainViewModel.LocalName(d, here)));
+            _depts.Add(new DepartmentChoice(d.Code, MainViewModel.LocalName(d, language)));
         // Set through the field because the Department setter would refilter; LoadAsync calls Fill
         // right after.
         _department = keep;
@@ -143,9 +143,9 @@ public sealed class CatalogViewModel : PageModel
 
     void Fill()
     {
-        var here = Lab.Desktop.Localization.Loc.Instance.Language;
+        var language = Lab.Desktop.Localization.Loc.Instance.Language;
         // ToDictionary throws if two departments share an Id; the same holds for test Ids below.
-        var names = _deptList.ToDictionary(d => d.Id, d => MainViewModel.LocalName(d, here));
+        var names = _deptList.ToDictionary(d => d.Id, d => MainViewModel.LocalName(d, language));
         var q = _search.Trim();
         Tests.Clear();
         foreach (var t in _catalog.Tests)

@@ -329,12 +329,12 @@ public sealed class InventoryViewModel : PageModel
 
 		// الإتلاف والانتهاء تخفيضان؛ الجرد يضبط إلى العدّ، فالتأكيد يميّزهما
 		// بوضوح قبل الإرسال.
-		var change = kind == "count"
+		var question = kind == "count"
 			? string.Format(Loc.Instance["ConfirmCount"], lot.Dto.LotNo, QuantityText.Of(lot.Dto.Remaining),
 				QuantityText.Of(quantity), lot.Dto.Unit)
 			: string.Format(Loc.Instance["ConfirmWriteOff"], QuantityText.Of(quantity), lot.Dto.Unit,
 				lot.Dto.LotNo, Loc.Instance["Movement_" + kind]);
-		if (!Confirm(change)) return;
+		if (!Confirm(question)) return;
 
 		if (!await RunAsync(async () => await api.AdjustLotAsync(lot.Dto.Id,
 			new(kind, quantity, reason, lot.Dto.Version))))

@@ -43,7 +43,7 @@ public sealed partial class  MainViewModel : Observable
     private bool hasTiles = false;
     private BackupStatusDto? backupState;
     private NetworkDto? networkInfo = null;
-    private bool showNetwork = false;
+    private bool showNetworkCard = false;
     private IReadOnlyList<DepartmentDto> departments = Array.Empty<DepartmentDto>();
     private string loginUsername = "";
     private bool rememberMe = true;
@@ -56,7 +56,7 @@ public sealed partial class  MainViewModel : Observable
     /// <summary>
     /// Default until the server gives its own limit at sign-in.
     /// </summary>
-    private TimeSpan idle = TimeSpan.FromMinutes(5);
+    private TimeSpan idleLimit = TimeSpan.FromMinutes(5);
 public MainViewModel(ClientSettings settings, LabApiClient api, Func<DateTimeOffset>? clock = null,
         IReportDevice? reports = null, IReceiptPrinter? receipts = null)
     {
@@ -294,7 +294,7 @@ Archive = new ArchiveViewModel(api);
             api.UseToken(result.Token);
             // The server's idle limit is never below one minute. For example, 0 or -3 becomes 1
             // minute and 15 stays 15. This replaces the 5-minute default.
-            idle = TimeSpan.FromMinutes(Math.Max(1, result.IdleMinutes));
+            idleLimit = TimeSpan.FromMinutes(Math.Max(1, result.IdleMinutes));
             Me = result.User;
             // lastActivity starts at its default value, which is far in the past, so both clocks
             // are reset here. Without this the first idle tick would lock the new session at once
@@ -486,7 +486,7 @@ Archive = new ArchiveViewModel(api);
         if ((Stage != Stage.App && Stage != Stage.ChangePassword) || !api.SignedIn) return;
         var at = now();
         var elapsed = at - lastActivity;
-        if (elapsed >= idle)
+        if (elapsed >= idleLimit)
         {
             await EndSessionAsync("IdleLocked", true);
             return;
@@ -1172,8 +1172,8 @@ public async Task LoadDashboardAsync()
     }
     public bool ShowNetworkCard
     {
-        get => showNetwork;
-        private set => Set(ref showNetwork, value);
+        get => showNetworkCard;
+        private set => Set(ref showNetworkCard, value);
     }
 
     public string ServerCode { get => serverCode; private set => Set(ref serverCode, value); }

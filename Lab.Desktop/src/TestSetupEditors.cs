@@ -56,7 +56,7 @@ public static class RangeNumber
     /// <summary>
     /// The largest whole number accepted, whatever its unit.
     /// </summary>
-    private const int MaxStoredAge = 100_000;
+    private const int MaxWholeNumber = 100_000;
 
     public static bool TryParseInt(string? text, out int? value)
     {
@@ -71,7 +71,7 @@ public static class RangeNumber
         }
         // A whole value written with decimals, such as "3.0", is accepted as 3; "3.5" and
         // negatives are refused.
-        if (number != decimal.Truncate(number.Value) || number < 0 || number > MaxStoredAge)
+        if (number != decimal.Truncate(number.Value) || number < 0 || number > MaxWholeNumber)
         {
             return false;
         }

@@ -130,7 +130,7 @@ public sealed partial class LabApiClient
     {
         // An injected handler is used as it is, without the pinning validator below, so Pins take
         // effect only with the handler built here.
-        var messages = handler ?? new HttpClientHandler
+        var messageHandler = handler ?? new HttpClientHandler
         {
             // A custom validator replaces .NET's chain statement for every HttpClient
             // request, including pinned self-signed certificates.
@@ -139,7 +139,7 @@ public sealed partial class LabApiClient
         };
         // The client disposes the handler only when it built it here. An injected handler belongs
         // to the caller and outlives every client that ChangeServer and Trust throw away.
-        return new HttpClient(messages, handler is null)
+        return new HttpClient(messageHandler, handler is null)
         {
             BaseAddress = new Uri(serverUrl),
             Timeout = Timeout.InfiniteTimeSpan, // the per-request allowance is Wait (i11)

@@ -52,10 +52,10 @@ public sealed partial class LabApiClient
         }
         // A write that may wait carries its key from the first attempt, so a replay of one that
         // did land is not done twice.
-        var write = method != HttpMethod.Get && MayWait(path);
-        var key = write ? Guid.NewGuid().ToString("N") : null;
+        var mayWait = method != HttpMethod.Get && MayWait(path);
+        var key = mayWait ? Guid.NewGuid().ToString("N") : null;
         try { return await SendRawAsync(method, path, bytes, type, key, raiseSessionEnded, wait); }
-        catch (ApiException e) when (e.Code == ApiException.Offline && write && keepOffline
+        catch (ApiException e) when (e.Code == ApiException.Offline && mayWait && keepOffline
             && Outbox is { } outbox && Owner is { } owner && token is not null)
         {
             outbox.Add(new OutboxItem
