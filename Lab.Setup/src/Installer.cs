@@ -117,7 +117,7 @@ public sealed class Installer(string sourceFolder, SetupPaths paths, Action<stri
         Log("Preparing the database.");
         var password = SetupPlan.NewSecret();
         Secrets.Add(password);
-        var databasePort = Database(state, password);
+        var databasePort = SetUpDatabase(state, password);
         // An update keeps the ports the server has; a new server takes the first free ones.
         var https = settings is null ? SetupPlan.FreePort(5443, SetupPlan.PortInUse, databasePort) : SetupPlan.PortsOf(settings).https;
         var plain = settings is null ? SetupPlan.FreePort(5080, SetupPlan.PortInUse, databasePort, https) : SetupPlan.PortsOf(settings).plain;
@@ -155,7 +155,7 @@ public sealed class Installer(string sourceFolder, SetupPaths paths, Action<stri
 
     /// <summary>Makes the database, or keeps the one there, runs its service and gives the server's role
     /// this password. Returns the database's port.</summary>
-    private int Database(DatabaseFolderState state, string password)
+    private int SetUpDatabase(DatabaseFolderState state, string password)
     {
         try
         {

@@ -111,8 +111,8 @@ public static class SetupPlan
         int? port = null;
         foreach (var line in text.Split('\n'))
         {
-            var port2 = Regex.Match(line, @"^\s*port\s*=\s*(\d{2,5})\s*(#.*)?$");
-            if (port2.Success && int.TryParse(port2.Groups[1].Value, out var p) && p > 0 && p < 65536)
+            var match = Regex.Match(line, @"^\s*port\s*=\s*(\d{2,5})\s*(#.*)?$");
+            if (match.Success && int.TryParse(match.Groups[1].Value, out var p) && p > 0 && p < 65536)
             {
                 port = p;
             }
@@ -319,11 +319,11 @@ public static class SetupPlan
 
     public static string Manifest(string root)
     {
-        var known = Directory.GetFiles(root, "*", SearchOption.AllDirectories)
+        var files = Directory.GetFiles(root, "*", SearchOption.AllDirectories)
             .Order(StringComparer.Ordinal);
 
         var text = new System.Text.StringBuilder();
-        foreach (var path in known)
+        foreach (var path in files)
         {
             var relative = Path.GetRelativePath(root, path).Replace('\\', '/');
             if (relative == ManifestName)

@@ -51,11 +51,11 @@ public class ApiTests(ApiFixture f) : IClassFixture<ApiFixture>
         // With the database unreachable it answers degraded within seconds, well inside the desktop's 15 s wait.
         using var down = f.WithWebHostBuilder(b => b.UseSetting("Database:MigrateOnStartup", "false")
             .UseSetting("ConnectionStrings:Lab", new NpgsqlConnectionStringBuilder(f.ConnectionString) { Port = 1 }.ConnectionString));
-        var clock = Stopwatch.StartNew();
+        var stopwatch = Stopwatch.StartNew();
         var degraded = await down.CreateClient().GetAsync("/api/health");
         Assert.Equal(HttpStatusCode.ServiceUnavailable, degraded.StatusCode);
         Assert.False((await degraded.Content.ReadFromJsonAsync<HealthDto>())!.Database);
-        Assert.InRange(clock.Elapsed.TotalSeconds, 0, 10);
+        Assert.InRange(stopwatch.Elapsed.TotalSeconds, 0, 10);
     }
 
     [Fact]

@@ -1034,14 +1034,14 @@ public static partial class Endpoints
         var quality = app.MapGroup("/api/quality");
         // One array instance serves every endpoint that names it, so changing it changes the gate
         // on all of them. It adds instruments.manage to the two qc permissions.
-        var QcAnyway = new[] { "qc.run", "qc.manage", "instruments.manage" };
+        var qcReaders = new[] { "qc.run", "qc.manage", "instruments.manage" };
         // Leaves out instruments.manage, so that permission alone does not open the instrument
         // messages.
-        var QcPage = new[] { "qc.run", "qc.manage" };
+        var qcMessageReaders = new[] { "qc.run", "qc.manage" };
 
         quality.MapGet("/instruments", (HttpContext http, QualityService service, CancellationToken ct) =>
                 service.InstrumentsAsync(http.CurrentUser(), ct))
-            .RequireAnyPermission(QcAnyway);
+            .RequireAnyPermission(qcReaders);
 
         // Creating and editing instruments needs instruments.manage alone; qc.run and qc.manage
         // can read the list but not change it.
@@ -1058,9 +1058,9 @@ public static partial class Endpoints
         quality.MapGet("/instruments/{id:guid}/log", (Guid id, HttpContext http,
                 QualityService service, CancellationToken ct) =>
                 service.LogAsync(http.CurrentUser(), id, ct))
-            .RequireAnyPermission(QcAnyway);
+            .RequireAnyPermission(qcReaders);
 
-        // The log can be read with any permission in QcAnyway but written only with qc.run, so
+        // The log can be read with any permission in qcReaders but written only with qc.run, so
         // instruments.manage alone cannot add to it.
         quality.MapPost("/instruments/{id:guid}/log", async (Guid id, AddMaintenanceRequest request,
                 HttpContext http, QualityService service, CancellationToken ct) =>
@@ -1071,10 +1071,10 @@ public static partial class Endpoints
         quality.MapGet("/messages", (Guid? instrumentId, string? status, HttpContext http,
                 QualityService service, CancellationToken ct) =>
                 service.MessagesAsync(http.CurrentUser(), instrumentId, status, ct))
-            .RequireAnyPermission(QcPage);
+            .RequireAnyPermission(qcMessageReaders);
 
         // Posting an instrument message needs qc.run, while reading them accepts either permission
-        // in QcPage.
+        // in qcMessageReaders.
         quality.MapPost("/instruments/{id:guid}/messages", async (Guid id, ReceiveInstrumentMessageRequest request,
                 HttpContext http, QualityService service, CancellationToken ct) =>
                 Results.Ok(await service.ReceiveMessageAsync(http.CurrentUser(), id, request, ct)))
@@ -1083,7 +1083,7 @@ public static partial class Endpoints
         quality.MapGet("/controls", (Guid? testId, bool? all, HttpContext http,
                 QualityService service, CancellationToken ct) =>
                 service.ControlsAsync(http.CurrentUser(), testId, all == true, ct))
-            .RequireAnyPermission(QcAnyway);
+            .RequireAnyPermission(qcReaders);
 
         // Control design needs qc.manage; qc.run can read controls but not create them.
         quality.MapPost("/controls", async (SaveQcControlRequest request, HttpContext http,
@@ -1100,7 +1100,7 @@ public static partial class Endpoints
         quality.MapGet("/runs", (DateOnly? from, DateOnly? to, Guid? controlId, HttpContext http,
                 QualityService service, CancellationToken ct) =>
                 service.RunsAsync(http.CurrentUser(), from, to, controlId, ct))
-            .RequireAnyPermission(QcAnyway);
+            .RequireAnyPermission(qcReaders);
 
         // A QC result is an everyday need; the control setup is qc.manage's.
         quality.MapPost("/runs", async (AddQcRunRequest request, HttpContext http,
@@ -1118,7 +1118,7 @@ public static partial class Endpoints
         quality.MapGet("/status", (DateOnly? day, HttpContext http,
                 QualityService service, CancellationToken ct) =>
                 service.StatusAsync(http.CurrentUser(), day, ct))
-            .RequireAnyPermission(QcAnyway);
+            .RequireAnyPermission(qcReaders);
 
         // ----- Dashboard ----------------------------------------------------
 
