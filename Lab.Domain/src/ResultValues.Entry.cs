@@ -89,15 +89,15 @@ public static class ResultValues
             // no value, so Missing can name it.
             byCode.TryGetValue(part.Code, out var raw);
             raw = raw?.Trim();
-            var (n, c) = RulesFor(part, sex, birth, on);
+            var (normal, critical) = RulesFor(part, sex, birth, on);
             var row = new ResultValue
             {
                 ComponentId = part.Id, Code = part.Code, Name = part.Name, Section = part.Section,
                 ResultType = part.ResultType,
                 Unit = part.ResultType == ResultType.Numeric ? part.Unit : null,
                 SortOrder = part.SortOrder,
-                NormalLow = n?.Low, NormalHigh = n?.High, NormalText = n?.Text,
-                CriticalLow = c?.Low, CriticalHigh = c?.High, CriticalText = c?.Text,
+                NormalLow = normal?.Low, NormalHigh = normal?.High, NormalText = normal?.Text,
+                CriticalLow = critical?.Low, CriticalHigh = critical?.High, CriticalText = critical?.Text,
             };
             if (!string.IsNullOrEmpty(raw))
             {
@@ -110,7 +110,7 @@ public static class ResultValues
                         if (part.Decimals is { } max && DecimalsOf(number.Value) > max)
                         { problems.Add(new ValueProblem(TooManyDecimals, part.Code)); break; }
                         row.Number = number;
-                        row.Flag = ReferenceRules.Flag(number.Value, n, c);
+                        row.Flag = ReferenceRules.Flag(number.Value, normal, critical);
                         break;
                     case ResultType.Choice:
                         // The stored text takes the list's spelling, not the typed casing.
@@ -118,7 +118,7 @@ public static class ResultValues
                             string.Equals(x, raw, StringComparison.OrdinalIgnoreCase));
                         if (choice is null) { problems.Add(new ValueProblem(NotAChoice, part.Code)); break; }
                         row.Text = choice;
-                        row.Flag = ReferenceRules.FlagChoice(choice, n, c);
+                        row.Flag = ReferenceRules.FlagChoice(choice, normal, critical);
                         break;
                     default:
                         if (raw.Length > MaxText)

@@ -148,11 +148,11 @@ public static class StarterSetup
         if (Multi.TryGetValue(testCode, out var parts)) return parts;
         // The part code is everything after the first hyphen: "CHEM-GLU-F" gives "GLU-F" and
         // "HEMA-BF" gives "BF". A code with no hyphen is used whole.
-        var part = testCode.Contains('-') ? testCode[(testCode.IndexOf('-') + 1)..] : testCode;
+        var partCode = testCode.Contains('-') ? testCode[(testCode.IndexOf('-') + 1)..] : testCode;
         // A code in neither table becomes one numeric part with no unit.
-        return Single.TryGetValue(testCode, out var one)
-            ? [new Part(part, testName, one.Type, one.Unit, Choices: one.Choices)]
-            : [new Part(part, testName, N)];
+        return Single.TryGetValue(testCode, out var single)
+            ? [new Part(partCode, testName, single.Type, single.Unit, Choices: single.Choices)]
+            : [new Part(partCode, testName, N)];
     }
 
     public sealed record Part(
@@ -358,16 +358,16 @@ public static class ReferenceRules
         // critical band falls through to the normal check.
         if (critical is not null)
         {
-            if (critical.Low is { } lo && value < lo) return "LL";
-            if (critical.High is { } hi && value > hi) return "HH";
+            if (critical.Low is { } criticalLow && value < criticalLow) return "LL";
+            if (critical.High is { } criticalHigh && value > criticalHigh) return "HH";
         }
         // A missing normal row gives "unconfigured" even when a critical row exists and the value
         // sits inside it.
         if (normal is null) return "unconfigured";
         // Bounds are inclusive because the comparisons are strict. With normal Low 70 and High
         // 110, a value of 70 or 110 is "N", 69.9 is "L" and 110.1 is "H".
-        if (normal.Low is { } lo2 && value < lo2) return "L";
-        if (normal.High is { } hi2 && value > hi2) return "H";
+        if (normal.Low is { } normalLow && value < normalLow) return "L";
+        if (normal.High is { } normalHigh && value > normalHigh) return "H";
         return "N";
     }
 
@@ -376,11 +376,11 @@ public static class ReferenceRules
     {
         // Comparison ignores case, so "positive" matches a critical text of "Positive". The
         // critical answer wins over the normal one.
-        if (critical?.Text is { } hi && string.Equals(hi, value, StringComparison.OrdinalIgnoreCase)) return "HH";
-        if (normal?.Text is not { } no) return "unconfigured";
+        if (critical?.Text is { } criticalText && string.Equals(criticalText, value, StringComparison.OrdinalIgnoreCase)) return "HH";
+        if (normal?.Text is not { } normalText) return "unconfigured";
         // Any answer that is not the normal text is "A", including an answer that appears in
         // neither row.
-        return string.Equals(no, value, StringComparison.OrdinalIgnoreCase) ? "N" : "A";
+        return string.Equals(normalText, value, StringComparison.OrdinalIgnoreCase) ? "N" : "A";
     }
 }
 

@@ -17,10 +17,10 @@ public static class ProgramVersion
     /// <summary>"same", "newer" or "older": the server's version against this program's.</summary>
     public static string Compare(string? mine, string? server)
     {
-        var a = Parse(mine);
-        var b = Parse(server);
-        if (a is null || b is null) return "same";
-        var c = b.CompareTo(a);
-        return c > 0 ? "newer" : c < 0 ? "older" : "same";
+        var mineVersion = Parse(mine);
+        var serverVersion = Parse(server);
+        if (mineVersion is null || serverVersion is null) return "same";
+        var order = serverVersion.CompareTo(mineVersion);
+        return order > 0 ? "newer" : order < 0 ? "older" : "same";
     }
 }
