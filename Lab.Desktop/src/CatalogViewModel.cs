@@ -37,9 +37,8 @@ public sealed class CatalogViewModel : PageModel
         {
             // Does nothing while busy, without a deleter, or when no saved entry is open.
             if (Busy || Deleter is null || id is not { } i) return;
-            var result = await Deleter.DeleteAsync(kind, i, label);
             // A null result ends quietly, with no message.
-            if (result is not { } r) return;
+            if (await Deleter.DeleteAsync(kind, i, label) is not { } r) return;
             var (text, isError, removed) = r;
             // On removal both editors close and the catalogue reloads before the result text is
             // shown.

@@ -74,8 +74,7 @@ public static class Labels
     /// <summary>Encode text → module bits (true = bar).</summary>
     public static bool[] Code128(string text)
     {
-        var writer = new ZXing.OneD.Code128Writer();
-        var matrix = writer.encode(text, BarcodeFormat.CODE_128, 0, 1,
+        var matrix = new ZXing.OneD.Code128Writer().encode(text, BarcodeFormat.CODE_128, 0, 1,
             new Dictionary<EncodeHintType, object> { [EncodeHintType.MARGIN] = 10 });
         var row = new bool[matrix.Width];
         for (int x = 0; x < matrix.Width; x++) row[x] = matrix[x, 0];
@@ -243,8 +242,7 @@ public sealed class WindowsLabelPrinter : ILabelPrinter
         };
         // Cancelling returns false before any document is built.
         if (dialog.ShowDialog() != true) return false;
-        var doc = Labels.Document(labels, paper, copies, skip);
-        dialog.PrintDocument(doc.DocumentPaginator, "ElraVan Lab — " + string.Join(", ", labels.Select(l => l.SpecimenNo)));
+        dialog.PrintDocument(Labels.Document(labels, paper, copies, skip).DocumentPaginator, "ElraVan Lab — " + string.Join(", ", labels.Select(l => l.SpecimenNo)));
         return true;
     }
 }

@@ -756,11 +756,9 @@ public sealed partial class LabApiClient
     /// they are answers, not failures to repeat.
     public async Task<int> SendSavedAsync()
     {
-        Guid owner;
         // Nothing is replayed without an outbox, a known owner and a token. ChangeServer clears
         // Owner and token, so a new server gets nothing until a sign-in sets them again.
-        if (Outbox is null || Owner is not { } id || token is null) return 0;
-        owner = id;
+        if (Outbox is null || Owner is not { } owner || token is null) return 0;
         // WaitAsync(0) does not wait. A second caller returns 0 at once while the running pass
         // sends the items.
         if (!await sending.WaitAsync(0)) return 0; // the running pass sends them (fa131)
