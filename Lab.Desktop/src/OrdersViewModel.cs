@@ -153,15 +153,15 @@ public sealed class OrdersViewModel : PageModel
         if (result is not { } outcome)
             return;
 
-        // When the outcome's third field is set, the screen returns to a refreshed list. The
-        // message from the first two fields is shown in either case.
-        if (outcome.Item3)
+        // When the outcome's Changed field is set, the screen returns to a refreshed list. The
+        // message is shown in either case.
+        if (outcome.Changed)
         {
             Mode = "list";
             await SearchAsync();
         }
 
-        SayText(outcome.Item1, outcome.Item2);
+        SayText(outcome.Message, outcome.IsError);
     }
 
     public ICommand CancelOrder { get; }

@@ -19,13 +19,13 @@ public static class QuantityText
         quantity = 0;
         // "٫" becomes the decimal point. Commas, "٬" and spaces are dropped as grouping, so
         // "1,250.5" reads as 1250.5 and "1,5" reads as 15.
-        var faded = PatientsViewModel.Digits((text ?? "").Trim())
+        var normalized = PatientsViewModel.Digits((text ?? "").Trim())
             .Replace("٫", ".").Replace(",", "").Replace("٬", "").Replace(" ", "");
         // Grouping separators come off before the length is judged.
-        if (faded.Length > 12 || faded.Length == 0 || !faded.All(c => char.IsAsciiDigit(c) || c == '.')) return false;
+        if (normalized.Length > 12 || normalized.Length == 0 || !normalized.All(c => char.IsAsciiDigit(c) || c == '.')) return false;
         // With AllowDecimalPoint only, signs, exponents and surrounding spaces fail, and so does a
         // second point, as in "1.2.3".
-        if (!decimal.TryParse(faded, System.Globalization.NumberStyles.AllowDecimalPoint,
+        if (!decimal.TryParse(normalized, System.Globalization.NumberStyles.AllowDecimalPoint,
                 System.Globalization.CultureInfo.InvariantCulture, out quantity)) return false;
         return zero && quantity == 0 || Domain.Quantity.IsValid(quantity);
     }

@@ -64,7 +64,7 @@ public sealed class PatientsViewModel : PageModel
         var r = await Deleter.DeleteAsync("patient", p.Id, $"{p.PatientNo} — {p.FullName}");
         // A null result leaves the editor and the list untouched and shows no message.
         if (r is not { } result) return;
-        var (caption, say, deleted) = result;
+        var (message, isError, deleted) = result;
         if (deleted)
         {
             CloseEditor();
@@ -76,7 +76,7 @@ public sealed class PatientsViewModel : PageModel
             OnPropertyChanged(nameof(NothingFound));
         }
         // The message is shown whether or not the record was deleted.
-        SayText(caption, say);
+        SayText(message, isError);
     }
 
     /// <summary>Whether the user may add or edit patients; <see cref="ReadOnly"/> follows it.</summary>

@@ -154,11 +154,10 @@ public sealed class ReportsViewModel : PageModel
 
     public async Task OpenOrderAsync(Guid orderId)
     {
-        // This local hides the field of the same name; the field is not touched here.
-        ReportOrderDto? loaded = null;
+        ReportOrderDto? fetched = null;
         // On failure the order, mode and lists stay as they were.
-        if (!await RunAsync(async () => loaded = await api.ReportOrderAsync(orderId), doneKey: null)) return;
-        ShowOrder(loaded!);
+        if (!await RunAsync(async () => fetched = await api.ReportOrderAsync(orderId), doneKey: null)) return;
+        ShowOrder(fetched!);
         Mode = OrderMode;
     }
 

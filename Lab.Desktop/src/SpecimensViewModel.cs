@@ -81,8 +81,8 @@ public sealed class SpecimensViewModel : PageModel
             var pending = await api.PendingCollectionsAsync(100);
             // Text that is not a specimen number filters the recent list. A specimen number, or a
             // blank box, lists recent specimens unfiltered.
-            var number = ScanText.Trim().Length > 0 && SpecimenNumber.Parse(ScanText) is null ? ScanText : "";
-            var recent = await api.SearchSpecimensAsync(number, 30);
+            var query = ScanText.Trim().Length > 0 && SpecimenNumber.Parse(ScanText) is null ? ScanText : "";
+            var recent = await api.SearchSpecimensAsync(query, 30);
             // Both lists are cleared only after both calls have returned, so if either call
             // throws, the rows already on screen stay.
             Pending.Clear();
@@ -161,8 +161,8 @@ public sealed class SpecimensViewModel : PageModel
     private void ShowCollection(CollectionDto dto)
     {
         Groups.Clear();
-        var first = 0;
-        foreach (var g in dto.Pending) Groups.Add(new CollectGroup(g, first++));
+        var index = 0;
+        foreach (var g in dto.Pending) Groups.Add(new CollectGroup(g, index++));
         OrderSpecimens.Clear();
         foreach (var s in dto.Specimens) OrderSpecimens.Add(new SpecimenRow(s));
         // Collection is set after Groups is filled, because its setter raises NothingToCollect,

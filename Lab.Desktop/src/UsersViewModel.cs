@@ -80,12 +80,12 @@ public sealed class UsersViewModel : Observable
         if (Busy || Deleter is null)
             return;
 
-        var done = await Deleter.DeleteAsync("user", user.Id, user.Username + " — " + user.DisplayName);
+        var result = await Deleter.DeleteAsync("user", user.Id, user.Username + " — " + user.DisplayName);
         // A null result means nothing happened, so the editor, list and message stay as they were.
-        if (done is not var (text, isError, edited))
+        if (result is not var (text, isError, changed))
             return;
 
-        if (edited)
+        if (changed)
         {
             EditorOpen = false;
             try

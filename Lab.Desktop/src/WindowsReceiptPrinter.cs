@@ -4,7 +4,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Lab.Application.Finance;
 using Lab.Domain;
-using DpiLabels = Lab.Desktop.Labels;
 
 namespace Lab.Desktop;
 
@@ -27,8 +26,8 @@ public static class ReceiptPaper
     /// The second value minus 4 mm is the printed column width: 68 mm on the 80 mm roll and 44 mm
     /// on the 58 mm roll. The rest is split evenly as padding, 6 mm or 7 mm per side.
     /// </summary>
-    public static (double WidthMm, double SideMarginMm) Size(string paper) =>
-        Normalize(paper) == Roll58 ? (WidthMm: 58, SideMarginMm: 48) : (WidthMm: 80, SideMarginMm: 72);
+    public static (double WidthMm, double InnerWidthMm) Size(string paper) =>
+        Normalize(paper) == Roll58 ? (WidthMm: 58, InnerWidthMm: 48) : (WidthMm: 80, InnerWidthMm: 72);
 }
 
 /// <summary>A bill, read off the receipt: what was actually paid and the balance afterwards.</summary>
@@ -88,13 +87,13 @@ public static class Receipts
     /// comes from the shared <see cref="Labels"/> vocabulary.</summary>
     public static FrameworkElement Build(ReceiptData d, string paper)
     {
-        var (widthMm, sideMargin) = ReceiptPaper.Size(paper);
+        var (widthMm, innerWidthMm) = ReceiptPaper.Size(paper);
         // This compares the raw argument. Only the exact "roll58" shrinks fonts, which matches the
         // size chosen by Size.
         var small = paper == ReceiptPaper.Roll58;
         var font = new FontFamily("Segoe UI, Tahoma");
-        var width = DpiLabels.Dip(widthMm);
-        var content = DpiLabels.Dip(sideMargin - 4);
+        var width = Labels.Dip(widthMm);
+        var content = Labels.Dip(innerWidthMm - 4);
         var flow = d.RightToLeft ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
 
         static Border Rule() => new() { Height = 1, Background = Brushes.Black, Margin = new Thickness(0, 4, 0, 3) };
@@ -131,7 +130,7 @@ public static class Receipts
             Width = width,
             Background = Brushes.White,
             FlowDirection = FlowDirection.LeftToRight, // the page itself never mirrors; rows carry the direction
-            Padding = new Thickness((width - content) / 2, DpiLabels.Dip(MarginMm), (width - content) / 2, DpiLabels.Dip(6)),
+            Padding = new Thickness((width - content) / 2, Labels.Dip(MarginMm), (width - content) / 2, Labels.Dip(6)),
             Child = panel,
         };
         // The element never joins a visual tree, so it is measured and arranged here. This sets
