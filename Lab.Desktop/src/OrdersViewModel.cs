@@ -521,8 +521,7 @@ public sealed class OrdersViewModel : PageModel
     private Task OpenAsync(Guid id) =>
         RunAsync(async () =>
         {
-            var order = await api.OrderAsync(id);
-            ShowOrder(order);
+            ShowOrder(await api.OrderAsync(id));
         });
 
     private void ShowOrder(OrderDto order)

@@ -154,8 +154,7 @@ public sealed class PatientsViewModel : PageModel
 
     private Task OpenAsync(Guid id) => RunAsync(async () =>
     {
-        var p = await api.PatientAsync(id);
-        Fill(p);
+        Fill(await api.PatientAsync(id));
         EditorOpen = true;
     });
 
@@ -239,8 +238,7 @@ public sealed class PatientsViewModel : PageModel
         PatientSaveOutcome? outcome = null;
         // outcome is dereferenced below only when RunAsync returns true, so that must mean the
         // lambda has run.
-        var done = await RunAsync(async () => outcome = await api.SavePatientAsync(editId, request));
-        if (!done) return;
+        if (!await RunAsync(async () => outcome = await api.SavePatientAsync(editId, request))) return;
         // A null Saved means the server did not save and answered with possible duplicates.
         if (outcome!.Saved is { } saved)
         {

@@ -190,7 +190,7 @@ public sealed class ReportFormsViewModel : PageModel
     {
         foreach (var r in Rows) r.Retitle();
         // The paper and language choice labels are localized and need redrawing too.
-        foreach (var c in Papers.Concat<NamedChoice>(Languages)) c.Retitle();
+        foreach (var c in Papers.Concat(Languages)) c.Retitle();
         OnPropertyChanged(nameof(EditingName));
     }
 

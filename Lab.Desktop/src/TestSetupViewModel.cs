@@ -200,8 +200,7 @@ public sealed class TestSetupViewModel : PageModel
         // Mode changes only when the load succeeded, so a failed open leaves the list on screen.
         if (await RunAsync(async () =>
         {
-            var dto = await api.TestSetupAsync(testId);
-            Load(dto);
+            Load(await api.TestSetupAsync(testId));
         }))
             Mode = "detail";
     }
@@ -327,8 +326,7 @@ public sealed class TestSetupViewModel : PageModel
 
                 if (approve && dto.Draft is { } d)
                 {
-                    var approved = await api.ApproveTestVersionAsync(d.Id, d.Version);
-                    Load(approved);
+                    Load(await api.ApproveTestVersionAsync(d.Id, d.Version));
                 }
             }
             catch (ApiException e) when (e.Code == "setup_invalid")
@@ -355,8 +353,7 @@ public sealed class TestSetupViewModel : PageModel
 
         await RunAsync(async () =>
         {
-            var dto = await api.DiscardTestDraftAsync(id, version);
-            Load(dto);
+            Load(await api.DiscardTestDraftAsync(id, version));
         }, "SetupDiscarded");
     }
 

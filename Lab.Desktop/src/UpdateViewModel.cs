@@ -194,8 +194,7 @@ public sealed class UpdateViewModel : PageModel
             // Progress raises its callback on the context where it was created, so Percent changes
             // on the UI thread when this runs there.
             var progress = new Progress<int>(p => Percent = p);
-            var good = await api.DownloadUpdateAsync(file, info.Sha256, progress);
-            if (!good)
+            if (!await api.DownloadUpdateAsync(file, info.Sha256, progress))
             {
                 // A file whose fingerprint does not match is removed before the error, so it can
                 // never be started.
