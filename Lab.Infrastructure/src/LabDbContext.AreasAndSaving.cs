@@ -488,7 +488,7 @@ public sealed partial class LabDbContext : DbContext
     public override Task<int> SaveChangesAsync(CancellationToken cancellationToken = default)
     {
         // One clock reading per save, so every row stamped in this save carries the same time.
-        var now = cby.UtcNow;
+        var now = _clock.UtcNow;
         foreach (var entry in ChangeTracker.Entries<Entity>())
         {
             if (entry.State == EntityState.Added)

@@ -6,9 +6,9 @@ namespace Lab.Infrastructure;
 
 public sealed partial class LabDbContext : DbContext
 {
-    private readonly Lab.Application.IClock cby;
+    private readonly Lab.Application.IClock _clock;
 
-    public LabDbContext(DbContextOptions<LabDbContext> options, Lab.Application.IClock clock) : base(options) => cby = clock;
+    public LabDbContext(DbContextOptions<LabDbContext> options, Lab.Application.IClock clock) : base(options) => _clock = clock;
 
     public DbSet<Department> Departments => Set<Department>();
     public DbSet<User> Users => Set<User>();

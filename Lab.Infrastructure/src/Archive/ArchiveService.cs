@@ -129,16 +129,16 @@ public sealed class ArchiveService
             .Select(i => i.Id);
         // Активный заказ без выпущенных результатов и оплаты перед
         // скрытием отменяем вместе с его пробирками.
-        bool worked = await _db.Results
+        bool hasReleasedResult = await _db.Results
             .AnyAsync(
                 x => items.Contains(x.OrderItemId)
                     && x.ReleasedVersionNo != null,
                 ct);
         // Only a payment above zero counts. An invoice with nothing paid does not keep the order
         // from being cancelled.
-        bool invoiced = await _db.Invoices
+        bool hasPayment = await _db.Invoices
             .AnyAsync(i => i.OrderId == id && i.Paid > 0, ct);
-        if (order.Status == "active" && !worked && !invoiced)
+        if (order.Status == "active" && !hasReleasedResult && !hasPayment)
         {
             // Id and Version are captured before any rejection, and each RejectRequest passes the
             // version read here.
@@ -181,9 +181,9 @@ public sealed class ArchiveService
             ct,
             changes: new
             {
-                cancelled = !worked && !invoiced,
-                released = worked,
-                paid = invoiced,
+                cancelled = !hasReleasedResult && !hasPayment,
+                released = hasReleasedResult,
+                paid = hasPayment,
             });
         return new DeleteResultDto("order", "hidden", order.OrderNo);
     }
@@ -410,7 +410,7 @@ public sealed class ArchiveService
     {
         RequireOwner(actor);
         // Fields: kind, id, display label, archived at, archived by.
-        var all = new List<(string, Guid, string, DateTimeOffset, Guid?)>();
+        var all = new List<(string Kind, Guid Id, string Label, DateTimeOffset ArchivedAt, Guid? ArchivedBy)>();
         all.AddRange((await _db.Patients.AsNoTracking()
                 .Where(p => p.ArchivedAt != null)
                 .Select(p => new
@@ -485,8 +485,8 @@ public sealed class ArchiveService
                 u.Username + " — " + u.DisplayName,
                 u.ArchivedAt!.Value,
                 u.ArchivedBy)));
-        var by = all.Where(x => x.Item5 != null)
-            .Select(x => x.Item5!.Value)
+        var by = all.Where(x => x.ArchivedBy != null)
+            .Select(x => x.ArchivedBy!.Value)
             .Distinct()
             .ToList();
         // One query for all distinct archivers. Hidden users are included, and an archiver with no
@@ -496,13 +496,13 @@ public sealed class ArchiveService
             .ToDictionaryAsync(u => u.Id, u => u.DisplayName, ct);
         // Every kind is merged into one list, newest hidden first.
         return all
-            .OrderByDescending(x => x.Item4)
+            .OrderByDescending(x => x.ArchivedAt)
             .Select(x => new ArchivedItemDto(
-                x.Item1,
-                x.Item2,
-                x.Item3,
-                x.Item4,
-                x.Item5 is { } userId ? names.GetValueOrDefault(userId) : null))
+                x.Kind,
+                x.Id,
+                x.Label,
+                x.ArchivedAt,
+                x.ArchivedBy is { } userId ? names.GetValueOrDefault(userId) : null))
             .ToList();
     }
 

@@ -928,9 +928,9 @@ public sealed class InventoryService(LabDbContext db, IClock clock, ILicenseProv
         return new PurchaseOrderDto(p.Id, p.OrderNo, p.SupplierId, supplier, p.Status, p.Note,
             names.GetValueOrDefault(p.CreatedBy, ""), p.CreatedAt,
             p.CancelledBy is { } by ? names.GetValueOrDefault(by) : null, p.CancelledAt, p.CancelReason,
-            p.Lines.Select(l => (l, items[l.ItemId])).OrderBy(x => x.Item2.Code)
-                .Select(x => new PurchaseOrderLineDto(x.l.Id, x.l.ItemId, x.Item2.Code, x.Item2.Name, x.Item2.Unit,
-                    x.Item2.TracksExpiry, x.l.Quantity, x.l.Received)).ToArray(),
+            p.Lines.Select(l => (l, Item: items[l.ItemId])).OrderBy(x => x.Item.Code)
+                .Select(x => new PurchaseOrderLineDto(x.l.Id, x.l.ItemId, x.Item.Code, x.Item.Name, x.Item.Unit,
+                    x.Item.TracksExpiry, x.l.Quantity, x.l.Received)).ToArray(),
             receipts.Select(g => new GoodsReceiptDto(g.Id, g.ReceiptNo, p.OrderNo, supplier, g.SupplierInvoiceNo,
                 g.Total, names.GetValueOrDefault(g.ReceivedBy, ""), g.CreatedAt,
                 g.Lines.Select(l => new GoodsReceiptLineDto(items[l.ItemId].Code, items[l.ItemId].Name,

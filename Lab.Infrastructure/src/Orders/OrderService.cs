@@ -34,7 +34,7 @@ public sealed partial class OrderService
     {
         // For example, 0 becomes 1 and 500 becomes 200.
         int limit = Math.Clamp(take ?? 50, 1, 200);
-        var query_ = query?.Trim() ?? "";
+        var term = query?.Trim() ?? "";
 
         var orders = db.Orders.AsNoTracking().Where(o => o.ArchivedAt == null);
         if (patientId is { } pid)
@@ -42,11 +42,11 @@ public sealed partial class OrderService
             orders = orders.Where(o => o.PatientId == pid);
         }
 
-        if (query_.Length > 0)
+        if (term.Length > 0)
         {
-            var orderNo = OrderNumber.Parse(query_);
-            var patientNo = PatientNumber.Parse(query_);
-            var name = PersonKey.Name(query_);
+            var orderNo = OrderNumber.Parse(term);
+            var patientNo = PatientNumber.Parse(term);
+            var name = PersonKey.Name(term);
             // Each space-separated part is escaped and the parts are joined with %, so they must
             // appear in that order. For example, "a_b c" becomes "%a\_b%c%".
             var like = name.Length == 0 ? null : "%" + string.Join("%", name.Split(' ').Select(EscapeLike)) + "%";

@@ -21,7 +21,7 @@ public sealed partial class PatientService
     public async Task<List<PatientDto>> SearchAsync(string? query, int? take, CancellationToken ct)
     {
         // Defaults to 50 and is clamped to 1..100. For example, 0 becomes 1 and 500 becomes 100.
-        var n = Math.Clamp(take ?? 50, 1, 100);
+        var limit = Math.Clamp(take ?? 50, 1, 100);
         var today = LabCalendar.Day(clock.UtcNow);
         var q = query?.Trim() ?? "";
         IQueryable<Patient> rows = db.Patients.AsNoTracking().Where(p => p.ArchivedAt == null);
@@ -40,7 +40,7 @@ public sealed partial class PatientService
                 || (like != null && EF.Functions.Like(p.NameKey, like))
                 || (byPhone != null && p.PhoneKey != null && EF.Functions.Like(p.PhoneKey, byPhone)));
         }
-        var list = await rows.OrderByDescending(p => p.CreatedAt).Take(n).ToListAsync(ct);
+        var list = await rows.OrderByDescending(p => p.CreatedAt).Take(limit).ToListAsync(ct);
         return list.Select(p => ToDto(p, today)).ToList();
     }
 
@@ -86,11 +86,11 @@ public sealed partial class PatientService
             // identity keys (a repeatable-read snapshot cannot see the other transaction's INSERT at all). The
             // keys are sorted so two people sharing their phone but not their name still take their locks in a
             // global order (P3-RET-1: unordered per-transaction lock order is a deadlock).
-            var nameChanged = patient is null || patient.NameKey != input.NameKey || patient.PhoneKey != input.PhoneKey;
+            var identityKeysChanged = patient is null || patient.NameKey != input.NameKey || patient.PhoneKey != input.PhoneKey;
             Patient[] candidates = [];
             // An edit that keeps both keys skips the probe, so correcting an address does not ask
             // again about duplicates already confirmed.
-            if (nameChanged)
+            if (identityKeysChanged)
             {
                 string?[] keys = [$"patient-name:{input.NameKey}", input.PhoneKey is null ? null : $"patient-phone:{input.PhoneKey}"];
                 foreach (var key in keys.OfType<string>().Order(StringComparer.Ordinal))

@@ -324,18 +324,18 @@ public sealed class QualityService
         // With nothing in range, the remaining lookups are skipped.
         if (rows.Count == 0) return new();
 
-        var rows2 = rows.Where(x => Sees(user, x.c.DepartmentId)).OrderBy(x => x.r.At).ToList();
+        var visible = rows.Where(x => Sees(user, x.c.DepartmentId)).OrderBy(x => x.r.At).ToList();
 
         // The analyte code per control, via its test.
-        var testIds = rows2.Select(x => x.c.TestId).Distinct().ToArray();
+        var testIds = visible.Select(x => x.c.TestId).Distinct().ToArray();
         var tests = await db.Tests.AsNoTracking().Where(t => testIds.Contains(t.Id))
             .ToDictionaryAsync(t => t.Id, t => t.Code, ct);
 
         // Names cover both the runner and the author of any corrective action.
         var names = await NamesAsync(
-            rows2.Select(x => x.r.By).Concat(rows2.Where(x => x.r.ActionBy != null).Select(x => x.r.ActionBy!.Value)),
+            visible.Select(x => x.r.By).Concat(visible.Where(x => x.r.ActionBy != null).Select(x => x.r.ActionBy!.Value)),
             ct);
-        return rows2.Select(x => RunDto(x.r, x.c,
+        return visible.Select(x => RunDto(x.r, x.c,
             tests.GetValueOrDefault(x.c.TestId, ""), names)).ToList();
     }
 

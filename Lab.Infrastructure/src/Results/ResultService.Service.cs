@@ -57,7 +57,7 @@ public sealed partial class ResultService(LabDbContext db, IClock clock, ILicens
         string? q, int? take, CancellationToken ct)
     {
         // A missing take means 200, bounded to 1..500.
-        var n = Math.Clamp(take ?? 200, 1, 500);
+        var limit = Math.Clamp(take ?? 200, 1, 500);
         var all = await db.Departments.AsNoTracking().ToDictionaryAsync(d => d.Id, d => d.Code, ct);
         var mine = all.Keys.Where(d => CanSee(user, d) && (department == null || d == department)).ToArray();
 
@@ -105,7 +105,7 @@ public sealed partial class ResultService(LabDbContext db, IClock clock, ILicens
         };
 
         var page = await rows.OrderByDescending(x => x.OrderedAt).ThenBy(x => x.OrderNo).ThenBy(x => x.TestCode)
-            .Take(n).ToListAsync(ct);
+            .Take(limit).ToListAsync(ct);
 
         // A critical value in the latest version of the result.
         var resultIds = page.Where(x => x.ResultId != null).Select(x => x.ResultId!.Value).ToArray();

@@ -59,7 +59,7 @@ public sealed class SpecimenService(LabDbContext db, IClock clock, ILicenseProvi
     {
         // A missing take means 50, and values outside 1..200 are pulled in, so 0 gives 1 and 1000
         // gives 200.
-        var n = Math.Clamp(take ?? 50, 1, 200);
+        var limit = Math.Clamp(take ?? 50, 1, 200);
         var q = query?.Trim() ?? "";
 
         IQueryable<Specimen> specimens = db.Specimens.AsNoTracking();
@@ -93,7 +93,7 @@ public sealed class SpecimenService(LabDbContext db, IClock clock, ILicenseProvi
                                              || orders.Contains(s.OrderId));
         }
 
-        var page = await Summaries(specimens.OrderByDescending(s => s.CollectedAt).Take(n))
+        var page = await Summaries(specimens.OrderByDescending(s => s.CollectedAt).Take(limit))
             .ToListAsync(ct);
         // The joins in Summaries run after Take, and SQL does not promise that a join keeps its
         // input's order, so the page is sorted again in memory.
@@ -108,7 +108,7 @@ public sealed class SpecimenService(LabDbContext db, IClock clock, ILicenseProvi
     public async Task<List<PendingOrderDto>> PendingAsync(int? take, CancellationToken ct)
     {
         // A missing take means 100, bounded to 1..300.
-        var n = Math.Clamp(take ?? 100, 1, 300);
+        var limit = Math.Clamp(take ?? 100, 1, 300);
 
         // An ordered test counts as pending until a live specimen carries it; a rejected
         // specimen's links are inactive, so its tests count again.
@@ -127,7 +127,7 @@ public sealed class SpecimenService(LabDbContext db, IClock clock, ILicenseProvi
             .Where(x => x.Pending > 0)
             .OrderBy(x => x.Priority == "urgent" ? 0 : 1)
             .ThenBy(x => x.CreatedAt)
-            .Take(n)
+            .Take(limit)
             .Join(db.Patients, x => x.PatientId, p => p.Id, (x, p) => new
             {
                 x.Id,
@@ -206,8 +206,8 @@ public sealed class SpecimenService(LabDbContext db, IClock clock, ILicenseProvi
             patient.PatientNo,
             patient.FullName,
             patient.Sex,
-            age?.Item1,
-            age?.Item2,
+            age?.Value,
+            age?.Unit,
             groups,
             booked.OrderBy(s => s.CollectedAt).ToArray());
     }
@@ -319,16 +319,16 @@ public sealed class SpecimenService(LabDbContext db, IClock clock, ILicenseProvi
             // offered again. The fingerprint CollectAsync builds here is the same on every press
             // (same order, sorted ids, type, empty notes), so a repeated key matches instead of
             // tripping idempotency_key_reused.
-            var r = await CollectAsync(actor,
+            var collected = await CollectAsync(actor,
                 new CollectRequest(key, orderId, ids, specType, null), ct);
 
             // Drop what the context tracked so the receipt loads the specimen afresh.
             db.ChangeTracker.Clear();
 
             // Only a freshly collected specimen is received; nothing is received twice.
-            if (r.Status == "collected")
-                await ReceiveAsync(actor, r.Id,
-                    new ReceiveRequest("acceptable", null, r.Version), ct);
+            if (collected.Status == "collected")
+                await ReceiveAsync(actor, collected.Id,
+                    new ReceiveRequest("acceptable", null, collected.Version), ct);
             // Cleared again so the next group's collect and the final read start from an empty
             // tracker.
             db.ChangeTracker.Clear();
