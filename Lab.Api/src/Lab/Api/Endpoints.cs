@@ -84,8 +84,7 @@ public static partial class Endpoints
         // before anyone has logged in.
         setup.MapGet("/status", async (AuthService auth, CancellationToken ct) =>
         {
-            var needed = await auth.NeedsAdministratorAsync(ct);
-            return new SetupStatusDto(needed);
+            return new SetupStatusDto(await auth.NeedsAdministratorAsync(ct));
         });
 
         // The very first administrator, and only from localhost: on someone's
@@ -101,8 +100,7 @@ public static partial class Endpoints
                     throw new AuthException("setup_local_only", StatusCodes.Status403Forbidden);
                 }
 
-                var response = await auth.SetupAdministratorAsync(request, "setup", ct);
-                return Results.Ok(response);
+                return Results.Ok(await auth.SetupAdministratorAsync(request, "setup", ct));
             })
             .RequireRateLimiting("login");
 
@@ -117,8 +115,7 @@ public static partial class Endpoints
             AuthService service,
             CancellationToken ct) =>
         {
-            var result = await service.LoginAsync(request, ct);
-            return Results.Ok(result);
+            return Results.Ok(await service.LoginAsync(request, ct));
         }).RequireRateLimiting("login");
 
         // No service or database is injected here; the reply is built from the user already
@@ -252,22 +249,19 @@ public static partial class Endpoints
         users.MapPost("/", async (CreateUserRequest request, HttpContext http,
                 UserService service, CancellationToken ct) =>
             {
-                var result = await service.CreateAsync(http.CurrentUser(), request, ct);
-                return Results.Ok(result);
+                return Results.Ok(await service.CreateAsync(http.CurrentUser(), request, ct));
             });
 
         users.MapPut("/{id:guid}/access", async (Guid id, UpdateUserAccessRequest request,
                 HttpContext http, UserService service, CancellationToken ct) =>
             {
-                var user = await service.UpdateAccessAsync(http.CurrentUser(), id, request, ct);
-                return Results.Ok(user);
+                return Results.Ok(await service.UpdateAccessAsync(http.CurrentUser(), id, request, ct));
             });
 
         users.MapPost("/{id:guid}/reset-password", async (Guid id, HttpContext http,
                 UserService service, CancellationToken ct) =>
             {
-                var result = await service.ResetPasswordAsync(http.CurrentUser(), id, ct);
-                return Results.Ok(result);
+                return Results.Ok(await service.ResetPasswordAsync(http.CurrentUser(), id, ct));
             });
 
         users.MapPost("/{id:guid}/deactivate", async (Guid id, HttpContext http,
@@ -299,8 +293,7 @@ public static partial class Endpoints
         app.MapPut("/api/laboratory", async (UpdateLaboratoryRequest request, HttpContext http,
                 LaboratoryService service, CancellationToken ct) =>
             {
-                var dto = await service.UpdateAsync(http.CurrentUser().Id, request, ct);
-                return Results.Ok(dto);
+                return Results.Ok(await service.UpdateAsync(http.CurrentUser().Id, request, ct));
             })
             .RequirePermission("settings.manage");
 
@@ -308,8 +301,7 @@ public static partial class Endpoints
         app.MapPut("/api/laboratory/live", async (SetLiveRequest request, HttpContext http,
                 LaboratoryService service, CancellationToken ct) =>
             {
-                var dto = await service.SetLiveAsync(http.CurrentUser(), request.Live, ct);
-                return Results.Ok(dto);
+                return Results.Ok(await service.SetLiveAsync(http.CurrentUser(), request.Live, ct));
             })
             .RequireAuthorization();
 
@@ -326,8 +318,7 @@ public static partial class Endpoints
                 async (string kind, Guid id, DeleteRequest request, HttpContext http,
                     ArchiveService service, CancellationToken ct) =>
                 {
-                    var dto = await service.DeleteAsync(http.CurrentUser(), kind, id, request, ct);
-                    return Results.Ok(dto);
+                    return Results.Ok(await service.DeleteAsync(http.CurrentUser(), kind, id, request, ct));
                 })
             .RequireAuthorization();
 
@@ -343,8 +334,7 @@ public static partial class Endpoints
         app.MapPut("/api/laboratory/simple-mode", async (SetSimpleModeRequest request, HttpContext http,
                 LaboratoryService service, CancellationToken ct) =>
             {
-                var dto = await service.SetSimpleModeAsync(http.CurrentUser(), request.On, ct);
-                return Results.Ok(dto);
+                return Results.Ok(await service.SetSimpleModeAsync(http.CurrentUser(), request.On, ct));
             })
             .RequireAuthorization();
 
@@ -703,8 +693,7 @@ public static partial class Endpoints
             {
                 // A draft is rendered and returned as a PDF on every call; issuing returns JSON,
                 // and the issued bytes are fetched later by version id.
-                var pdf = await service.DraftAsync(http.CurrentUser(), id, request.DepartmentId, ct);
-                return Pdf(http, pdf);
+                return Pdf(http, await service.DraftAsync(http.CurrentUser(), id, request.DepartmentId, ct));
             })
             .RequirePermission("reports.print");
 
@@ -718,8 +707,7 @@ public static partial class Endpoints
         reports.MapGet("/versions/{id:guid}/pdf", async (Guid id, HttpContext http,
                 ReportService service, CancellationToken ct) =>
             {
-                var pdf = await service.PdfAsync(http.CurrentUser(), id, ct);
-                return Pdf(http, pdf);
+                return Pdf(http, await service.PdfAsync(http.CurrentUser(), id, ct));
             })
             .RequirePermission("reports.print");
 
@@ -746,8 +734,7 @@ public static partial class Endpoints
             {
                 // The sample needs settings.manage like template editing, though it returns a PDF
                 // like the printing endpoints.
-                var pdf = await service.SampleAsync(http.CurrentUser().Id, department, ct);
-                return Pdf(http, pdf);
+                return Pdf(http, await service.SampleAsync(http.CurrentUser().Id, department, ct));
             })
             .RequirePermission("settings.manage");
 
@@ -1179,8 +1166,7 @@ public static partial class Endpoints
 
         backups.MapPost("/run", async (HttpContext http, BackupService service, CancellationToken ct) =>
             {
-                var dto = await service.RunAsync(http.CurrentUser().Id, "manual", ct);
-                return Results.Ok(dto);
+                return Results.Ok(await service.RunAsync(http.CurrentUser().Id, "manual", ct));
             });
 
         // Backup ids are long, not GUID; a non-numeric id fails the {id:long} constraint and gives
@@ -1188,8 +1174,7 @@ public static partial class Endpoints
         backups.MapPost("/{id:long}/test-restore",
             async (long id, TestRestoreRequest request, HttpContext http, BackupService service, CancellationToken ct) =>
             {
-                var dto = await service.TestRestoreAsync(http.CurrentUser().Id, id, request, ct);
-                return Results.Ok(dto);
+                return Results.Ok(await service.TestRestoreAsync(http.CurrentUser().Id, id, request, ct));
             });
 
         // Reads the audit table directly through LabDbContext; audit.read is the only gate.

@@ -49,8 +49,7 @@ public sealed class IdempotencyMiddleware(RequestDelegate next)
         // Buffering lets the body be hashed and then rewound to 0, so the next handler still reads
         // it from the start.
         request.EnableBuffering();
-        byte[] hashBytes = await SHA256.HashDataAsync(request.Body, context.RequestAborted);
-        string hash = Convert.ToHexString(hashBytes);
+        string hash = Convert.ToHexString(await SHA256.HashDataAsync(request.Body, context.RequestAborted));
         request.Body.Position = 0;
         // Paths are cut to 500 characters, so two paths that differ only after that point compare
         // as equal.
@@ -76,8 +75,7 @@ public sealed class IdempotencyMiddleware(RequestDelegate next)
         };
         // A failed insert means the key is already held. If that row is gone by the lookup below,
         // the caller gets 409 and no replay.
-        bool reserved = await Reserve(db, row, now, context.RequestAborted);
-        if (!reserved)
+        if (!await Reserve(db, row, now, context.RequestAborted))
         {
             IdempotentRequest? first = await db.IdempotentRequests.AsNoTracking()
                 .SingleOrDefaultAsync(r => r.Key == key, context.RequestAborted);
@@ -110,8 +108,7 @@ public sealed class IdempotencyMiddleware(RequestDelegate next)
         int status = context.Response.StatusCode;
         // Only 2xx answers of at most 4,194,304 bytes are kept. Any other answer frees the key for
         // a retry.
-        bool any = status is >= 200 and < 300 && buffer.Length <= MaxKept;
-        if (any)
+        if (status is >= 200 and < 300 && buffer.Length <= MaxKept)
         {
             row.Status = status;
             string? contentType = context.Response.ContentType;
