@@ -18,8 +18,7 @@ public static class CertificateFingerprint
     /// </summary>
     public static string Of(X509Certificate2 certificate)
     {
-        byte[] hash = SHA256.HashData(certificate.RawData);
-        return Convert.ToHexString(hash);
+        return Convert.ToHexString(SHA256.HashData(certificate.RawData));
     }
 
     public static string Short(string fingerprint)
