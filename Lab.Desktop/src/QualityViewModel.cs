@@ -593,7 +593,7 @@ public sealed class QualityViewModel : PageModel
                 PatientsViewModel.Digits(SimValue.Trim()));
         }
         // The 4000-character limit applies to both raw and composed messages.
-        if (raw.Length > 4000) { Say("instrument_message_too_long", true); return; }
+        if (raw.Length > SimulatorAdapter.MaxRaw) { Say("instrument_message_too_long", true); return; }
         await SendRawAsync(instrument, raw);
     }
 

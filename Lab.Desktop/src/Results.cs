@@ -186,7 +186,7 @@ public sealed class ResultPartRow : Observable
             default:
                 // Text longer than 2000 characters gets a problem but is kept as typed. Text
                 // results are never flagged.
-                if (raw.Length > 2000)
+                if (raw.Length > ResultValues.MaxText)
                     Problem = "result_text_too_long";
                 Flag = null;
                 break;
