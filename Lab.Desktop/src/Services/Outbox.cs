@@ -24,7 +24,7 @@ public sealed class OutboxItem
 }
 
 /// <summary>
-/// The per-machine queue of saved work (Slice 61.2), kept on disk in the order it was saved, so
+/// The per-machine queue of saved work, kept on disk in the order it was saved, so
 /// work survives a restart and is sent when the server is back.
 /// </summary>
 public sealed class Outbox
