@@ -36,8 +36,8 @@ public sealed partial class LabApiClient
     /// This is the allowance used when no other wait is given. The client's own Timeout is
     /// infinite, so this is the only limit.
     /// </summary>
-    public static readonly TimeSpan Wait = TimeSpan.FromSeconds(15); // i11, once, for every request
-    public static readonly TimeSpan LongWait = TimeSpan.FromMinutes(30); // fa113b: backups, their password and restore checks
+    public static readonly TimeSpan Wait = TimeSpan.FromSeconds(15); // once, for every request
+    public static readonly TimeSpan LongWait = TimeSpan.FromMinutes(30); // backups, their password and restore checks
 
     /// <summary>
     /// This field is not readonly because ChangeServer and Trust swap it for a new client.
@@ -54,10 +54,10 @@ public sealed partial class LabApiClient
     /// The count is 1 and is taken with WaitAsync(0), so a second pass is dropped rather than
     /// queued.
     /// </summary>
-    private readonly SemaphoreSlim sending = new(1, 1); // fa131: no two worker passes leave together
+    private readonly SemaphoreSlim sending = new(1, 1); // no two worker passes leave together
 
-    // Security §2b: certificate pinning; pre-installation releases learn the certificate
-    // on the setup screen. (Slice 62.1)
+    // Certificate pinning; pre-installation releases learn the certificate
+    // on the setup screen.
     public CertificatePins Pins { get; } = new();
 
     public LabApiClient(string serverUrl)
@@ -74,13 +74,13 @@ public sealed partial class LabApiClient
     }
 
     /// The session ended on its own (the session ended elsewhere): the host shows the
-    /// sign-in screen again. (Slice 6)
+    /// sign-in screen again.
     public event Action? SessionEnded;
 
-    /// The host is unreachable — the master card goes offline. (Slice 56 task 6)
+    /// The host is unreachable — the master card goes offline.
     public event Action? WentOffline;
 
-    /// Saved work worth reporting reached the server — `k` items (Slice 61 task 4).
+    /// Saved work worth reporting reached the server — `k` items.
     public event Action<int>? SavedWorkSent;
 
     /// <summary>
@@ -91,15 +91,15 @@ public sealed partial class LabApiClient
 
     public string Server => server;
 
-    /// The local queue of saved work (Slice 61.2). Kept here so the workbench does not
+    /// The local queue of saved work. Kept here so the workbench does not
     /// change shape between the consoles that may save and the one that must not.
     public Outbox? Outbox { get; set; }
 
-    /// Whose saved work this is — set on sign-in, cleared with it (Slice 61.2).
+    /// Whose saved work this is — set on sign-in, cleared with it.
     public Guid? Owner { get; set; }
 
     /// Another address: a new connection, no certificate trusted yet. The rest
-    /// (token, pin) belongs to the old one. (Slice 62.1)
+    /// (token, pin) belongs to the old one.
     public void ChangeServer(string serverUrl)
     {
         var old = http;
@@ -107,12 +107,12 @@ public sealed partial class LabApiClient
         http = Create(serverUrl);
         // The old server's token must not travel to the new address.
         token = null;
-        Owner = null; // a new server keeps no one's saved work (M24)
+        Owner = null; // a new server keeps no one's saved work
         old.Dispose();
     }
 
     /// Trusting this machine from now on: later calls carry the certificate and
-    /// demand it. (Slice 62.1)
+    /// demand it.
     public void Trust(string fingerprint)
     {
         Pins.Pinned = fingerprint;
@@ -142,20 +142,20 @@ public sealed partial class LabApiClient
         return new HttpClient(messageHandler, handler is null)
         {
             BaseAddress = new Uri(serverUrl),
-            Timeout = Timeout.InfiniteTimeSpan, // the per-request allowance is Wait (i11)
+            Timeout = Timeout.InfiniteTimeSpan, // the per-request allowance is Wait
         };
     }
 
     /// Restores a saved sign-in at startup — the next call already carries it.
     public void UseToken(string value) => token = value;
 
-    /// Is the host there, and what does it say (fa45)? Answers at boot, so the window
+    /// Is the host there, and what does it say? Answers at boot, so the window
     /// already knows and its first controls are ready; `null` when no host answers in
     /// time.
     public async Task<HealthDto?> HealthAsync(CancellationToken ct = default)
     {
-        // Security §2b: only https is authentic, whatever a previous session
-        // had pinned. Slice 56 task 3 made TLS the server's language; an
+        // Only https is authentic, whatever a previous session
+        // had pinned. TLS is the server's language; an
         // answer in it cannot be a pin left over from a server that denied one.
         if (!Https) Pins.ClearProblem();
         try
@@ -163,7 +163,7 @@ public sealed partial class LabApiClient
             using var wait = CancellationTokenSource.CreateLinkedTokenSource(ct);
             // The linked source keeps the caller's cancellation and adds the 15 s limit. Either
             // one ends in TaskCanceledException and a null result.
-            wait.CancelAfter(Wait); // i11: a dead server does not keep the boot waiting
+            wait.CancelAfter(Wait); // a dead server does not keep the boot waiting
             // This goes through http directly, without the Bearer header that SendRawAsync adds.
             using var response = await http.GetAsync("api/health", wait.Token); // readiness payload (no sensitive data; anonymous endpoint)
             // A body of JSON null also yields null, the same as no answer.
@@ -175,28 +175,28 @@ public sealed partial class LabApiClient
         }
     }
 
-    // Was the pinned machine reached (Slice 62.1)? Untrusted, wrong or an ordinary
+    // Was the pinned machine reached? Untrusted, wrong or an ordinary
     // network problem. Only an https client is pinned; plain http has no such
-    // question. (Slice 56 task 3: the server listens on https by default.)
+    // question. (The server listens on https by default.)
     private bool Https => http.BaseAddress?.Scheme == Uri.UriSchemeHttps;
     /// <summary>
     /// On plain http this is always None, whatever Pins holds.
     /// </summary>
     public CertificateProblem CertificateProblem => Https ? Pins.Problem : CertificateProblem.None;
 
-    // ---- Dashboard (Slice 43 — F9 service B)
+    // ---- Dashboard
     public Task<DashboardDto> DashboardAsync() =>
         SendAsync<DashboardDto>(HttpMethod.Get, "api/dashboard");
 
     public Task<NetworkDto> NetworkAsync() =>
         SendAsync<NetworkDto>(HttpMethod.Get, "api/network");
 
-    // ---- First run (Slice 21; fa11, fa73)
+    // ---- First run
     public Task<SetupStatusDto> SetupStatusAsync() => SendAsync<SetupStatusDto>(HttpMethod.Get, "api/setup/status");
     public Task<LoginResponse> SetupAdministratorAsync(SetupAdminRequest request) =>
         SendAsync<LoginResponse>(HttpMethod.Post, "api/setup/administrator", request);
 
-    // ---- Sign-in (Slice 4)
+    // ---- Sign-in
     public Task<LoginResponse> LoginAsync(LoginRequest request) =>
         SendAsync<LoginResponse>(HttpMethod.Post, "api/auth/login", request);
 
@@ -218,7 +218,7 @@ public sealed partial class LabApiClient
         finally { token = null; }
     }
 
-    // ---- Administration (Slice 5)
+    // ---- Administration
     public Task<List<DepartmentDto>> DepartmentsAsync() =>
         SendAsync<List<DepartmentDto>>(HttpMethod.Get, "api/departments");
 
@@ -240,7 +240,7 @@ public sealed partial class LabApiClient
     public Task SetActiveAsync(Guid id, bool active) =>
         SendAsync(HttpMethod.Post, $"api/users/{id}/{(active ? "reactivate" : "deactivate")}");
 
-    // ---- Licence & backup (Slice 18)
+    // ---- Licence & backup
     public Task<LicenseStatusDto> LicenseAsync() => SendAsync<LicenseStatusDto>(HttpMethod.Get, "api/license");
     public Task<LicenseStatusDto> ActivateLicenseAsync(string key) =>
         SendAsync<LicenseStatusDto>(HttpMethod.Post, "api/license/activate", new ActivateLicenseRequest(key));
@@ -252,17 +252,17 @@ public sealed partial class LabApiClient
     /// </summary>
     public async Task SetBackupPasswordAsync(string password, string? current) =>
         (await SendAsync(HttpMethod.Post, "api/backup/password",
-            new SetBackupPasswordRequest(password, current), wait: LongWait)).Dispose(); // an rsa-2048 setup takes ~7 min on the weakest test target (fa11.6 §47–49)
+            new SetBackupPasswordRequest(password, current), wait: LongWait)).Dispose(); // an rsa-2048 setup takes ~7 min on the weakest test target
 
     public async Task SaveBackupSettingsAsync(SaveBackupSettingsRequest request) =>
         (await SendAsync(HttpMethod.Put, "api/backup/settings", request)).Dispose();
 
-    /// The copy takes whatever the link takes (Slice 57 task 2).
+    /// The copy takes whatever the link takes.
     public Task<BackupDto> RunBackupAsync() => SendAsync<BackupDto>(HttpMethod.Post, "api/backup/run", wait: LongWait);
     public Task<RestoreCheckDto> TestRestoreAsync(long id, string password) =>
         SendAsync<RestoreCheckDto>(HttpMethod.Post, $"api/backup/{id}/test-restore", new TestRestoreRequest(password), wait: LongWait);
 
-    // ---- Laboratory identity & settings (Slice 18.1)
+    // ---- Laboratory identity & settings
     public Task<LaboratoryDto> LaboratoryAsync() => SendAsync<LaboratoryDto>(HttpMethod.Get, "api/laboratory");
 
     public Task<LaboratoryDto> SaveLaboratoryAsync(UpdateLaboratoryRequest request) =>
@@ -298,7 +298,7 @@ public sealed partial class LabApiClient
     public async Task RemoveLaboratoryImageAsync(string kind) =>
         (await SendAsync(HttpMethod.Delete, $"api/laboratory/images/{kind}")).Dispose();
 
-    // ---- Administration follow-ups (Slice 13)
+    // ---- Administration follow-ups
     public async Task ActivateDepartmentAsync(Guid id, string approvedBy) =>
         (await SendAsync(HttpMethod.Post, $"api/departments/{id}/activate",
             new ActivateDepartmentRequest(approvedBy))).Dispose();
@@ -312,11 +312,11 @@ public sealed partial class LabApiClient
     public async Task DeleteDepartmentAsync(Guid id) =>
         (await SendAsync(HttpMethod.Delete, $"api/departments/{id}")).Dispose();
 
-    // ---- Audit trail (Slice 15 task 7)
+    // ---- Audit trail
     public Task<List<AuditDto>> AuditAsync(int take = 200) =>
         SendAsync<List<AuditDto>>(HttpMethod.Get, $"api/audit?limit={take}");
 
-    // ---- Patients (Slice 29 task 2)
+    // ---- Patients
     /// Empty `query` lists per the server's rule (newest first, capped).
     public Task<List<PatientDto>> SearchPatientsAsync(string query, int take = 50) =>
         SendAsync<List<PatientDto>>(HttpMethod.Get, $"api/patients?q={Uri.EscapeDataString(query.Trim())}&take={take}");
@@ -325,8 +325,7 @@ public sealed partial class LabApiClient
         SendAsync<PatientDto>(HttpMethod.Get, $"api/patients/{id}");
 
     /// A create returns the result or the candidate list the server saw (`409`). The
-    /// body is matched by code, not type, so some future 409 cannot be taken for one
-    /// (F32 task 2).
+    /// body is matched by code, not type, so some future 409 cannot be taken for one.
     public async Task<PatientSaveOutcome> SavePatientAsync(Guid? id, SavePatientRequest request)
     {
         try
@@ -356,7 +355,7 @@ public sealed partial class LabApiClient
         }
     }
 
-    // ---- Doctors (f-reception D2). Any active user reads the list (reception needs it);
+    // ---- Doctors. Any active user reads the list (reception needs it);
     // change is laboratory.
     /// Brand-new doctors rank first server-side, so a new name is one keystroke away.
     public Task<List<DoctorDto>> DoctorsAsync(string query = "", bool includeInactive = false) =>
@@ -370,13 +369,12 @@ public sealed partial class LabApiClient
             ? SendAsync<DoctorDto>(HttpMethod.Put, $"api/doctors/{did}", request)
             : SendAsync<DoctorDto>(HttpMethod.Post, "api/doctors", request);
 
-    // ---- Catalogue (Slice 30 task 6 — `GET /labapi/catalog`)
+    // ---- Catalogue (`GET /api/catalog`)
     /// One round trip: every test may become an order line, every panel a package.
-    /// (SLICES.md Slice 30 task 6.)
     public Task<CatalogDto> CatalogAsync() =>
         SendAsync<CatalogDto>(HttpMethod.Get, "api/catalog");
 
-    // ---- Orders (Slice 30 task 6)
+    // ---- Orders
     public Task<TestDto> SaveTestAsync(Guid? id, SaveTestRequest request) =>
         id is { } testId
             ? SendAsync<TestDto>(HttpMethod.Put, $"api/catalog/tests/{testId}", request)
@@ -405,10 +403,10 @@ public sealed partial class LabApiClient
     public Task<OrderDto> CancelOrderAsync(Guid id, CancelRequest request) =>
         SendAsync<OrderDto>(HttpMethod.Post, $"api/orders/{id}/cancel", request);
 
-    public Task<OrderDto> CancelOrderItemAsync(Guid id, Guid itemId, CancelRequest request) => // a6: the first live caller of cancel
+    public Task<OrderDto> CancelOrderItemAsync(Guid id, Guid itemId, CancelRequest request) => // the first live caller of cancel
         SendAsync<OrderDto>(HttpMethod.Post, $"api/orders/{id}/items/{itemId}/cancel", request);
 
-    // ---- Specimens (Slice 31 task 6 — `/labapi/specimens/…`)
+    // ---- Specimens (`/api/specimens/…`)
     public Task<List<PendingOrderDto>> PendingCollectionsAsync(int take = 100) =>
         SendAsync<List<PendingOrderDto>>(HttpMethod.Get, $"api/specimens/pending?take={take}");
 
@@ -418,11 +416,11 @@ public sealed partial class LabApiClient
     public Task<CollectionDto> CollectionAsync(Guid orderId) =>
         SendAsync<CollectionDto>(HttpMethod.Get, $"api/specimens/collection/{orderId}");
 
-    /// `take-all`: resolves the open specimen of every eligible line (Slice 31 task 2).
+    /// `take-all`: resolves the open specimen of every eligible line.
     public Task<CollectionDto> TakeAllSpecimensAsync(Guid orderId) =>
         SendAsync<CollectionDto>(HttpMethod.Post, $"api/specimens/take-all/{orderId}", new { });
 
-    // ---- Archive (Slice 32 task 4 — `/labapi/archive/…`)
+    // ---- Archive (`/api/archive/…`)
     public Task<DeleteResultDto> DeleteItemAsync(string kind, Guid id, string reason) =>
         SendAsync<DeleteResultDto>(HttpMethod.Post, $"api/archive/{kind}/{id}/delete", new DeleteRequest(reason));
 
@@ -451,7 +449,7 @@ public sealed partial class LabApiClient
     public Task<SpecimenDto> LabelPrintedAsync(Guid id) =>
         SendAsync<SpecimenDto>(HttpMethod.Post, $"api/specimens/{id}/printed", new { });
 
-    // ---- Test setup (Slice 33)
+    // ---- Test setup
     public Task<TestSetupRowDto[]> TestSetupListAsync() =>
         SendAsync<TestSetupRowDto[]>(HttpMethod.Get, "api/test-setup");
 
@@ -470,13 +468,13 @@ public sealed partial class LabApiClient
     public Task<TestSetupDto> ApproveTestVersionAsync(Guid id, uint version) =>
         SendAsync<TestSetupDto>(HttpMethod.Post, $"api/test-setup/versions/{id}/approve", new ApproveRequest(version));
 
-    public Task<TestSetupDto> DiscardTestDraftAsync(Guid id, uint version) => // S4: a draft that is no good comes back out
+    public Task<TestSetupDto> DiscardTestDraftAsync(Guid id, uint version) => // a draft that is no good comes back out
         SendAsync<TestSetupDto>(HttpMethod.Post, $"api/test-setup/versions/{id}/discard", new ApproveRequest(version));
 
     public Task<DepartmentDto> CreateDepartmentAsync(CreateDepartmentRequest request) =>
         SendAsync<DepartmentDto>(HttpMethod.Post, "api/departments", request);
 
-    // ---- Results & laboratory worklist (Slice 34 — `/labapi/results/…`)
+    // ---- Results & laboratory worklist (`/api/results/…`)
     public Task<WorklistRowDto[]> WorklistAsync(Guid? department, string? status, string? query, int take = 200) =>
         SendAsync<WorklistRowDto[]>(HttpMethod.Get,
             $"api/results/worklist?take={take}"
@@ -505,7 +503,7 @@ public sealed partial class LabApiClient
     public Task<ResultItemDto> AmendResultAsync(Guid orderItemId, AmendRequest request) =>
         SendAsync<ResultItemDto>(HttpMethod.Post, $"api/results/items/{orderItemId}/amend", request);
 
-    // ---- Reports (Slice 35 — `/labapi/reports/…`)
+    // ---- Reports (`/api/reports/…`)
     public Task<ReportOrderRowDto[]> ReportOrdersAsync(string? query, int take = 100) =>
         SendAsync<ReportOrderRowDto[]>(HttpMethod.Get,
             $"api/reports/orders?take={take}{(string.IsNullOrWhiteSpace(query) ? "" : $"&q={Uri.EscapeDataString(query.Trim())}")}");
@@ -521,7 +519,7 @@ public sealed partial class LabApiClient
         SendAsync<IssueReportDto>(HttpMethod.Post, $"api/reports/orders/{orderId}/issue",
             new ReportScopeRequest(department));
 
-    /// The original of one issue — reprints and versions alike (Slice 36.3 §3, §4.4).
+    /// The original of one issue — reprints and versions alike.
     public Task<byte[]> ReportPdfAsync(Guid versionId) =>
         BytesAsync(HttpMethod.Get, $"api/reports/versions/{versionId}/pdf");
 
@@ -534,11 +532,11 @@ public sealed partial class LabApiClient
     public Task<ReportTemplateDto> SaveReportTemplateAsync(SaveReportTemplateRequest request) =>
         SendAsync<ReportTemplateDto>(HttpMethod.Put, "api/reports/templates", request);
 
-    /// null = the laboratory default; `department` previews the department pack (fa36 §7–8)
+    /// null = the laboratory default; `department` previews the department pack
     public Task<byte[]> ReportSampleAsync(Guid? department) =>
         BytesAsync(HttpMethod.Get, "api/reports/templates/sample" + (department is { } d ? $"?department={d}" : ""));
 
-    // ---- Finance (Slice 37 — `/labapi/finance/…` and `/labapi/cash/…`)
+    // ---- Finance (`/api/finance/…`)
     public Task<InvoiceRowDto[]> InvoicesAsync(string? query, bool owing, int take = 100) =>
         SendAsync<InvoiceRowDto[]>(HttpMethod.Get,
             $"api/finance/invoices?take={take}&owing={(owing ? "true" : "false")}"
@@ -562,11 +560,11 @@ public sealed partial class LabApiClient
     public Task<ReceiptDto> ReceiptAsync(Guid paymentId) =>
         SendAsync<ReceiptDto>(HttpMethod.Get, $"api/finance/payments/{paymentId}/receipt");
 
-    /// P-F22 audit trail §2: attributes every emission (reprints included, D17).
+    /// Audit trail: attributes every emission (reprints included).
     public Task<int> ReceiptPrintedAsync(Guid paymentId) =>
         SendAsync<int>(HttpMethod.Post, $"api/finance/payments/{paymentId}/printed", new { });
 
-    /// "" lists every request (F36 task 6). `null` keeps the pending queue.
+    /// "" lists every request. `null` keeps the pending queue.
     public Task<DiscountDto[]> DiscountsAsync(string? status) =>
         SendAsync<DiscountDto[]>(HttpMethod.Get, "api/finance/discounts" + (status is null ? "" : $"?status={status}"));
 
@@ -611,7 +609,7 @@ public sealed partial class LabApiClient
     public Task<FinanceSummaryDto> FinanceSummaryAsync(DateOnly from, DateOnly to) =>
         SendAsync<FinanceSummaryDto>(HttpMethod.Get, $"api/finance/reports/summary?from={Day(from)}&to={Day(to)}");
 
-    // ---- Finance closure (Slice 38 — `/labapi/finance/…`, `/labapi/suppliers/…`)
+    // ---- Finance closure (`/api/finance/…`)
     public Task<OutstandingDto[]> OutstandingAsync() =>
         SendAsync<OutstandingDto[]>(HttpMethod.Get, "api/finance/reports/outstanding");
 
@@ -624,7 +622,7 @@ public sealed partial class LabApiClient
     public Task<PeriodLockDto> LockPeriodAsync(LockPeriodRequest request) =>
         SendAsync<PeriodLockDto>(HttpMethod.Post, "api/finance/periods/lock", request);
 
-    // ---- Suppliers (Slice 38)
+    // ---- Suppliers
     public Task<SupplierDto[]> SuppliersAsync() =>
         SendAsync<SupplierDto[]>(HttpMethod.Get, "api/inventory/suppliers");
 
@@ -633,7 +631,7 @@ public sealed partial class LabApiClient
             ? SendAsync<SupplierDto>(HttpMethod.Put, $"api/inventory/suppliers/{sid}", request)
             : SendAsync<SupplierDto>(HttpMethod.Post, "api/inventory/suppliers", request);
 
-    // ---- Inventory (Slice 39 — `/labapi/inventory/…`)
+    // ---- Inventory (`/api/inventory/…`)
     public Task<InventoryItemDto[]> InventoryItemsAsync(bool activeOnly = false) =>
         SendAsync<InventoryItemDto[]>(HttpMethod.Get, "api/inventory/items?active=" + (activeOnly ? "true" : "false"));
 
@@ -642,7 +640,7 @@ public sealed partial class LabApiClient
             ? SendAsync<InventoryItemDto>(HttpMethod.Put, $"api/inventory/items/{iid}", request)
             : SendAsync<InventoryItemDto>(HttpMethod.Post, "api/inventory/items", request);
 
-    // F44 §6.4: where the issue would come from, oldest expiry first (S17).
+    // Where the issue would come from, oldest expiry first.
     public Task<FefoPlanDto> FefoPlanAsync(Guid itemId, decimal quantity) =>
         SendAsync<FefoPlanDto>(HttpMethod.Get,
             $"api/inventory/items/{itemId}/fefo?quantity={quantity.ToString(
@@ -654,7 +652,7 @@ public sealed partial class LabApiClient
     public Task<LotDto> AdjustLotAsync(Guid lotId, AdjustStockRequest request) =>
         SendAsync<LotDto>(HttpMethod.Post, $"api/inventory/lots/{lotId}/adjust", request);
 
-    public Task<LotDto> RejectLotAsync(Guid lotId, RejectLotRequest request) => // F44 §6.5 / A28
+    public Task<LotDto> RejectLotAsync(Guid lotId, RejectLotRequest request) =>
         SendAsync<LotDto>(HttpMethod.Post, $"api/inventory/lots/{lotId}/reject", request);
 
     public Task<StockAlertsDto> StockAlertsAsync() =>
@@ -672,7 +670,7 @@ public sealed partial class LabApiClient
     public Task<PurchaseOrderDto> CreatePurchaseAsync(CreatePurchaseRequest request) =>
         SendAsync<PurchaseOrderDto>(HttpMethod.Post, "api/inventory/purchases", request);
 
-    public Task<PurchaseOrderDto> CancelPurchaseAsync(Guid id, CancelPurchaseRequest request) => // F44 §6.7
+    public Task<PurchaseOrderDto> CancelPurchaseAsync(Guid id, CancelPurchaseRequest request) =>
         SendAsync<PurchaseOrderDto>(HttpMethod.Post, $"api/inventory/purchases/{id}/cancel", request);
 
     public Task<PurchaseOrderDto> ReceiveGoodsAsync(Guid id, ReceiveGoodsRequest request) =>
@@ -693,7 +691,7 @@ public sealed partial class LabApiClient
     public Task<SupplierPaymentDto> PaySupplierAsync(PaySupplierRequest request) =>
         SendAsync<SupplierPaymentDto>(HttpMethod.Post, "api/inventory/supplier-payments", request);
 
-    // ---- Quality (Slice 40 — `/labapi/quality/…`)
+    // ---- Quality (`/api/quality/…`)
     public Task<InstrumentDto[]> InstrumentsAsync() =>
         SendAsync<InstrumentDto[]>(HttpMethod.Get, "api/quality/instruments");
 
@@ -736,7 +734,7 @@ public sealed partial class LabApiClient
     public Task<QcTestStateDto[]> QcStatusAsync() =>
         SendAsync<QcTestStateDto[]>(HttpMethod.Get, "api/quality/status");
 
-    /// The host's contractual date form for every `date` query value (F-time T2).
+    /// The host's contractual date form for every `date` query value.
     private static string Day(DateOnly d) =>
         d.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 
@@ -750,8 +748,8 @@ public sealed partial class LabApiClient
         { throw new ApiException("offline", 0); }
     }
 
-    /// Sends everything saved while the host was out (Slice 61.2). A second pass while
-    /// one is running is a no-op — the two could otherwise send an item twice (fa131).
+    /// Sends everything saved while the host was out. A second pass while
+    /// one is running is a no-op — the two could otherwise send an item twice.
     /// Each deferred request goes once, in order. Recognised answers end the item —
     /// they are answers, not failures to repeat.
     public async Task<int> SendSavedAsync()
@@ -761,13 +759,13 @@ public sealed partial class LabApiClient
         if (Outbox is null || Owner is not { } owner || token is null) return 0;
         // WaitAsync(0) does not wait. A second caller returns 0 at once while the running pass
         // sends the items.
-        if (!await sending.WaitAsync(0)) return 0; // the running pass sends them (fa131)
+        if (!await sending.WaitAsync(0)) return 0; // the running pass sends them
         var sent = 0;
         try
         {
-            // Only this server's and this owner's items (M24), one at a time, in order.
+            // Only this server's and this owner's items, one at a time, in order.
             // A failure that says where we are stops the pass; one that was read as an
-            // answer ends its item. (Slice 62 §5.3)
+            // answer ends its item.
             foreach (var item in Outbox.Of(server, owner).Where(i => i.State == "waiting"))
             {
                 // Each item carries its saved key as Idempotency-Key on every attempt. With
@@ -781,7 +779,7 @@ public sealed partial class LabApiClient
                 catch (ApiException e) when (
                     e.Code is "offline" or "certificate_unknown" or "certificate_changed"
                            or "session_ended" or "request_in_progress"
-                    || e.Status >= 500 || e.Status == 429) // i17: stop the pass on any of these
+                    || e.Status >= 500 || e.Status == 429) // stop the pass on any of these
                 {
                     // These answers say where the server or session stands, not what it makes of
                     // this item. The item is marked tried rather than removed, and the pass ends
@@ -801,12 +799,12 @@ public sealed partial class LabApiClient
         finally { sending.Release(); }
         // This is raised after the semaphore is released, and only when at least one item went
         // through.
-        if (sent > 0) SavedWorkSent?.Invoke(sent); // task 4: the console's notice reports these
+        if (sent > 0) SavedWorkSent?.Invoke(sent); // the console's notice reports these
         return sent;
     }
 
     /// Whether a request may wait in the queue: sign-in, setup, licence and backup
-    /// calls may not (M16 §2.4).
+    /// calls may not.
     public static bool MayWait(string path) =>
         !path.StartsWith("api/auth/", StringComparison.OrdinalIgnoreCase)
         && !path.StartsWith("api/setup/", StringComparison.OrdinalIgnoreCase)
@@ -815,7 +813,7 @@ public sealed partial class LabApiClient
 
     public string ServerAddress => server;
 
-    /// Is there something newer (158 §3.1).
+    /// Is there something newer.
     public Task<UpdateInfoDto> UpdateInfoAsync() => SendAsync<UpdateInfoDto>(HttpMethod.Get, "api/update");
 
     public Task<List<InterpretationDto>> InterpretationsAsync(bool all = false) =>
@@ -827,7 +825,7 @@ public sealed partial class LabApiClient
 
     /// Fetches the whole installer to `file` and checks it, reporting progress in percent when
     /// there is a total size. `false` when it does not match what the server said it carried —
-    /// the caller must not run it (158 §3.2). Streams in 1 MiB chunks (F-time T3 — D31.4), so
+    /// the caller must not run it. Streams in 1 MiB chunks, so
     /// an installer of any size costs none of this machine's heap.
     public async Task<bool> DownloadUpdateAsync(
         string file, string sha256, IProgress<int>? progress, CancellationToken ct = default)
@@ -835,7 +833,7 @@ public sealed partial class LabApiClient
         using var request = new HttpRequestMessage(HttpMethod.Get, "api/update/setup");
         if (token is not null) request.Headers.Authorization = new("Bearer", token);
         // The pin is cleared before the send, as SendRawAsync does.
-        if (!Https) Pins.ClearProblem(); // security §2b: plain http is never pinned
+        if (!Https) Pins.ClearProblem(); // plain http is never pinned
         HttpResponseMessage response;
         // ResponseHeadersRead returns once the headers arrive, so the body streams through the
         // buffer below instead of being held whole. Only ct bounds this download; the 15 s Wait
@@ -876,8 +874,8 @@ public sealed partial class LabApiClient
         return string.Equals(Convert.ToHexStringLower(hash), sha256, StringComparison.Ordinal);
     }
 
-    // The host's support error body (`AppHost/Program.cs`) — one place, so a new
-    // error text does not have to land again in every console (541 §4.5).
+    // The host's support error body (`Lab.Api/src/Program.cs`) — one place, so a new
+    // error text does not have to land again in every console.
     private sealed record ErrorBody(string? Code);
 
     private async Task<T> SendAsync<T>(HttpMethod method, string path, object? body = null, TimeSpan? wait = null)
@@ -912,7 +910,7 @@ public sealed partial class LabApiClient
             // MediaTypeHeaderValue.Parse throws FormatException on a malformed stored type.
             if (contentType is not null) request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
         }
-        if (!Https) Pins.ClearProblem(); // security §2b
+        if (!Https) Pins.ClearProblem();
         // This deadline belongs to this request alone: 15 s unless a wait is given, with no caller
         // token. Running past it surfaces as TaskCanceledException, which the catch below turns
         // into "offline".
@@ -921,7 +919,7 @@ public sealed partial class LabApiClient
         try { response = await http.SendAsync(request, limit.Token); }
         catch (Exception e) when (e is HttpRequestException or TaskCanceledException)
         {
-            // A pinning failure is a verdict about the machine, not about its wire (Slice 62.1):
+            // A pinning failure is a verdict about the machine, not about its wire:
             // it must reach the sign-in screen, not join the outbox's retries.
             switch (CertificateProblem)
             {
@@ -938,9 +936,9 @@ public sealed partial class LabApiClient
         if (response.IsSuccessStatusCode)
             return response;
 
-        // The support error body (`AppHost/Program.cs`): a stable code for
+        // The support error body (`Lab.Api/src/Program.cs`): a stable code for
         // the screen and, here, the raw body too — the outbox's
-        // contested-resource case needs its payload (Slice 61.2 task 4).
+        // contested-resource case needs its payload.
         var status = (int)response.StatusCode;
         // The body is read before the response is disposed, because after Dispose its content can
         // no longer be read.
@@ -953,7 +951,7 @@ public sealed partial class LabApiClient
         {
             // The token is cleared before SessionEnded runs, so a handler already sees SignedIn as
             // false.
-            token = null; // the session is over (M16 §5.4)
+            token = null; // the session is over
             if (raiseSessionEnded) SessionEnded?.Invoke();
             throw new ApiException("session_ended", status);
         }

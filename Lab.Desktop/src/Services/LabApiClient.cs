@@ -34,7 +34,7 @@ public sealed record PatientSaveOutcome(PatientDto Saved, PatientDto[] Candidate
 public sealed partial class LabApiClient
 {
     /// One request with the client's rules: the body goes as JSON (content as it is), and a write
-    /// that may wait is kept in the outbox when the server cannot be reached (Slice 61.2).
+    /// that may wait is kept in the outbox when the server cannot be reached.
     private async Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, object? body = null,
         bool raiseSessionEnded = true, TimeSpan? wait = null, bool keepOffline = true)
     {
