@@ -75,8 +75,7 @@ public sealed class InventoryService(LabDbContext db, IClock clock, ILicenseProv
     {
         IQueryable<InventoryItem> query = db.InventoryItems.AsNoTracking().AsQueryable();
         if (activeOnly) query = query.Where(i => i.IsActive);
-        var found = await query.OrderBy(i => i.Code).ToListAsync(ct);
-        return await ItemDtosAsync(found, ct);
+        return await ItemDtosAsync(await query.OrderBy(i => i.Code).ToListAsync(ct), ct);
     }
 
     public async Task<InventoryItemDto> SaveItemAsync(
@@ -957,13 +956,12 @@ public sealed class InventoryService(LabDbContext db, IClock clock, ILicenseProv
 
     private async Task<SupplierPaymentDto> PaymentDtoAsync(Guid id, CancellationToken ct)
     {
-        var p = await db.SupplierPayments.AsNoTracking().Where(x => x.Id == id)
+        return await db.SupplierPayments.AsNoTracking().Where(x => x.Id == id)
             .Join(db.Suppliers.AsNoTracking(), x => x.SupplierId, s => s.Id, (x, s) => new { p = x, s })
             .Join(db.Users.AsNoTracking(), x => x.p.PaidBy, u => u.Id,
                 (x, u) => new SupplierPaymentDto(x.p.Id, x.p.PaymentNo, x.s.Name, x.p.Amount, x.p.Source,
                     x.p.Note, u.DisplayName, x.p.CreatedAt))
             .SingleAsync(ct);
-        return p;
     }
 
     private async Task<StockIssueDto?> ExistingIssueAsync(Guid key, string hash, CancellationToken ct)

@@ -48,7 +48,7 @@ public sealed partial class CatalogService
             test = await _db.Tests.SingleOrDefaultAsync(t => t.Id == existing, ct) ?? throw new AuthException("test_not_found", 404);
             // Pinning the original Version to the client's value makes the save's concurrency
             // check compare against what the client read, not against the row just loaded.
-            _db.Entry(test).Property(t => t.Version).OriginalValue = (uint)r.Version;
+            _db.Entry(test).Property(t => t.Version).OriginalValue = r.Version;
         }
 
         // Excludes the edited row itself; for a new test Guid.Empty matches no row, so any
@@ -95,8 +95,7 @@ public sealed partial class CatalogService
         // the request length.
         var testIds = r.TestIds.Distinct().ToArray();
         // Archived tests are not filtered out, so they still count as known.
-        var known = await _db.Tests.CountAsync(t => testIds.Contains(t.Id), ct);
-        if (known != testIds.Length) throw new AuthException("unknown_test", 400);
+        if (await _db.Tests.CountAsync(t => testIds.Contains(t.Id), ct) != testIds.Length) throw new AuthException("unknown_test", 400);
 
         TestPanel panel;
         var existing = id;
@@ -104,7 +103,7 @@ public sealed partial class CatalogService
         {
             panel = await _db.Panels.Include(p => p.Items)
                 .SingleOrDefaultAsync(p => p.Id == panelId, ct) ?? throw new AuthException("panel_not_found", 404);
-            _db.Entry(panel).Property(p => p.Version).OriginalValue = (uint)r.Version;
+            _db.Entry(panel).Property(p => p.Version).OriginalValue = r.Version;
 
             // Only rows missing from the request are removed and only missing tests added, so
             // unchanged items keep their rows.

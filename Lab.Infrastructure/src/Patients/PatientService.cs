@@ -40,8 +40,7 @@ public sealed partial class PatientService
                 || (like != null && EF.Functions.Like(p.NameKey, like))
                 || (byPhone != null && p.PhoneKey != null && EF.Functions.Like(p.PhoneKey, byPhone)));
         }
-        var list = await rows.OrderByDescending(p => p.CreatedAt).Take(limit).ToListAsync(ct);
-        return list.Select(p => ToDto(p, today)).ToList();
+        return (await rows.OrderByDescending(p => p.CreatedAt).Take(limit).ToListAsync(ct)).Select(p => ToDto(p, today)).ToList();
     }
 
     public async Task<PatientDto> GetAsync(Guid id, CancellationToken ct)

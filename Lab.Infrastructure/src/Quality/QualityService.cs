@@ -38,8 +38,7 @@ public sealed class QualityService
             .ToDictionaryAsync(d => d.Id, d => d.Code, ct);
 
         // Visibility is filtered in memory, because Sees is a C# method the ORM cannot translate.
-        var list = await db.Instruments.AsNoTracking().OrderBy(i => i.Code).ToListAsync(ct);
-        return list
+        return (await db.Instruments.AsNoTracking().OrderBy(i => i.Code).ToListAsync(ct))
             .Where(i => Sees(user, i.DepartmentId))
             .Select(i => Dto(i, codes))
             .ToList();

@@ -212,8 +212,7 @@ public sealed partial class ResultService
     public async Task<ResultItemDto> ReleaseAsync(CurrentUser user, Guid orderItemId, ReleaseRequest r,
         CancellationToken ct)
     {
-        var strategy = db.Database.CreateExecutionStrategy();
-        await strategy.ExecuteAsync(async () =>
+        await db.Database.CreateExecutionStrategy().ExecuteAsync(async () =>
         {
             db.ChangeTracker.Clear();
             await using var transaction = await db.Database.BeginTransactionAsync(ct);

@@ -45,7 +45,7 @@ public sealed class AuthService(LabDbContext db, IClock clock, SecurityOptions o
             if (await db.Users.AnyAsync(ct)) throw new AuthException("setup_already_done", 409);
             user.RegisterLogin(clock.UtcNow);
             db.Users.Add(user);
-            Audit.Add(db, clock.UtcNow, (Guid?)user.Id, "setup.administrator",
+            Audit.Add(db, clock.UtcNow, user.Id, "setup.administrator",
                 "User", user.Id.ToString(), null, null);
             await db.SaveChangesAsync(ct);
             await tx.CommitAsync(ct);

@@ -450,8 +450,7 @@ public sealed class SpecimenService(LabDbContext db, IClock clock, ILicenseProvi
     {
         // A hand-opened transaction has to run inside the execution strategy so a retrying
         // strategy can replay the whole block. Everything the block needs is read inside it.
-        var strategy = db.Database.CreateExecutionStrategy();
-        return await strategy.ExecuteAsync(async () =>
+        return await db.Database.CreateExecutionStrategy().ExecuteAsync(async () =>
         {
             // The booking and its link rows commit together, so the tube can never exist without
             // the tests it was drawn for.
