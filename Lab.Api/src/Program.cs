@@ -119,7 +119,7 @@ public class Program
         builder.Services.AddRateLimiter(o =>
         {
             // Rejected attempts get 429 rather than the limiter's default 503.
-            o.RejectionStatusCode = 429;
+            o.RejectionStatusCode = StatusCodes.Status429TooManyRequests;
             // Callers with no remote address all share the single "local" partition and its limit.
             o.AddPolicy("login", http => RateLimitPartition.GetFixedWindowLimiter(
                 http.Connection.RemoteIpAddress?.ToString() ?? "local",

@@ -2,6 +2,7 @@ namespace Lab.Setup;
 
 using System.Security.Cryptography;
 using System.IO;
+using System.Net;
 using System.Net.NetworkInformation;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -63,7 +64,7 @@ public static class SetupPlan
     /// <summary>The first port from start, not taken by our own services and not in use by another program.</summary>
     public static int FreePort(int start, Func<int, bool> inUse, params int[] taken)
     {
-        for (var port = start; port < start + 200 && port <= 65535; port++)
+        for (var port = start; port < start + 200 && port <= IPEndPoint.MaxPort; port++)
         {
             if (!taken.Contains(port) && !inUse(port))
             {
@@ -112,7 +113,7 @@ public static class SetupPlan
         foreach (var line in text.Split('\n'))
         {
             var match = Regex.Match(line, @"^\s*port\s*=\s*(\d{2,5})\s*(#.*)?$");
-            if (match.Success && int.TryParse(match.Groups[1].Value, out var p) && p > 0 && p < 65536)
+            if (match.Success && int.TryParse(match.Groups[1].Value, out var p) && p > 0 && p <= IPEndPoint.MaxPort)
             {
                 port = p;
             }

@@ -23,7 +23,7 @@ public static partial class Endpoints
         // A null Saved means the record may duplicate existing patients, so the candidates are
         // returned with 409 Conflict instead of a saved patient.
         return saved is null
-            ? Results.Json(new PossibleDuplicateDto("possible_duplicate", result.Candidates), statusCode: 409)
+            ? Results.Json(new PossibleDuplicateDto("possible_duplicate", result.Candidates), statusCode: StatusCodes.Status409Conflict)
             : Results.Ok(saved);
     }
 }

@@ -73,7 +73,7 @@ public static partial class Endpoints
             var health = new HealthDto(ok ? "ok" : "degraded", ok, version, clock.UtcNow);
             // The 503 carries the same HealthDto as the 200, so a monitor can read the version and
             // time whichever way the check went.
-            return ok ? Results.Ok(health) : Results.Json(health, statusCode: 503);
+            return ok ? Results.Ok(health) : Results.Json(health, statusCode: StatusCodes.Status503ServiceUnavailable);
         });
 
         // No authorization on this group: both endpoints under it must work before any account
@@ -372,7 +372,7 @@ public static partial class Endpoints
                     // before the throw: at most 1,048,576 + 81,920 = 1,130,496 bytes are held. A
                     // body of exactly 1,048,576 bytes is accepted; one byte more is refused with
                     // 413.
-                    if (buffer.Length > 1024 * 1024)
+                    if (buffer.Length > LaboratoryImage.MaxBytes)
                         throw new AuthException("image_too_large", StatusCodes.Status413PayloadTooLarge);
                 }
 

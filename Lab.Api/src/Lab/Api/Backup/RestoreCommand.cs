@@ -68,7 +68,7 @@ public static class RestoreCommand
             await Console.Error.WriteLineAsync("The backup is damaged: " + error.Message);
             return 1;
         }
-        catch (PostgresException error) when (error.SqlState == "42P04")
+        catch (PostgresException error) when (error.SqlState == PostgresErrorCodes.DuplicateDatabase)
         {
             await Console.Error.WriteLineAsync(
                 $"The database \"{target.Database}\" already exists. A restore never writes over it.");

@@ -197,7 +197,7 @@ public sealed class IdempotencyMiddleware(RequestDelegate next)
         }
         lastCleanup = now;
         // Rows older than seven days go, whether finished or not.
-        DateTimeOffset before = now.AddDays(-7);
+        DateTimeOffset before = now.AddDays(-IdempotentRequest.KeepDays);
         await db.IdempotentRequests.Where(r => r.CreatedAt < before).ExecuteDeleteAsync(CancellationToken.None);
     }
 
