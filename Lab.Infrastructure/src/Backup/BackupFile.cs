@@ -153,12 +153,12 @@ public static class BackupFile
             }
             while (read == plain.Length);
 
-            var manifestHash = Convert.ToHexString(hash.GetHashAndReset());
+            var dumpSha256 = Convert.ToHexString(hash.GetHashAndReset());
             // This is uppercase hex, the same form ReadAsync compares with an ordinal match.
-            var end = JsonSerializer.SerializeToUtf8Bytes(manifest(total, manifestHash),
+            var manifestBytes = JsonSerializer.SerializeToUtf8Bytes(manifest(total, dumpSha256),
                 JsonSerializerOptions.Web);
-            await WriteChunkAsync(output, aes, bound, index, ManifestChunk, end,
-                new byte[end.Length], tag, ct);
+            await WriteChunkAsync(output, aes, bound, index, ManifestChunk, manifestBytes,
+                new byte[manifestBytes.Length], tag, ct);
             CryptographicOperations.ZeroMemory(plain);
         }
         finally
@@ -333,9 +333,9 @@ public static class BackupFile
     /// </summary>
     public static async Task<string> HashFileAsync(string path, CancellationToken ct)
     {
-        const int read = 64 * 1024;
+        const int bufferSize = 64 * 1024;
         await using var file = new FileStream(path, FileMode.Open, FileAccess.Read,
-            FileShare.Read, read, FileOptions.SequentialScan | FileOptions.Asynchronous);
+            FileShare.Read, bufferSize, FileOptions.SequentialScan | FileOptions.Asynchronous);
         var hash = await SHA256.HashDataAsync(file, ct);
         return Convert.ToHexString(hash);
     }

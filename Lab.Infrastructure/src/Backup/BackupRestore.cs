@@ -66,7 +66,7 @@ public static class BackupRestore
 
         var restore = PgTools.Find(options, "pg_restore");
 
-        await using (var admin = new NpgsqlConnection(PgTools.Other(target, "postgres").ConnectionString))
+        await using (var admin = new NpgsqlConnection(PgTools.ForDatabase(target, "postgres").ConnectionString))
         {
             await admin.OpenAsync(ct);
             await using var create = new NpgsqlCommand(
@@ -86,8 +86,8 @@ public static class BackupRestore
             var stdin = process.StandardInput.BaseStream;
             try
             {
-                await using var check = File.OpenRead(file);
-                manifest = await BackupFile.ReadAsync(check, password, stdin, ct);
+                await using var source = File.OpenRead(file);
+                manifest = await BackupFile.ReadAsync(source, password, stdin, ct);
                 // Closing stdin marks the end of the dump so pg_restore can finish.
                 stdin.Close();
             }
@@ -110,7 +110,7 @@ public static class BackupRestore
             }
         }
 
-        await using var restored = new NpgsqlConnection(PgTools.Other(target, database).ConnectionString);
+        await using var restored = new NpgsqlConnection(PgTools.ForDatabase(target, database).ConnectionString);
         await restored.OpenAsync(ct);
         var found = await CountAsync(restored, null, ct);
         var migration = await MigrationAsync(restored, null, ct);
@@ -126,7 +126,7 @@ public static class BackupRestore
         // Only a database made for a restore check, never the lab's own or any other.
         if (!database.StartsWith(CheckPrefix, StringComparison.Ordinal))
             throw new InvalidOperationException("Only a restore-check database is removed.");
-        await using var admin = new NpgsqlConnection(PgTools.Other(connection, "postgres").ConnectionString);
+        await using var admin = new NpgsqlConnection(PgTools.ForDatabase(connection, "postgres").ConnectionString);
         await admin.OpenAsync(ct);
         await using var drop = new NpgsqlCommand(
             $"DROP DATABASE IF EXISTS \"{database.Replace("\"", "\"\"")}\" WITH (FORCE)", admin);

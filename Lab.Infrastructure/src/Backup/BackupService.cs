@@ -252,7 +252,7 @@ public sealed partial class BackupService(
         // Pooling is off, so this is its own server session and is closed on dispose rather than
         // kept in the pool.
         var connection = new NpgsqlConnectionStringBuilder(db.Database.GetConnectionString()!) { Pooling = false };
-        var dump = PgTools.Find(options, "pg_dump");
+        var pgDump = PgTools.Find(options, "pg_dump");
 
         await using var source = new NpgsqlConnection(connection.ConnectionString);
         await source.OpenAsync(ct);
@@ -290,7 +290,7 @@ public sealed partial class BackupService(
         try
         {
             // The dump leaves out owners and grants, so a restore does not need the same roles.
-            using (var process = PgTools.Start(dump, connection, [
+            using (var process = PgTools.Start(pgDump, connection, [
                 "--dbname=" + connection.Database,
                 "--format=custom", "--no-owner", "--no-privileges",
                 "--snapshot=" + snapshot,
@@ -504,7 +504,7 @@ public sealed partial class BackupService(
             else
             {
                 var connection = new NpgsqlConnectionStringBuilder(db.Database.GetConnectionString()!) { Pooling = false };
-                var target = PgTools.Other(connection, BackupRestore.CheckName());
+                var target = PgTools.ForDatabase(connection, BackupRestore.CheckName());
                 try
                 {
                     result = await BackupRestore.RestoreAsync(options, file, request.Password ?? "", target, ct);

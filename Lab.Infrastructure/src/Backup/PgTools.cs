@@ -57,6 +57,6 @@ public static class PgTools
         return Process.Start(info) ?? throw new AuthException("backup_tool_missing", 500);
     }
 
-    public static NpgsqlConnectionStringBuilder Other(NpgsqlConnectionStringBuilder connection, string database) =>
+    public static NpgsqlConnectionStringBuilder ForDatabase(NpgsqlConnectionStringBuilder connection, string database) =>
         new NpgsqlConnectionStringBuilder(connection.ConnectionString) { Database = database, Pooling = false };
 }

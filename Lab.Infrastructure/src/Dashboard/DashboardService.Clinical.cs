@@ -12,7 +12,7 @@ public sealed partial class DashboardService
     /// permission; with none of them the section is missing.</summary>
     private async Task<ClinicalCountsDto?> ClinicalAsync(CurrentUser user, DateOnly day, CancellationToken ct)
     {
-        bool tubes = user.Can("specimens.write"), bench = Bench.Any(user.Can),
+        bool tubes = user.Can("specimens.write"), bench = BenchPermissions.Any(user.Can),
             qc = user.Can("qc.run") || user.Can("qc.manage");
         if (!tubes && !bench && !qc) return null;
         int? toCollect = null, toReceive = null, toEnter = null, returned = null, toRelease = null,
@@ -32,7 +32,7 @@ public sealed partial class DashboardService
         {
             // Only the departments where the user holds a bench permission.
             var all = await db.Departments.AsNoTracking().Select(d => d.Id).ToListAsync(ct);
-            var mine = all.Where(d => Bench.Any(p => user.CanIn(p, d))).ToArray();
+            var mine = all.Where(d => BenchPermissions.Any(p => user.CanIn(p, d))).ToArray();
             var results = db.Results.AsNoTracking()
                 .Where(r => mine.Contains(r.DepartmentId) && items.Any(i => i.Id == r.OrderItemId));
             toEnter = await items.CountAsync(i => mine.Contains(i.DepartmentId)

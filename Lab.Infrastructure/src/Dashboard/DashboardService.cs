@@ -40,19 +40,19 @@ public sealed partial class DashboardService(
         return new(today, clinical, cash, stock, admin);
     }
 
-    private static readonly string[] Bench =
+    private static readonly string[] BenchPermissions =
         ["results.enter", "results.review", "results.release", "results.amend", "critical.notify"];
 
     private async Task<CashCountsDto?> CashAsync(CurrentUser user, DateOnly day, CancellationToken ct)
     {
-        bool now = user.Can("cash.manage") || user.Can("payments.write"), reports = user.Can("finance.reports"),
+        bool ownCash = user.Can("cash.manage") || user.Can("payments.write"), reports = user.Can("finance.reports"),
             onDiscounts = user.Can("discounts.approve"), onRefunds = user.Can("refunds.approve");
         // The whole cash section is null unless at least one of the four permissions is held.
-        if (!now && !reports && !onDiscounts && !onRefunds) return null;
+        if (!ownCash && !reports && !onDiscounts && !onRefunds) return null;
         bool? open = null;
         decimal? received = null, expected = null, cashIn = null, refundsOut = null;
-        int? payments = null, waiting = null, refundsWaiting = null;
-        if (now)
+        int? payments = null, discountsWaiting = null, refundsWaiting = null;
+        if (ownCash)
         {
             var session = (await finance.CurrentCashAsync(user.Id, ct)).Session;
             // With no session open, open is false and the session figures stay null.
@@ -69,9 +69,9 @@ public sealed partial class DashboardService(
             refundsOut = summary.RefundsOut;
         }
         // This counts every pending request, not only those this user raised.
-        if (onDiscounts) waiting = await db.DiscountRequests.AsNoTracking().CountAsync(d => d.Status == "pending", ct);
+        if (onDiscounts) discountsWaiting = await db.DiscountRequests.AsNoTracking().CountAsync(d => d.Status == "pending", ct);
         if (onRefunds) refundsWaiting = await db.Refunds.AsNoTracking().CountAsync(r => r.Status == "pending", ct);
-        return new(open, received, payments, expected, cashIn, refundsOut, waiting, refundsWaiting);
+        return new(open, received, payments, expected, cashIn, refundsOut, discountsWaiting, refundsWaiting);
     }
 
     /// <summary>The part of the stock the lab has to act on: below its floor, expiring soon,

@@ -30,9 +30,9 @@ public static class Billing
             db.Invoices.Add(invoice);
         }
 
-        var charged = invoice.Lines.ToList();
+        var lines = invoice.Lines.ToList();
         var charges = new Dictionary<Guid, decimal>();
-        var refunds = new Dictionary<Guid, decimal>();
+        var reversals = new Dictionary<Guid, decimal>();
 
         // Each analysis is taken once, so one passed twice is not charged twice.
         foreach (var item in items.DistinctBy(i => i.Id))
@@ -40,7 +40,7 @@ public static class Billing
             // A line counts as billable only while both the order and the analysis are live.
             var active = order.Status == "active" && item.Status == "ordered";
             // There is at most one line per analysis; a second would make SingleOrDefault throw.
-            var line = charged.SingleOrDefault(l => l.OrderItemId == item.Id);
+            var line = lines.SingleOrDefault(l => l.OrderItemId == item.Id);
 
             if (line is null)
             {
@@ -56,7 +56,7 @@ public static class Billing
                 };
                 db.InvoiceLines.Add(line);
                 // The new line is added here so that Gross below includes it.
-                charged.Add(line);
+                lines.Add(line);
                 // Only an active line with a positive price is charged. A line created already
                 // cancelled, or with a free or missing price, posts nothing.
                 if (active && line.Price is { } start && start > 0) Add(charges, line.DepartmentId, start);
@@ -70,12 +70,12 @@ public static class Billing
                 // it, would quietly leave every sample it had ever actually taken
                 // unaccounted in the section's revenue, forever.
                 line.Status = "cancelled";
-                if (line.Price is { } back && back > 0) Add(refunds, line.DepartmentId, back);
+                if (line.Price is { } back && back > 0) Add(reversals, line.DepartmentId, back);
             }
         }
 
         // A missing price counts as zero in the gross.
-        invoice.Gross = charged.Where(l => l.Status == "active").Sum(l => l.Price ?? 0m);
+        invoice.Gross = lines.Where(l => l.Status == "active").Sum(l => l.Price ?? 0m);
 
         var postings = new List<JournalLine>();
         if (charges.Count > 0)
@@ -88,10 +88,10 @@ public static class Billing
             // 15} post a debit of 25 on 1100 and credits of 10 (A) and 15 (B) on 4000.
             postings.AddRange(charges.Select(c => Credit("4000", c.Value, c.Key)));
         }
-        if (refunds.Count > 0)
+        if (reversals.Count > 0)
         {
-            postings.AddRange(refunds.Select(c => Debit("4000", c.Value, c.Key)));
-            postings.Add(Credit("1100", refunds.Values.Sum()));
+            postings.AddRange(reversals.Select(c => Debit("4000", c.Value, c.Key)));
+            postings.Add(Credit("1100", reversals.Values.Sum()));
         }
 
         // A discount above the gross would credit the patient account on a bill that
@@ -108,7 +108,7 @@ public static class Billing
             postings.Add(Credit("4900", trimmed));
         }
 
-        // Charges, refunds and the trim go into one posting, which Post checks for balance.
+        // Charges, reversals and the trim go into one posting, which Post checks for balance.
         if (postings.Count > 0) Post(db, now, actor, "charge", invoice.InvoiceNo, postings);
         return invoice;
     }

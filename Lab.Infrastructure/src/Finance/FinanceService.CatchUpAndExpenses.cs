@@ -10,16 +10,16 @@ public sealed partial class FinanceService
     /// <summary>Bills up to 200 of the oldest orders that have no invoice yet.</summary>
     public async Task BillUninvoicedOrdersAsync(CancellationToken ct)
     {
-        var refs = await db.Orders.Include(o => o.Items)
+        var orders = await db.Orders.Include(o => o.Items)
             .Where(o => !db.Invoices.Any(i => i.OrderId == o.Id))
             .OrderBy(o => o.CreatedAt).Take(200).ToListAsync(ct);
-        if (refs.Count == 0) return;
+        if (orders.Count == 0) return;
         var now = clock.UtcNow;
         // The finally clears tracked invoices even after a conflict, so this context never saves
         // them again.
         try
         {
-            foreach (var o in refs) await Billing.SyncAsync(db, now, null, o, o.Items, ct);
+            foreach (var o in orders) await Billing.SyncAsync(db, now, null, o, o.Items, ct);
             // One SaveChanges is all-or-nothing, so a duplicate-key conflict on any order drops
             // the whole batch and leaves the rest for a later run.
             await db.SaveChangesAsync(ct);

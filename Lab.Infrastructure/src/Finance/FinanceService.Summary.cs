@@ -31,17 +31,17 @@ public sealed partial class FinanceService
 		const string revenueCode = "4000";
 		const string discountsAllowedCode = "4900";
 
-		decimal takings = (from x in rows
+		decimal charged = (from x in rows
 				where x.AccountCode == revenueCode
 				select x.Credit).Sum();
-		decimal refunds = (from x in rows
+		decimal cancelled = (from x in rows
 				where x.AccountCode == revenueCode
 				select x.Debit).Sum();
 		decimal discounts = (from x in rows
 				where x.AccountCode == discountsAllowedCode
 				select x.Debit - x.Credit).Sum();
 		// For example, 1,000 credited and 100 debited to revenue, with 50 of discounts, gives 850.
-		decimal revenue = (takings - refunds) - discounts;
+		decimal revenue = (charged - cancelled) - discounts;
 
 		decimal payments = (from x in rows
 				where x.AccountCode == cash && x.Kind == "payment"
@@ -53,7 +53,7 @@ public sealed partial class FinanceService
 		decimal expenses = (from x in rows
 				where IsExpense(x.AccountCode)
 				select x.Debit - x.Credit).Sum();
-		decimal vatCollected = (from x in rows
+		decimal cashOverShort = (from x in rows
 				where x.AccountCode == "5900"
 				select x.Debit - x.Credit).Sum();
 
@@ -90,7 +90,7 @@ public sealed partial class FinanceService
 		var (start, end) = (Lab.Domain.LabCalendar.Start(first), Lab.Domain.LabCalendar.Start(last.AddDays(1)));
 		// The window is half-open, ending at the start of the day after the last, so lines created
 		// on the last day still count. Lines without a price are left out.
-		var t = await db.InvoiceLines.AsNoTracking().Where((InvoiceLine l) => l.Status == "active" && l.Price != null && l.CreatedAt >= start && l.CreatedAt < end).GroupBy(l => new { l.TestCode, l.TestName }).Select(g => new
+		var testTotals = await db.InvoiceLines.AsNoTracking().Where((InvoiceLine l) => l.Status == "active" && l.Price != null && l.CreatedAt >= start && l.CreatedAt < end).GroupBy(l => new { l.TestCode, l.TestName }).Select(g => new
 			{
 				TestCode = g.Key.TestCode,
 				TestName = g.Key.TestName,
@@ -98,7 +98,7 @@ public sealed partial class FinanceService
 				Amount = g.Sum(l => l.Price ?? 0m)
 			})
 			.ToListAsync(ct);
-		var tests = (from i in t
+		var tests = (from i in testTotals
 				orderby i.Amount descending, i.TestCode
 				select new TestRevenueDto(i.TestCode, i.TestName, i.Count, i.Amount)).ToArray();
 
@@ -132,10 +132,10 @@ public sealed partial class FinanceService
 		var totals = await (from i in db.Invoices.AsNoTracking()
 		select i.Gross - i.Discount - i.Paid + i.Refunded).Where(b => b != 0m).ToListAsync(ct);
 
-		// VAT on 5900 is summed as debit minus credit, so it is negated for the summary and
+		// Cash over/short on 5900 is summed as debit minus credit, so it is negated for the summary and
 		// subtracted from the net result. Owed sums the positive invoice balances; credit negates
 		// the sum of the negative ones, so both read positive. Invoices are taken regardless of
 		// the window. The last flag holds only when the sheet's debits equal its credits.
-		return new FinanceSummaryDto(first, last, takings, refunds, discounts, revenue, payments, refundsPaid, expenses, 0m - vatCollected, revenue - expenses - vatCollected, totals.Where((decimal b) => b > 0m).Sum(), 0m - totals.Where((decimal b) => b < 0m).Sum(), days, departments, tests, accountBalances, accountBalances.Sum((AccountBalanceDto a) => a.Debit) == accountBalances.Sum((AccountBalanceDto a) => a.Credit));
+		return new FinanceSummaryDto(first, last, charged, cancelled, discounts, revenue, payments, refundsPaid, expenses, 0m - cashOverShort, revenue - expenses - cashOverShort, totals.Where((decimal b) => b > 0m).Sum(), 0m - totals.Where((decimal b) => b < 0m).Sum(), days, departments, tests, accountBalances, accountBalances.Sum((AccountBalanceDto a) => a.Debit) == accountBalances.Sum((AccountBalanceDto a) => a.Credit));
 	}
 }

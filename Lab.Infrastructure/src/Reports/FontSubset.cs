@@ -147,10 +147,10 @@ internal static class FontSubset
         var ordered = tables.Keys.OrderBy(t => t, StringComparer.Ordinal).ToArray();
         var count = ordered.Length;
         var search = 1;
-        var rangeShift = 0;
-        // For 11 tables this leaves search at 8 and rangeShift at 3, so the header holds 128 and
+        var entrySelector = 0;
+        // For 11 tables this leaves search at 8 and entrySelector at 3, so the header holds 128 and
         // 176 - 128 = 48.
-        while (search * 2 <= count) { search *= 2; rangeShift++; }
+        while (search * 2 <= count) { search *= 2; entrySelector++; }
 
         var directory = 12 + 16 * count;
         using var output = new MemoryStream();
@@ -158,7 +158,7 @@ internal static class FontSubset
         BinaryPrimitives.WriteUInt32BigEndian(header, 0x00010000);
         BinaryPrimitives.WriteUInt16BigEndian(header.AsSpan(4), (ushort)count);
         BinaryPrimitives.WriteUInt16BigEndian(header.AsSpan(6), (ushort)(search * 16));
-        BinaryPrimitives.WriteUInt16BigEndian(header.AsSpan(8), (ushort)rangeShift);
+        BinaryPrimitives.WriteUInt16BigEndian(header.AsSpan(8), (ushort)entrySelector);
         BinaryPrimitives.WriteUInt16BigEndian(header.AsSpan(10), (ushort)(count * 16 - search * 16));
         // This writes only a placeholder for the directory. The filled entries are copied over it
         // once the offsets are known.

@@ -226,13 +226,13 @@ public static class ReportRenderer
         /// no right-to-left character at all; otherwise its own first strong character decides.
         /// </summary>
         private ShapedLine Content(string s, float size, bool bold = false) =>
-            text.Line(s, size, bold, rtl ? !IsLatinOnly(s) : TextLayout.StartsRightToLeft(s));
+            text.Line(s, size, bold, rtl ? !HasNoRightToLeft(s) : TextLayout.StartsRightToLeft(s));
 
         private List<ShapedLine> WrapContent(string s, float size, bool bold, float width) =>
-            text.Wrap(s, size, bold, rtl ? !IsLatinOnly(s) : TextLayout.StartsRightToLeft(s), width);
+            text.Wrap(s, size, bold, rtl ? !HasNoRightToLeft(s) : TextLayout.StartsRightToLeft(s), width);
 
         /// <summary>True when the text contains no right-to-left character at all.</summary>
-        private static bool IsLatinOnly(string s) => !s.Any(c => c >= 0x0590 && c <= 0x08FF || c >= 0xFB1D && c <= 0xFEFE);
+        private static bool HasNoRightToLeft(string s) => !s.Any(c => c >= 0x0590 && c <= 0x08FF || c >= 0xFB1D && c <= 0xFEFE);
 
         /// <summary>
         /// One line, shrunk (down to 78%) and then ellipsised so that it never overflows into a
@@ -690,22 +690,20 @@ public static class ReportRenderer
         private void DrawHeader(SKCanvas c)
         {
             var top = margin;
-            // This local is the logo row only. It hides the measured header field of the same
-            // name.
-            var headerHeight = S(58);
+            var logoRowHeight = S(58);
             var logoWidth = S(112);
 
             var logo = doc.ShowLogo ? Picture("logo", images.Logo) : null;
             if (logo is not null)
             {
-                var size = Contain(logo, logoWidth, headerHeight);
+                var size = Contain(logo, logoWidth, logoRowHeight);
                 // In a right-to-left report the logo is pushed to the outer edge of its slot.
                 var x = rtl ? X(0, logoWidth) + logoWidth - size.Width : X(0, logoWidth);
-                c.DrawImage(logo, SKRect.Create(x, top + (headerHeight - size.Height) / 2, size.Width, size.Height),
+                c.DrawImage(logo, SKRect.Create(x, top + (logoRowHeight - size.Height) / 2, size.Width, size.Height),
                     new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.Linear));
             }
 
-            var qrSize = headerHeight;
+            var qrSize = logoRowHeight;
             if (doc.Code.Length > 0) DrawQr(c, doc.Code, X(contentWidth - qrSize, qrSize), top, qrSize);
             // The name and contact lines are centred in the gap between logo and QR code, S(8)
             // clear of each.
@@ -726,7 +724,7 @@ public static class ReportRenderer
                 textTop += LineHeight(S(8));
             }
 
-            var rule = margin + headerHeight + S(4);
+            var rule = margin + logoRowHeight + S(4);
             using (var paint = Stroke(Accent, 1.4f))
                 c.DrawLine(margin, rule, margin + contentWidth, rule, paint);
 
@@ -765,9 +763,9 @@ public static class ReportRenderer
                 (ReportText.Get("Ordered", lang), When(order.OrderedAt)),
             };
 
-            var size = S(7f);
-            var value_ = S(9.2f);
-            var rowHeight = LineHeight(size) + LineHeight(value_);
+            var labelSize = S(7f);
+            var valueSize = S(9.2f);
+            var rowHeight = LineHeight(labelSize) + LineHeight(valueSize);
             var height = 2 * rowHeight + S(14);
             var box = new SKRect(margin, top, margin + contentWidth, top + height);
             using (var frame = Stroke(Rule, 0.8f)) c.DrawRoundRect(box, S(4), S(4), frame);
@@ -777,13 +775,13 @@ public static class ReportRenderer
             for (var i = 0; i < rows.Length; i++)
             {
                 var col = i % 3;
-                var rim = i / 3;
+                var row = i / 3;
                 var x = w.Take(col).Sum() * contentWidth + S(8);
                 var width = w[col] * contentWidth - S(14);
-                var yy = top + S(7) + rim * rowHeight;
-                Put(c, Line(rows[i].Label, size), x, width, yy, Align.Start, Muted);
-                var shown = Fit(rows[i].Value, value_, bold: true, width);
-                Put(c, shown, x, width, yy + LineHeight(size), Align.Start, Ink);
+                var yy = top + S(7) + row * rowHeight;
+                Put(c, Line(rows[i].Label, labelSize), x, width, yy, Align.Start, Muted);
+                var shown = Fit(rows[i].Value, valueSize, bold: true, width);
+                Put(c, shown, x, width, yy + LineHeight(labelSize), Align.Start, Ink);
             }
         }
 

@@ -29,7 +29,7 @@ public sealed partial class ReportService
     }
 
     /// <summary>What is printed of one test, the same on every build until its results change.</summary>
-    private static IEnumerable<string> Holding(IEnumerable<Line> lines) => lines
+    private static IEnumerable<string> TestVersionKeys(IEnumerable<Line> lines) => lines
         .Select(l => $"{l.Item.TestCode}:{l.Released?.VersionNo}").Order(StringComparer.Ordinal);
 
     /// <summary>
@@ -170,7 +170,7 @@ public sealed partial class ReportService
                 return new ReportScopeDto(d, d is { } x ? departments[x].Code : null, released,
                     mine.Count(l => l.State == ReportTestState.Pending), mine.Count(l => l.State == ReportTestState.Unreleased),
                     order.Status == "active" && released > 0,
-                    latest is not null && Holding(latest.Snapshot).SequenceEqual(Holding(mine)),
+                    latest is not null && TestVersionKeys(latest.Snapshot).SequenceEqual(TestVersionKeys(mine)),
                     latest?.VersionNo);
             }).ToArray();
 

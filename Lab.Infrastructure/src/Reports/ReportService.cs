@@ -26,7 +26,7 @@ public sealed partial class ReportService(LabDbContext db, IClock clock,
     private readonly ReportOptions options = options;
 
     /// <summary>The tests a stored version printed, with the result version of each released one.</summary>
-    private static IEnumerable<string> Holding(string snapshot) =>
+    private static IEnumerable<string> TestVersionKeys(string snapshot) =>
         (Deserialize<ReportDocument>(snapshot, Json)?.Sections ?? Array.Empty<ReportSection>())
             .SelectMany(s => s.Tests)
             .Select(t => $"{t.Code}:{(t.State == "released" ? t.ResultVersionNo : null)}")
