@@ -336,8 +336,7 @@ public static class BackupFile
         const int bufferSize = 64 * 1024;
         await using var file = new FileStream(path, FileMode.Open, FileAccess.Read,
             FileShare.Read, bufferSize, FileOptions.SequentialScan | FileOptions.Asynchronous);
-        var hash = await SHA256.HashDataAsync(file, ct);
-        return Convert.ToHexString(hash);
+        return Convert.ToHexString(await SHA256.HashDataAsync(file, ct));
     }
 
     /// <summary>

@@ -13,7 +13,7 @@ public sealed partial class FinanceService
         await BillUninvoicedOrdersAsync(ct);
         // Negative balances are listed too: gross 100, discount 10, paid 120, refunded 0 gives
         // -30. The inner join drops invoices with no matching patient.
-        var items = await db.Invoices
+        return await db.Invoices
             .AsNoTracking()
             .Where(i => i.Gross - i.Discount - i.Paid + i.Refunded != 0)
             .Join(
@@ -34,7 +34,6 @@ public sealed partial class FinanceService
                 x.i.Gross - x.i.Discount - x.i.Paid + x.i.Refunded))
             .Take(2000)
             .ToListAsync(ct);
-        return items;
     }
 
 #if false // a repeat of DecideRefundAsync's approval with no caller; its ApproveRefundCoreAsync was never written
@@ -55,7 +54,7 @@ public sealed partial class FinanceService
     {
         // Inner join: a lock whose LockedBy matches no user is left out. Newest month comes first,
         // with no limit.
-        var items = await db.FinancePeriodLocks.AsNoTracking()
+        return await db.FinancePeriodLocks.AsNoTracking()
             .Join(
                 db.Users,
                 l => l.LockedBy,
@@ -69,7 +68,5 @@ public sealed partial class FinanceService
                 x.l.LockedAt
             ))
             .ToListAsync(ct);
-
-        return items;
     }
 }

@@ -82,7 +82,7 @@ public sealed partial class FinanceService
 		var departments = (from x in rows
 					where x.AccountCode == revenueCode
 					group x by x.DepartmentId).Select(g => new DepartmentRevenueDto(g.Key is Guid id ? (codes.GetValueOrDefault(id) ?? Lab.Domain.DepartmentCodes.Normalize(null)) : string.Empty, g.Sum(x => x.Credit - x.Debit)))
-			.OrderByDescending((DepartmentRevenueDto d) => d.Revenue)
+			.OrderByDescending(d => d.Revenue)
 			.ToArray();
 
 		// 4. Tests taken in the window, counted from active, priced invoice
@@ -90,7 +90,7 @@ public sealed partial class FinanceService
 		var (start, end) = (Lab.Domain.LabCalendar.Start(first), Lab.Domain.LabCalendar.Start(last.AddDays(1)));
 		// The window is half-open, ending at the start of the day after the last, so lines created
 		// on the last day still count. Lines without a price are left out.
-		var testTotals = await db.InvoiceLines.AsNoTracking().Where((InvoiceLine l) => l.Status == "active" && l.Price != null && l.CreatedAt >= start && l.CreatedAt < end).GroupBy(l => new { l.TestCode, l.TestName }).Select(g => new
+		var testTotals = await db.InvoiceLines.AsNoTracking().Where(l => l.Status == "active" && l.Price != null && l.CreatedAt >= start && l.CreatedAt < end).GroupBy(l => new { l.TestCode, l.TestName }).Select(g => new
 			{
 				TestCode = g.Key.TestCode,
 				TestName = g.Key.TestName,
@@ -110,15 +110,15 @@ public sealed partial class FinanceService
 		group l by l.AccountCode).Select(g => new
 			{
 				Code = g.Key,
-				Debit = g.Sum((JournalLine x) => x.Debit),
-				Credit = g.Sum((JournalLine x) => x.Credit)
+				Debit = g.Sum(x => x.Debit),
+				Credit = g.Sum(x => x.Credit)
 			})
 			.ToListAsync(ct);
 
 		// 6. The chart paired with those sums, in code order — the sheet reads
 		//    the chart, not the ledger's rows, so an account with nothing on it
 		//    still gets its zero line.
-		var accounts = await db.Accounts.AsNoTracking().OrderBy((Account a) => a.Code).ToListAsync(ct);
+		var accounts = await db.Accounts.AsNoTracking().OrderBy(a => a.Code).ToListAsync(ct);
 		var accountBalances = accounts.Select(a =>
 		{
 			// A code with lines but no chart entry is absent from the sheet and from the balance
@@ -136,6 +136,6 @@ public sealed partial class FinanceService
 		// subtracted from the net result. Owed sums the positive invoice balances; credit negates
 		// the sum of the negative ones, so both read positive. Invoices are taken regardless of
 		// the window. The last flag holds only when the sheet's debits equal its credits.
-		return new FinanceSummaryDto(first, last, charged, cancelled, discounts, revenue, payments, refundsPaid, expenses, 0m - cashOverShort, revenue - expenses - cashOverShort, totals.Where((decimal b) => b > 0m).Sum(), 0m - totals.Where((decimal b) => b < 0m).Sum(), days, departments, tests, accountBalances, accountBalances.Sum((AccountBalanceDto a) => a.Debit) == accountBalances.Sum((AccountBalanceDto a) => a.Credit));
+		return new FinanceSummaryDto(first, last, charged, cancelled, discounts, revenue, payments, refundsPaid, expenses, 0m - cashOverShort, revenue - expenses - cashOverShort, totals.Where(b => b > 0m).Sum(), 0m - totals.Where(b => b < 0m).Sum(), days, departments, tests, accountBalances, accountBalances.Sum(a => a.Debit) == accountBalances.Sum(a => a.Credit));
 	}
 }

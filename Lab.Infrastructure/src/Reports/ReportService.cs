@@ -113,8 +113,7 @@ public sealed partial class ReportService(LabDbContext db, IClock clock,
         var now = clock.UtcNow;
         // The draft carries a time and issuer so it looks like an issued page, but no number, code
         // or fingerprint.
-        built = built! with { IssuedAt = now, IssuedBy = user.DisplayName };
-        var doc = built!;
+        var doc = built! with { IssuedAt = now, IssuedBy = user.DisplayName };
         // An empty fingerprint: a draft has no stored content to point to.
         var pdf = Draw(doc, await ImagesAsync(ct), "").Pdf;
         Audit.Add(db, now, user.Id, "report.draft_viewed", "Report", Label(doc), null, new { department = Scope(doc, departmentId) });
@@ -163,8 +162,7 @@ public sealed partial class ReportService(LabDbContext db, IClock clock,
         var snapshot = Serialize(signed, Json);
         var sha = Hash(System.Text.Encoding.UTF8.GetBytes(snapshot));
 
-        var images = await ImagesAsync(ct);
-        var rendered = Draw(signed, images, Fingerprint(sha));
+        var rendered = Draw(signed, await ImagesAsync(ct), Fingerprint(sha));
 
         var version = new ReportVersion
         {
@@ -388,8 +386,7 @@ public sealed partial class ReportService(LabDbContext db, IClock clock,
             new ReportOrder("000000-0000", now, null, "routine"), sections, [ReportText.Get("SampleMark", language)],
             0, null, now, "", "");
 
-        var images = await ImagesAsync(ct);
-        var pdf = Draw(doc, images, "").Pdf;
+        var pdf = Draw(doc, await ImagesAsync(ct), "").Pdf;
 
         Audit.Add(db, now, actor, "report.sample_viewed", "ReportTemplate", departmentId == null ? "ALL" : departments[0].Code, null, null);
         await db.SaveChangesAsync(ct);
