@@ -1,6 +1,6 @@
 namespace Lab.Application.Archive;
 
-// === Archive (1.1.5) =======================================================
+// === Archive ===============================================================
 //
 // Requests and results of the delete workflow.
 

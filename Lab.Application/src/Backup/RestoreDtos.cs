@@ -1,13 +1,13 @@
 namespace Lab.Application.Backup;
 
-// === Backups (1.1.6) =======================================================
+// === Backups ===============================================================
 //
 // Requests and results shared by the backup endpoints.
 
 /// <summary>The password used to open a backup for a test restore.</summary>
 public sealed record TestRestoreRequest(string Password);
 
-/// <summary>Whether a backup file is readable and matches the lab (В1).</summary>
+/// <summary>Whether a backup file is readable and matches the lab.</summary>
 public sealed record RestoreCheckDto(bool Ok, string Problem, string Migration, RestoreCountDto[] Counts);
 
 /// <summary>How many rows we found beside what the file says we must have.</summary>

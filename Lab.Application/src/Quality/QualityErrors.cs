@@ -7,7 +7,7 @@ namespace Lab.Application.Quality;
 /// </summary>
 public static class QualityErrors
 {
-    // 1.1.1 — instruments
+    // instruments
     public const string InstrumentNotFound = "instrument_not_found";
     public const string InstrumentFieldsRequired = "instrument_fields_required";
     public const string InstrumentCodeTaken = "instrument_code_taken";
@@ -21,7 +21,7 @@ public static class QualityErrors
     public const string MaintenanceKindInvalid = "maintenance_kind_invalid";
     public const string DescriptionRequired = "maintenance_description_required";
 
-    // 1.1.1 — control materials
+    // control materials
     public const string TestNotFound = "qc_test_not_found";
     public const string ComponentNotNumeric = "qc_component_not_numeric";
     public const string ControlFieldsRequired = "qc_control_fields_required";
@@ -32,7 +32,7 @@ public static class QualityErrors
     public const string ControlExpired = "qc_control_expired";
     public const string InstrumentOtherDepartment = "qc_instrument_other_department";
 
-    // 1.1.1 — runs
+    // runs
     public const string ValueInvalid = "qc_value_invalid";
     public const string RunNotFound = "qc_run_not_found";
     public const string RunPassed = "qc_run_passed";
@@ -41,7 +41,7 @@ public static class QualityErrors
     public const string QcNotValid = "qc_not_valid";
     public const string OverrideNotAllowed = "qc_override_not_allowed";
 
-    // 1.1.1 — the instrument outbox
+    // the instrument outbox
     public const string NotSimulator = "instrument_not_simulator";
     /// <summary>
     /// The instrument_ prefix, rather than qc_, groups these with the instrument codes above.

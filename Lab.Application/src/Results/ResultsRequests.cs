@@ -1,7 +1,7 @@
 namespace Lab.Application.Results;
 
 /// <summary>Save a draft's analyte values (full replacement, with the editor's IF_MATCH version). Only while Pending
-/// (permission results.edit — DESIGN §5.9 step 6 / §14; throws ResultWorkflowException state_not_open otherwise).
+/// (permission results.edit — DESIGN §5.9 / §14; throws ResultWorkflowException state_not_open otherwise).
 /// In the same transaction as the values: if <see cref="Interpretation"/> is given and the wire carries
 /// nothing to keep, the rule-engine interpretation is (re)created (DESIGN §26.2 — a resave without it
 /// keeps the existing one; an amend resets to a fresh regeneration); if auto-validation is on, the retest-by-rule
