@@ -83,15 +83,15 @@ public static class Billing
             // The charge carries its section, so the statement can be broken down by
             // the money each one's work brought in — the organisation's account does
             // not.
-            postings.Add(Debit("1100", charges.Values.Sum()));
+            postings.Add(Debit(AccountCodes.Receivable, charges.Values.Sum()));
             // The total is debited once and credited per section. For example, charges {A: 10, B:
             // 15} post a debit of 25 on 1100 and credits of 10 (A) and 15 (B) on 4000.
-            postings.AddRange(charges.Select(c => Credit("4000", c.Value, c.Key)));
+            postings.AddRange(charges.Select(c => Credit(AccountCodes.TestRevenue, c.Value, c.Key)));
         }
         if (reversals.Count > 0)
         {
-            postings.AddRange(reversals.Select(c => Debit("4000", c.Value, c.Key)));
-            postings.Add(Credit("1100", reversals.Values.Sum()));
+            postings.AddRange(reversals.Select(c => Debit(AccountCodes.TestRevenue, c.Value, c.Key)));
+            postings.Add(Credit(AccountCodes.Receivable, reversals.Values.Sum()));
         }
 
         // A discount above the gross would credit the patient account on a bill that
@@ -104,8 +104,8 @@ public static class Billing
             // becomes 25.
             var trimmed = invoice.Discount - invoice.Gross;
             invoice.Discount = invoice.Gross;
-            postings.Add(Debit("1100", trimmed));
-            postings.Add(Credit("4900", trimmed));
+            postings.Add(Debit(AccountCodes.Receivable, trimmed));
+            postings.Add(Credit(AccountCodes.Discounts, trimmed));
         }
 
         // Charges, reversals and the trim go into one posting, which Post checks for balance.

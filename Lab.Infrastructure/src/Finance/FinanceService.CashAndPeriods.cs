@@ -61,8 +61,8 @@ public sealed partial class FinanceService
             // sides. Both lines carry the absolute amount so the entry balances, e.g. expected 10
             // 000 and counted 9 950 give a 50 debit to 5900 and a 50 credit to 1000.
             IReadOnlyCollection<JournalLine> lines = difference > decimal.Zero
-                ? [Billing.Debit("1000", amount), Billing.Credit("5900", amount)]
-                : [Billing.Debit("5900", amount), Billing.Credit("1000", amount)];
+                ? [Billing.Debit(AccountCodes.Cash, amount), Billing.Credit(AccountCodes.CashOverShort, amount)]
+                : [Billing.Debit(AccountCodes.CashOverShort, amount), Billing.Credit(AccountCodes.Cash, amount)];
             Billing.Post(db, now, actor, "cash_difference",
                 "CASH-" + session.Id.ToString("N")[..8].ToUpperInvariant(), lines);
         }
@@ -129,7 +129,7 @@ public sealed partial class FinanceService
         {
             await db.SaveChangesAsync(ct);
         }
-        catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: "23505" })
+        catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: PostgresErrorCodes.UniqueViolation })
         {
             // The optimistic version is clear, so this is the case-insensitive name — concurrently.
             throw new AuthException("category_name_taken", 409);
@@ -192,7 +192,7 @@ public sealed partial class FinanceService
         {
             await db.SaveChangesAsync(ct);
         }
-        catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: "23505" })
+        catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: PostgresErrorCodes.UniqueViolation })
         {
             throw new AuthException("period_already_locked", 409);
         }
@@ -222,7 +222,7 @@ public sealed partial class FinanceService
     private void TouchCash(CashSession session) =>
         db.Entry(session).Property(s => s.UpdatedAt).IsModified = true;
 
-    private static bool IsExpense(string account) => account is "5000" or "5100" or "5150";
+    private static bool IsExpense(string account) => account is AccountCodes.Expenses or AccountCodes.SuppliesUsed or AccountCodes.StockLosses;
 
     /// <summary>A visit that still has an active line without a price.</summary>
     private static bool Unpriced(Invoice invoice) =>

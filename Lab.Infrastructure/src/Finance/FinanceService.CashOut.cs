@@ -62,8 +62,8 @@ public sealed partial class FinanceService
             });
             Billing.Post(db, now, actor, "refund", refund.VoucherNo, new[]
             {
-                Billing.Debit("1100", refund.Amount),
-                Billing.Credit("1000", refund.Amount),
+                Billing.Debit(AccountCodes.Receivable, refund.Amount),
+                Billing.Credit(AccountCodes.Cash, refund.Amount),
             });
             Audit.Add(db, now, actor, "refund.paid", "Invoice", invoice.InvoiceNo, null,
                       new { voucher = refund.VoucherNo, amount = refund.Amount });
@@ -112,8 +112,8 @@ public sealed partial class FinanceService
             });
             Billing.Post(db, now, actor, "expense", expense.ExpenseNo, new[]
             {
-                Billing.Debit("5000", r.Amount),
-                Billing.Credit(session is null ? "1010" : "1000", r.Amount),
+                Billing.Debit(AccountCodes.Expenses, r.Amount),
+                Billing.Credit(session is null ? AccountCodes.Bank : AccountCodes.Cash, r.Amount),
             });
             Audit.Add(db, now, actor, "expense.recorded", "Expense", expense.ExpenseNo, null,
                       new { category = category.Name, amount = r.Amount, source = r.Source });

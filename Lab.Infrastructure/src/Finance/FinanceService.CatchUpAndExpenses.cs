@@ -24,7 +24,7 @@ public sealed partial class FinanceService
             // the whole batch and leaves the rest for a later run.
             await db.SaveChangesAsync(ct);
         }
-        catch (DbUpdateException ex) when (ex.InnerException is PostgresException { SqlState: "23505" })
+        catch (DbUpdateException ex) when (ex.InnerException is PostgresException { SqlState: PostgresErrorCodes.UniqueViolation })
         { /* another request billed these meanwhile */ }
         finally { db.ChangeTracker.Clear(); }
     }

@@ -27,9 +27,9 @@ public sealed partial class FinanceService
 		}).ToListAsync(ct);
 
 		// 2. The bank: cash is only the 1000 lines.
-		const string cash = "1000";
-		const string revenueCode = "4000";
-		const string discountsAllowedCode = "4900";
+		const string cash = AccountCodes.Cash;
+		const string revenueCode = AccountCodes.TestRevenue;
+		const string discountsAllowedCode = AccountCodes.Discounts;
 
 		decimal charged = (from x in rows
 				where x.AccountCode == revenueCode
@@ -54,7 +54,7 @@ public sealed partial class FinanceService
 				where IsExpense(x.AccountCode)
 				select x.Debit - x.Credit).Sum();
 		decimal cashOverShort = (from x in rows
-				where x.AccountCode == "5900"
+				where x.AccountCode == AccountCodes.CashOverShort
 				select x.Debit - x.Credit).Sum();
 
 		// Only days that have lines appear. Each day's revenue is net of refunds and discounts,

@@ -40,7 +40,7 @@ public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicen
         invoice.Gross += r.Price;
         // A zero price still counts toward Gross but posts no journal entry.
         if (r.Price > 0) Billing.Post(db, now, actor, "charge", invoice.InvoiceNo,
-            Billing.Debit("1100", r.Price), Billing.Credit("4000", r.Price, line.DepartmentId));
+            Billing.Debit(AccountCodes.Receivable, r.Price), Billing.Credit(AccountCodes.TestRevenue, r.Price, line.DepartmentId));
         Audit.Add(db, now, actor, "invoice.line_priced", "Invoice", invoice.InvoiceNo, reason, new { test = line.TestCode, price = r.Price });
         await db.SaveChangesAsync(ct);
         return await ToDtoAsync(invoice, ct);
@@ -65,7 +65,7 @@ public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicen
         Touch(invoice);
         Audit.Add(db, clock.UtcNow, actor, "discount.requested", "Invoice", invoice.InvoiceNo, reason, new { amount = r.Amount });
         try { await db.SaveChangesAsync(ct); }
-        catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: "23505", ConstraintName: "IX_discount_requests_one_pending" }) { throw new AuthException("discount_pending", 409); }
+        catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: PostgresErrorCodes.UniqueViolation, ConstraintName: "IX_discount_requests_one_pending" }) { throw new AuthException("discount_pending", 409); }
         return await ToDtoAsync(invoice, ct);
     }
 
@@ -105,7 +105,7 @@ public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicen
             // re-checked at decision time: the gross moved between askings (B-63 — a line drawn or a price set tightens the ceiling).
             if (request.Amount > invoice.Gross - invoice.Discount) throw new AuthException("discount_too_large");
             invoice.Discount += request.Amount;
-            Billing.Post(db, now, actor, "discount", invoice.InvoiceNo, Billing.Debit("4900", request.Amount), Billing.Credit("1100", request.Amount));
+            Billing.Post(db, now, actor, "discount", invoice.InvoiceNo, Billing.Debit(AccountCodes.Discounts, request.Amount), Billing.Credit(AccountCodes.Receivable, request.Amount));
         }
         else Touch(invoice);
         request.Status = r.Approve ? "approved" : "rejected";
@@ -156,7 +156,7 @@ public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicen
                 db.Payments.Add(payment);
                 db.CashMovements.Add(new CashMovement { CashSessionId = session.Id, Kind = "payment", SourceId = payment.Id, Amount = r.Amount, At = now });
                 // the till's entry follows the debtor line (B-63).
-                Billing.Post(db, now, actor, "payment", payment.ReceiptNo, Billing.Debit("1000", r.Amount), Billing.Credit("1100", r.Amount));
+                Billing.Post(db, now, actor, "payment", payment.ReceiptNo, Billing.Debit(AccountCodes.Cash, r.Amount), Billing.Credit(AccountCodes.Receivable, r.Amount));
                 Audit.Add(db, now, actor, "payment.received", "Invoice", invoice.InvoiceNo, null, new { receipt = payment.ReceiptNo, amount = r.Amount });
                 await db.SaveChangesAsync(ct);
                 await transaction.CommitAsync(ct);
@@ -164,7 +164,7 @@ public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicen
             });
             return await ReceiptAsync(paymentId, ct);
         }
-        catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: "23505", ConstraintName: "IX_payments_IdempotencyKey" })
+        catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: PostgresErrorCodes.UniqueViolation, ConstraintName: "IX_payments_IdempotencyKey" })
         {
             db.ChangeTracker.Clear();
             var existing = await ExistingPaymentAsync(r.IdempotencyKey, hash, ct);
@@ -256,7 +256,7 @@ public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicen
         db.CashSessions.Add(session);
         Audit.Add(db, now, actor, "cash.opened", "CashSession", session.Id.ToString(), null, new { opening = r.OpeningBalance });
         try { await db.SaveChangesAsync(ct); }
-        catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: "23505", ConstraintName: "IX_cash_sessions_one_open" }) { throw new AuthException("cash_already_open", 409); }
+        catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: PostgresErrorCodes.UniqueViolation, ConstraintName: "IX_cash_sessions_one_open" }) { throw new AuthException("cash_already_open", 409); }
         return await GetAsync(session, ct);
     }
 }

@@ -183,7 +183,7 @@ public sealed partial class ReportService(LabDbContext db, IClock clock,
         // A unique-key violation here means another session took this version number first, so the
         // caller gets 409 and must rebuild.
         try { await db.SaveChangesAsync(ct); }
-        catch (DbUpdateException ex) when (ex.InnerException is Npgsql.PostgresException { SqlState: "23505" })
+        catch (DbUpdateException ex) when (ex.InnerException is Npgsql.PostgresException { SqlState: Npgsql.PostgresErrorCodes.UniqueViolation })
         { throw new AuthException("changed_by_someone_else", 409); }
 
         return new(await VersionDtoAsync(version.Id, ct), true);
@@ -340,7 +340,7 @@ public sealed partial class ReportService(LabDbContext db, IClock clock,
         });
 
         try { await db.SaveChangesAsync(ct); }
-        catch (DbUpdateException ex) when (ex.InnerException is Npgsql.PostgresException { SqlState: "23505" })
+        catch (DbUpdateException ex) when (ex.InnerException is Npgsql.PostgresException { SqlState: Npgsql.PostgresErrorCodes.UniqueViolation })
         { throw new AuthException("report_template_changed", 409); }
 
         return (await TemplatesAsync(ct)).Single(x => x.DepartmentId == r.DepartmentId);
@@ -380,7 +380,7 @@ public sealed partial class ReportService(LabDbContext db, IClock clock,
             ? ReportText.Get("Combined", language) : ReportText.Get("LabReport", language) + " — " + departments[0].Name(language)
             : template!.Title;
 
-        var doc = new ReportDocument(1, "sample", language, template?.Paper ?? "A4", title,
+        var doc = new ReportDocument(ReportDocument.CurrentSchema, "sample", language, template?.Paper ?? "A4", title,
             template?.Footer, template?.ShowLogo ?? true, template?.ShowStamp ?? true, template?.ShowSignature ?? true, LabFor(settings, language),
             new ReportPatient("P000000", ReportText.Get("SamplePatient", language), "unknown", null, null, null),
             new ReportOrder("000000-0000", now, null, "routine"), sections, [ReportText.Get("SampleMark", language)],
