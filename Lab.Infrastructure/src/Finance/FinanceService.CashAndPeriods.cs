@@ -13,7 +13,7 @@ namespace Lab.Infrastructure.Finance;
 /// <summary>
 /// Cashier and accounting — the money half of the lab.
 ///
-/// The cash drawer (29-Б). A session is opened with a float and every cash thing that
+/// The cash drawer. A session is opened with a float and every cash thing that
 /// happens while it is open lands on the cash movements. Closing a day counts the drawer and
 /// the difference is written off into the accounting — over is 5900 income, under is 5900
 /// as an expense — so a mistyped sum shows in the day's books rather than as a quiet balance
@@ -23,7 +23,7 @@ namespace Lab.Infrastructure.Finance;
 public sealed partial class FinanceService
 {
     /// <summary>
-    /// Close a cash session (29-Б). The day is counted and whatever differs from
+    /// Close a cash session. The day is counted and whatever differs from
     /// expectation is written off: over the expectation is income nobody booked (5900), under
     /// it is an expense (5900). The difference is a fact of the day, so it goes in
     /// with a note when it is not zero.

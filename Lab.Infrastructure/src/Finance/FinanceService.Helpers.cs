@@ -67,7 +67,7 @@ public sealed partial class FinanceService
         return r;
     }
 
-    // Security 7.1 / DB 4.3: LIKE with wildcards must be literal.
+    // LIKE with wildcards must be literal.
     private static string EscapeLike(string s) =>
         s.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_");
 

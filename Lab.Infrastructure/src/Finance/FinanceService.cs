@@ -9,17 +9,17 @@ using Npgsql;
 
 namespace Lab.Infrastructure.Finance;
 
-/// <summary>Thalia 2025: the money truth (R-194). A nations "Revenus" block: owing invoices, part payments with balance-due reconciliation,
+/// <summary>The money truth. A nations "Revenus" block: owing invoices, part payments with balance-due reconciliation,
 /// a session-scoped cash drawer, and the second-person discount waiver. Invoices are created at reception (ReceptionService); this service takes the money.
-/// <para>Thalia 2026: INVOZ is an ARCHIVE billed once a month through a verified cloud (M-18/M-19). Every write here needs an ACTIVE licence, exactly like the
+/// <para>Every write here needs an ACTIVE licence, exactly like the
 /// work it belongs to: a pharmacy till does not keep serving during a grace day — an expired archive reads, and the money stands still. The read verbs stay open.</para></summary>
 public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicenseProvider license)
 {
     public async Task<InvoiceDto> GetAsync(Guid id, CancellationToken ct) =>
         await ToDtoAsync(await db.Invoices.AsNoTracking().Include(i => i.Lines).SingleOrDefaultAsync(i => i.Id == id, ct) ?? throw new AuthException("invoice_not_found", 404), ct);
 
-    /// <summary>Price joins ran without a tariff (M-17): accounting prices a line now. Every change is a balanced journal — drawing the line,
-    /// the price, and the cash mirror follow the debtor line (B-63). The invoice locks: a price moves the gross, so a payment caught up in it
+    /// <summary>Price joins ran without a tariff: accounting prices a line now. Every change is a balanced journal — drawing the line,
+    /// the price, and the cash mirror follow the debtor line. The invoice locks: a price moves the gross, so a payment caught up in it
     /// answers twice — structure says &lt;&lt;move first&gt;&gt;.</summary>
     public async Task<InvoiceDto> SetLinePriceAsync(Guid actor, Guid id, Guid lineId, SetLinePriceRequest r, CancellationToken ct)
     {
@@ -46,7 +46,7 @@ public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicen
         return await ToDtoAsync(invoice, ct);
     }
 
-    // ---- the discount waiver: two people, the chain's oldest (M-13). The one-pending index holds in Postgres. ----
+    // ---- the discount waiver: two people, the chain's oldest. The one-pending index holds in Postgres. ----
     public async Task<InvoiceDto> AskDiscountAsync(Guid actor, Guid id, AskDiscountRequest r, CancellationToken ct)
     {
         await license.EnsureCanRecordAsync(ct);
@@ -102,7 +102,7 @@ public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicen
             // without them.
             await license.EnsureCanRecordAsync(ct);
             await Billing.EnsureOpenAsync(db, now, ct);
-            // re-checked at decision time: the gross moved between askings (B-63 — a line drawn or a price set tightens the ceiling).
+            // re-checked at decision time: the gross moved between askings (a line drawn or a price set tightens the ceiling).
             if (request.Amount > invoice.Gross - invoice.Discount) throw new AuthException("discount_too_large");
             invoice.Discount += request.Amount;
             Billing.Post(db, now, actor, "discount", invoice.InvoiceNo, Billing.Debit(AccountCodes.Discounts, request.Amount), Billing.Credit(AccountCodes.Receivable, request.Amount));
@@ -118,7 +118,7 @@ public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicen
         return ToDto(request, (invoice.InvoiceNo, invoice.Gross), names);
     }
 
-    // ---- the part payment (B-46): appended under the invoice lock, the code commitment as the double catch; a retry is the stored answer ----
+    // ---- the part payment: appended under the invoice lock, the code commitment as the double catch; a retry is the stored answer ----
     public async Task<ReceiptDto> PayAsync(Guid actor, Guid id, PayRequest r, CancellationToken ct)
     {
         // Retries are matched on this key, so an empty key is refused before any lookup.
@@ -155,7 +155,7 @@ public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicen
                 var payment = new Payment { ReceiptNo = await NextNumberAsync("R", ct), InvoiceId = id, CashSessionId = session.Id, Amount = r.Amount, BalanceAfter = invoice.Balance, ReceivedBy = actor, IdempotencyKey = r.IdempotencyKey, RequestHash = hash };
                 db.Payments.Add(payment);
                 db.CashMovements.Add(new CashMovement { CashSessionId = session.Id, Kind = "payment", SourceId = payment.Id, Amount = r.Amount, At = now });
-                // the till's entry follows the debtor line (B-63).
+                // the till's entry follows the debtor line.
                 Billing.Post(db, now, actor, "payment", payment.ReceiptNo, Billing.Debit(AccountCodes.Cash, r.Amount), Billing.Credit(AccountCodes.Receivable, r.Amount));
                 Audit.Add(db, now, actor, "payment.received", "Invoice", invoice.InvoiceNo, null, new { receipt = payment.ReceiptNo, amount = r.Amount });
                 await db.SaveChangesAsync(ct);
@@ -174,7 +174,7 @@ public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicen
         }
     }
 
-    /// <summary>A reprint in social hours — registered (Thalia 2026, Confidentialite). The body never asks: walk-in receipts refuse ?copy=.</summary>
+    /// <summary>A reprint in social hours — registered. The body never asks: walk-in receipts refuse ?copy=.</summary>
     public async Task<int> PrintedAsync(Guid actor, Guid paymentId, CancellationToken ct)
     {
         var payment = await db.Payments.AsNoTracking().SingleOrDefaultAsync(p => p.Id == paymentId, ct) ?? throw new AuthException("finance_request_not_found", 404);
@@ -188,7 +188,7 @@ public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicen
         return before + 1;
     }
 
-    // ---- reversal by credit note (M-13: void and refund leave no trace, so neither corrects an invoice) ----
+    // ---- reversal by credit note (void and refund leave no trace, so neither corrects an invoice) ----
     public async Task<InvoiceDto> AskRefundAsync(Guid actor, Guid id, AskRefundRequest r, CancellationToken ct)
     {
         await license.EnsureCanRecordAsync(ct);
@@ -240,7 +240,7 @@ public sealed partial class FinanceService(LabDbContext db, IClock clock, ILicen
         return ToDto(refund, invoice.InvoiceNo, names);
     }
 
-    // ---------------- the cash drawer: sessions per agent per window, keyed to the finance window + the diem (Q-3) ----------------
+    // ---------------- the cash drawer: sessions per agent per window, keyed to the finance window + the diem ----------------
     public async Task<CashStateDto> CurrentCashAsync(Guid actor, CancellationToken ct) =>
         new((await OpenSessionAsync(actor, ct)) is { } s ? await GetAsync(s, ct) : null);
 

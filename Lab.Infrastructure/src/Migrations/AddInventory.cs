@@ -783,7 +783,7 @@ public partial class AddInventory : Migration
             keyValue: "5150");
 
         // The inventory.manage and suppliers.pay grants, the suppliers.pay permission and the
-        // inventory manager role this milestone added.
+        // inventory manager role this migration added.
         migrationBuilder.DeleteData(
             table: "role_permissions",
             keyColumns: new[] { "PermissionCode", "RoleId" },
@@ -808,7 +808,7 @@ public partial class AddInventory : Migration
             keyColumn: "Id",
             keyValue: new Guid("4ae8d16d-0adc-3239-81e7-63c695679c14"));
 
-        // Back to the constraints the previous milestone ended on, so reverting the schema leaves it
+        // Back to the constraints the previous migration ended on, so reverting the schema leaves it
         // the same as reverting the code: each list without the value this migration added, and with
         // the accounts-no-delete trigger live again.
         migrationBuilder.AddCheckConstraint(

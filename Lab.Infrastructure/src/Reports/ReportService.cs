@@ -11,7 +11,7 @@ using static System.Text.Json.JsonSerializer;
 namespace Lab.Infrastructure.Reports;
 
 /// <summary>
-/// Composes the printed document (§ Reports) and owns its versions.
+/// Composes the printed document and owns its versions.
 ///
 /// What was issued never changes: a new issue is a new version, and the
 /// stored PDF is what is served afterwards. A version issued from two
