@@ -24,7 +24,7 @@ public static class InstrumentMessageStatus
 public sealed class InstrumentMessage
 {
     /// <summary>BIGSERIAL in Postgres — the one place a surrogate id is BIGINT: a message is a
-    /// write-once fact, never a Guid-keyed entity (Lab.Persistence.LabPostgresContext).</summary>
+    /// write-once fact, never a Guid-keyed entity (Lab.Infrastructure.LabDbContext).</summary>
     public long Id { get; set; }
     public Guid InstrumentId { get; set; }
     /// <summary>The instrument's own id for the message (ASTM's H-7, a GeneXpert "46 MSG_ID").

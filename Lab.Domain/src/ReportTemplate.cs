@@ -2,7 +2,7 @@ namespace Lab.Domain;
 
 /// <summary>A department's stored report layout — what its controls print, its paper size,
 /// default language and whether its logo, signature and stamp print. ONE row per department
-/// in Lab.Persistence.LabPostgresContext: the authored row decides, there is no other copy.</summary>
+/// in Lab.Infrastructure.LabDbContext: the authored row decides, there is no other copy.</summary>
 public sealed class ReportTemplate : Entity
 {
     /// <summary>The owning department — null for a template not bound to one; every

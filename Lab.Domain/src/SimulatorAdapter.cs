@@ -21,7 +21,7 @@ public sealed class SimulatorAdapter : IInstrumentAdapter
     /// <remarks>The message id is kept but deliberately not load-bearing: the simulator
     /// generates a fresh one per send, so dedup keys on the specimen's state instead — a
     /// send for a specimen that already has a result is a NO-OP, not a new version
-    /// (INSTRUMENTS.md + Lab.Services.Instruments.Store.ReceiveAsync).</remarks>
+    /// (INSTRUMENTS.md + Lab.Infrastructure.Quality.QualityService.ReceiveMessageAsync).</remarks>
     public ParsedInstrumentMessage Parse(string raw)
     {
         // Each slot is filled at most once. A second MSG, SPEC or RES line falls to default and

@@ -2,7 +2,7 @@
 namespace Lab.Application.Finance;
 
 /// <summary>
-/// Read model of a <see cref="Payment"/>.
+/// Read model of a <see cref="Lab.Domain.Payment"/>.
 /// </summary>
 public sealed record PaymentDto(
     Guid Id,
@@ -14,7 +14,7 @@ public sealed record PaymentDto(
     int PrintCount);
 
 /// <summary>
-/// Read model of a <see cref="Refund"/>.
+/// Read model of a <see cref="Lab.Domain.Refund"/>.
 /// </summary>
 public sealed record RefundDto(
     Guid Id,

@@ -1,7 +1,7 @@
 namespace Lab.Application.Inventory;
 
 /// <summary>
-/// Phiếu lô cho màn danh sách: đúng <see cref="Domain.Entities.Lot"/> phía dữ liệu, cộng tên hàng.
+/// Phiếu lô cho màn danh sách: đúng <see cref="Lab.Domain.InventoryLot"/> phía dữ liệu, cộng tên hàng.
 /// </summary>
 public sealed record LotDto(
     Guid Id,
