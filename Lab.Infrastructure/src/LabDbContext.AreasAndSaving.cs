@@ -120,7 +120,7 @@ public sealed partial class LabDbContext : DbContext
             e.HasIndex(x => new { x.InstrumentId, x.MessageId }).IsUnique();
             e.HasIndex(x => new { x.Status, x.ReceivedAt });
             e.Property(x => x.MessageId).HasMaxLength(64).IsRequired();
-            e.Property(x => x.Raw).HasMaxLength(4000).IsRequired();
+            e.Property(x => x.Raw).HasMaxLength(SimulatorAdapter.MaxRaw).IsRequired();
             e.Property(x => x.SpecimenNo).HasMaxLength(30);
             e.Property(x => x.TestCode).HasMaxLength(30);
             e.Property(x => x.ValueText).HasMaxLength(60);

@@ -385,7 +385,7 @@ public sealed partial class LabDbContext : DbContext
             // The scale of 6 matches the scale of the reference limits. The value column is wider
             // (24 digits against 18), so it holds results larger than any limit.
             e.Property(x => x.Number).HasColumnType("numeric(24,6)");
-            e.Property(x => x.Text).HasMaxLength(2000);
+            e.Property(x => x.Text).HasMaxLength(Lab.Domain.ResultValues.MaxText);
             e.Property(x => x.Flag).HasMaxLength(12);
             e.Property(x => x.NormalLow).HasColumnType("numeric(18,6)");
             e.Property(x => x.NormalHigh).HasColumnType("numeric(18,6)");
@@ -851,7 +851,7 @@ public sealed partial class LabDbContext : DbContext
             e.Property(x => x.ContentType).IsRequired().HasMaxLength(40);
             // The cap lives in the database too.
             e.ToTable(t => t.HasCheckConstraint("ck_laboratory_images_size",
-                $"octet_length(\"Data\") <= {1048576}"));
+                $"octet_length(\"Data\") <= {LaboratoryImage.MaxBytes}"));
         });
 
         // Precise attribution for sensitive editorial actions, with the changes kept as JSONB.

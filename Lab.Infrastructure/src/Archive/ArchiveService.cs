@@ -364,7 +364,7 @@ public sealed class ArchiveService
             return true;
         }
         catch (DbUpdateException e) when (
-            e.InnerException is PostgresException { SqlState: "23503" })
+            e.InnerException is PostgresException { SqlState: PostgresErrorCodes.ForeignKeyViolation })
         {
             // Clearing also drops everything else queued before this save: the audit entry and,
             // for tests, the version rows removed by the caller. The caller then hides the entity

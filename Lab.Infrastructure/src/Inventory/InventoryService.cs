@@ -63,7 +63,7 @@ public sealed class InventoryService(LabDbContext db, IClock clock, ILicenseProv
 
         // SQLSTATE 23505 is PostgreSQL's unique violation.
         try { await db.SaveChangesAsync(ct); }
-        catch (DbUpdateException ex) when (ex.InnerException is Npgsql.PostgresException { SqlState: "23505" })
+        catch (DbUpdateException ex) when (ex.InnerException is Npgsql.PostgresException { SqlState: Npgsql.PostgresErrorCodes.UniqueViolation })
         {
             throw new AuthException("supplier_name_taken", 409);
         }
@@ -125,7 +125,7 @@ public sealed class InventoryService(LabDbContext db, IClock clock, ILicenseProv
             null, new { name, unit, kind = r.Kind, min = r.MinQuantity, expiry = r.TracksExpiry, active = r.IsActive });
 
         try { await db.SaveChangesAsync(ct); }
-        catch (DbUpdateException ex) when (ex.InnerException is Npgsql.PostgresException { SqlState: "23505" })
+        catch (DbUpdateException ex) when (ex.InnerException is Npgsql.PostgresException { SqlState: Npgsql.PostgresErrorCodes.UniqueViolation })
         {
             throw new AuthException("item_code_taken", 409);
         }
@@ -396,8 +396,8 @@ public sealed class InventoryService(LabDbContext db, IClock clock, ILicenseProv
                 await Billing.EnsureOpenAsync(db, now, ct);
                 Billing.Post(db, now, actor, "goods_receipt", receipt.ReceiptNo,
                 [
-                    Billing.Debit("1200", total),
-                    Billing.Credit("2000", total),
+                    Billing.Debit(AccountCodes.Inventory, total),
+                    Billing.Credit(AccountCodes.SuppliersPayable, total),
                 ]);
             }
             Audit.Add(db, now, actor, "goods.received", nameof(PurchaseOrder), p.OrderNo, null,
@@ -530,8 +530,8 @@ public sealed class InventoryService(LabDbContext db, IClock clock, ILicenseProv
                 if (issue.Value > 0)
                     Billing.Post(db, now, actor, "stock_issue", issue.IssueNo,
                     [
-                        Billing.Debit("5100", issue.Value, r.DepartmentId),
-                        Billing.Credit("1200", issue.Value),
+                        Billing.Debit(AccountCodes.SuppliesUsed, issue.Value, r.DepartmentId),
+                        Billing.Credit(AccountCodes.Inventory, issue.Value),
                     ]);
                 Audit.Add(db, now, actor, "stock.issued", nameof(InventoryItem), item.Code,
                     note, new { issue = issue.IssueNo, quantity = r.Quantity, lots = plan.Select(p => p.Lot.LotNo).ToArray() });
@@ -542,7 +542,7 @@ public sealed class InventoryService(LabDbContext db, IClock clock, ILicenseProv
             });
             return await IssueDtoAsync(id, ct);
         }
-        catch (DbUpdateException ex) when (ex.InnerException is Npgsql.PostgresException { SqlState: "23505", ConstraintName: "IX_stock_issues_IdempotencyKey" })
+        catch (DbUpdateException ex) when (ex.InnerException is Npgsql.PostgresException { SqlState: Npgsql.PostgresErrorCodes.UniqueViolation, ConstraintName: "IX_stock_issues_IdempotencyKey" })
         {
             // Two requests with the same key can both pass the replay check and race to insert,
             // and the later one fails on the unique index. The tracker is cleared and the winner's
@@ -647,8 +647,8 @@ public sealed class InventoryService(LabDbContext db, IClock clock, ILicenseProv
             {
                 var amount = Math.Abs(value);
                 var lines = value < 0
-                    ? new[] { Billing.Debit("5150", amount), Billing.Credit("1200", amount) }
-                    : new[] { Billing.Debit("1200", amount), Billing.Credit("5150", amount) };
+                    ? new[] { Billing.Debit(AccountCodes.StockLosses, amount), Billing.Credit(AccountCodes.Inventory, amount) }
+                    : new[] { Billing.Debit(AccountCodes.Inventory, amount), Billing.Credit(AccountCodes.StockLosses, amount) };
                 Billing.Post(db, now, actor, "stock_adjustment", reference, lines);
             }
 
@@ -798,8 +798,8 @@ public sealed class InventoryService(LabDbContext db, IClock clock, ILicenseProv
                 // A cash payment credits 1000 and any other source credits 1010.
                 Billing.Post(db, now, actor, "supplier_payment", payment.PaymentNo,
                 [
-                    Billing.Debit("2000", r.Amount),
-                    Billing.Credit(session is null ? "1010" : "1000", r.Amount),
+                    Billing.Debit(AccountCodes.SuppliersPayable, r.Amount),
+                    Billing.Credit(session is null ? AccountCodes.Bank : AccountCodes.Cash, r.Amount),
                 ]);
                 Audit.Add(db, now, actor, "supplier.paid", nameof(Supplier), supplier.Id.ToString(), null,
                     new { payment = payment.PaymentNo, supplier = supplier.Name, amount = r.Amount, source = r.Source });
@@ -810,7 +810,7 @@ public sealed class InventoryService(LabDbContext db, IClock clock, ILicenseProv
             });
             return await PaymentDtoAsync(paymentId, ct);
         }
-        catch (DbUpdateException ex) when (ex.InnerException is Npgsql.PostgresException { SqlState: "23505", ConstraintName: "IX_supplier_payments_IdempotencyKey" })
+        catch (DbUpdateException ex) when (ex.InnerException is Npgsql.PostgresException { SqlState: Npgsql.PostgresErrorCodes.UniqueViolation, ConstraintName: "IX_supplier_payments_IdempotencyKey" })
         {
             // Same race handling as for issues: a concurrent insert with the same key returns the
             // payment already stored.

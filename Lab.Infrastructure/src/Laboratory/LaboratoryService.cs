@@ -125,7 +125,7 @@ public sealed partial class LaboratoryService
             throw new AuthException("image_kind_unknown", 404);
         }
         // 1024 * 1024 = 1,048,576 bytes; exactly that size is still accepted.
-        if (data.Length > 1024 * 1024)
+        if (data.Length > LaboratoryImage.MaxBytes)
         {
             throw new AuthException("image_too_large", 413);
         }

@@ -530,7 +530,7 @@ public sealed class QualityService
         // The raw text is stored, so unbounded input is refused rather
         // than trimmed; the cap keeps one request from holding an
         // unbounded amount of memory while it is parsed.
-        const int maxRaw = 4_000;
+        const int maxRaw = SimulatorAdapter.MaxRaw;
         var raw = r.Raw ?? "";
         // Whitespace-only text counts as empty. These cheap checks run before any database work.
         if (raw.Trim().Length == 0) throw new AuthException("instrument_message_unreadable", 400);

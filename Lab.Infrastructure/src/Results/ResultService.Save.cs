@@ -130,7 +130,7 @@ public sealed partial class ResultService
             });
         }
         catch (DbUpdateException ex) when (ex.InnerException is Npgsql.PostgresException
-                { SqlState: "23505" })
+                { SqlState: Npgsql.PostgresErrorCodes.UniqueViolation })
         {
             throw new AuthException("changed_by_someone_else", 409);
         }
@@ -373,7 +373,7 @@ public sealed partial class ResultService
             await db.SaveChangesAsync(ct);
         }
         catch (DbUpdateException ex) when (ex.InnerException is Npgsql.PostgresException
-                { SqlState: "23505" })
+                { SqlState: Npgsql.PostgresErrorCodes.UniqueViolation })
         {
             // Two amendments started at once can clash on the same version number, and the loser
             // gets this conflict.

@@ -125,7 +125,7 @@ public sealed class TestSetupService(LabDbContext db, IClock clock)
             await db.SaveChangesAsync(ct);
         }
         // The unique index is the authority against two writers racing.
-        catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: "23505" })
+        catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: PostgresErrorCodes.UniqueViolation })
         {
             throw new AuthException("setup_draft_exists", 409);
         }
@@ -276,7 +276,7 @@ public sealed class TestSetupService(LabDbContext db, IClock clock)
         }
         // The unique constraint is the authority here; the check above only
         // reads well, and two writers can both pass it.
-        catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: "23505" })
+        catch (DbUpdateException e) when (e.InnerException is PostgresException { SqlState: PostgresErrorCodes.UniqueViolation })
         {
             throw new AuthException("department_code_taken", 409);
         }
