@@ -16,7 +16,7 @@ public sealed partial class LabDbContext : DbContext
 {
     private static readonly DateTimeOffset SeedTime = new(2026, 12, 7, 0, 0, 0, TimeSpan.Zero);
 
-    // ------------------------------------------------------------ quality (C11)
+    // ------------------------------------------------------------------ quality
 
     /// <summary>
     /// Quality tables: instruments — their maintenance events — QC controls per
@@ -107,7 +107,7 @@ public sealed partial class LabDbContext : DbContext
             });
         });
 
-        // --------------------------------------------- instrument messages (C21)
+        // --------------------------------------------------- instrument messages
 
         // Inbound result messages: either matched to an order item, or
         // quarantined with the problem that kept them from being applied.

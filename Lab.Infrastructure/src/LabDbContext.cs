@@ -437,7 +437,7 @@ public sealed partial class LabDbContext : DbContext
             e.Property(x => x.Name).IsRequired().HasMaxLength(150);
             e.Property(x => x.SpecimenType).HasMaxLength(80);
             e.Property(x => x.Price).HasColumnType("numeric(18,2)");
-            // The company department a test belongs to (plan chapter 9).
+            // The company department a test belongs to.
             e.HasOne<Department>().WithMany().HasForeignKey(x => x.DepartmentId)
                 .OnDelete(DeleteBehavior.Restrict);
             e.ToTable(t => t.HasCheckConstraint("ck_tests_price", "\"Price\" IS NULL OR \"Price\" >= 0"));
@@ -808,7 +808,7 @@ public sealed partial class LabDbContext : DbContext
             e.HasIndex(x => new { x.UserId, x.RevokedAt });
         });
 
-        // Company departments (plan §9).
+        // Company departments.
         b.Entity<Department>(e =>
         {
             e.ToTable("departments");
@@ -868,7 +868,7 @@ public sealed partial class LabDbContext : DbContext
                 .OnDelete(DeleteBehavior.Restrict);
         });
 
-        // Optimistic concurrency (plan §11): every versioned row catches a
+        // Optimistic concurrency: every versioned row catches a
         // conflicting write at save time instead of silently overwriting it.
         foreach (var e in b.Model.GetEntityTypes().Where(t => typeof(Entity).IsAssignableFrom(t.ClrType)))
             b.Entity(e.ClrType).Property(nameof(Entity.Version)).IsRowVersion();

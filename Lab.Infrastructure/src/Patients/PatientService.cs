@@ -81,10 +81,10 @@ public sealed partial class PatientService
             }
 
             // The duplicate probe is a read-modify-insert race: two terminals saving the same new person in the
-            // same instant would both see "no duplicate" and both insert (audit, item 8). Serialize on the
+            // same instant would both see "no duplicate" and both insert. Serialize on the
             // identity keys (a repeatable-read snapshot cannot see the other transaction's INSERT at all). The
             // keys are sorted so two people sharing their phone but not their name still take their locks in a
-            // global order (P3-RET-1: unordered per-transaction lock order is a deadlock).
+            // global order (unordered per-transaction lock order is a deadlock).
             var identityKeysChanged = patient is null || patient.NameKey != input.NameKey || patient.PhoneKey != input.PhoneKey;
             Patient[] candidates = [];
             // An edit that keeps both keys skips the probe, so correcting an address does not ask
