@@ -106,10 +106,8 @@ public sealed class ReportsViewModel : PageModel
     /// </summary>
     public bool NothingFound => loaded && Rows.Count == 0;
 
-    public async Task LoadAsync() => await SearchOrdersAsync();
-
     /// <summary>Runs the search; false when it failed and Rows still hold the earlier results.</summary>
-    private async Task<bool> SearchOrdersAsync()
+    public async Task<bool> LoadAsync()
     {
         Mode = ListMode;
         ClearPreview();
@@ -128,7 +126,7 @@ public sealed class ReportsViewModel : PageModel
     /// away, otherwise the list is shown to choose from.</summary>
     public async Task FindAsync()
     {
-        if (!await SearchOrdersAsync()) return;
+        if (!await LoadAsync()) return;
         // Only a non-blank search opens a single match directly. A blank search that lists one
         // order stays on the list.
         if (Rows.Count == 1 && SearchText.Trim().Length > 0)
