@@ -459,20 +459,9 @@ public sealed class SpecimensViewModel : PageModel
         // Assigning the same value still re-raises every collection text, because the setter
         // raises them without checking for a change.
         Collection = collection;
+        // This runs on the dispatcher thread (see above), where the bitmap must be created.
         if (current is not null && !IsCurrentRejected)
-        {
-            var specimen = current;
-            // The repaint may run later on the UI thread. By then a different specimen may be
-            // open, so it draws only if the same one is still current.
-            void Repaint()
-            {
-                if (ReferenceEquals(current, specimen))
-                    LabelPreview = Labels.Render(LabelFor(specimen), 200d);
-            }
-            // A language change can arrive off the UI thread, and the bitmap must be created on
-            // the dispatcher thread.
-            if (ui.CheckAccess()) Repaint(); else ui.BeginInvoke(Repaint);
-        }
+            LabelPreview = Labels.Render(LabelFor(current), 200d);
     }
 
     /// <summary>
