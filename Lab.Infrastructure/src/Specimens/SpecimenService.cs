@@ -297,6 +297,10 @@ public sealed class SpecimenService(LabDbContext db, IClock clock, ILicenseProvi
         if (!await LaboratoryService.SimpleModeAsync(db, ct))
             throw new AuthException("simple_mode_off", 409);
         var pending = (await CollectionAsync(orderId, ct)).Pending;
+        // The count of rejected specimens on the order is part of each key below, so tests freed
+        // by a rejection get a new tube instead of the rejected one back.
+        var rejected = await db.Specimens.AsNoTracking()
+            .CountAsync(s => s.OrderId == orderId && s.Status == "rejected", ct);
 
         // Each group becomes its own specimen. A specimen that comes back already received, from
         // an earlier press, is left alone, because only a collected one is received.
@@ -309,10 +313,6 @@ public sealed class SpecimenService(LabDbContext db, IClock clock, ILicenseProvi
             // One request per group, keyed on the order and its tests: an order-wide key would
             // fold several tubes into one specimen. The key is deterministic on purpose: press
             // the button twice and the same specimens come back.
-            // The count of rejected specimens on the order is part of the key, so tests freed by
-            // a rejection get a new tube instead of the rejected one back.
-            var rejected = await db.Specimens.AsNoTracking()
-                .CountAsync(s => s.OrderId == orderId && s.Status == "rejected", ct);
             var key = new Guid(SHA256.HashData(Encoding.UTF8.GetBytes(
                     $"simple:{orderId}:{string.Join(",", ids)}:{rejected}"))[..16]);
             // Groups come from CollectionAsync, so tests already on a live specimen are not
