@@ -133,7 +133,7 @@ public sealed class UserService(LabDbContext db, IClock clock)
         Audit.Add(db, clock.UtcNow, actor.Id, "user.access_changed", "User", user.Id.ToString(), null, new
         {
             before = new { roles = oldRoles, departments = oldDepartments, DisplayName = oldName },
-            after = new { roles = (request.Roles ?? []).Order().ToArray(), departments = (request.Departments ?? []).Distinct().Order().ToArray(), user.DisplayName }
+            after = new { roles = (request.Roles ?? []).Order().ToArray(), departments = departments.Order().ToArray(), user.DisplayName }
         });
         await db.SaveChangesAsync(ct);
         // Reloaded so the result reflects the saved roles, departments and name.
