@@ -135,7 +135,7 @@ public class CatalogOrderJobsTests(ApiFixture api) : IClassFixture<ApiFixture>
         var patient = await Ok<PatientDto>(admin.PostAsJsonAsync("/api/patients", new SavePatientRequest("Order Patient", null, 30, "y", Sex.Male, null, null, null, true)));
         var request = new CreateOrderRequest(Guid.NewGuid(), patient.Id, null, OrderPriority.Routine, null, [T("CHEM-ALT"), T("CHEM-UA")], [panel.Id]);
         var order = await Ok<OrderDto>(admin.PostAsJsonAsync("/api/orders", request));
-        Assert.Matches($"^{DateTime.UtcNow:yyMMdd}-\\d{{4}}$", order.OrderNo);
+        Assert.Matches($"^{LabCalendar.Day(DateTimeOffset.UtcNow):yyMMdd}-\\d{{4}}$", order.OrderNo);
         Assert.Equal(new[] { "CHEM-ALT", "CHEM-AST", "CHEM-UA" }, order.Items.Select(i => i.TestCode).Order());
         Assert.Equal("Liver", Assert.Single(order.Items, i => i.TestCode == "CHEM-AST").PanelName);
         Assert.Equal(order.Id, (await Ok<OrderDto>(admin.PostAsJsonAsync("/api/orders", request))).Id);
